@@ -120,7 +120,6 @@ namespace QuateVia
             if (_instance._paused != value)
             {
                 _instance._paused = value;
-                _instance.InvokePauseEvent();
 
                 if (_instance._paused)
                 {
@@ -132,6 +131,7 @@ namespace QuateVia
                     // Restore the set time scale (system pauses will set it to 0)
                     Time.timeScale = TimeScale;
                 }
+                _instance.InvokePauseEvent();
             }
         }
 

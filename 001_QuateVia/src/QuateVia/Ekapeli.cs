@@ -1,0 +1,93 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace QuateVia
+{
+    /// <summary>
+    /// The game: created at startup for a GameID, it sets up the launch configuration, the error log and the
+    /// input core on the persistent object, then activates its first module.
+    /// </summary>
+    public class Ekapeli : Game
+    {
+        public static event BoolDelegate cheatsToggledListener;
+
+        private static bool _cheatsEnabled;
+
+        public static bool CheatsEnabled
+        {
+            get { return _cheatsEnabled; }
+            set
+            {
+                if (_cheatsEnabled == value) return;
+                _cheatsEnabled = value;
+                if (cheatsToggledListener != null)
+                    cheatsToggledListener(value);
+            }
+        }
+
+        public GameID gameID;
+
+        public SceneName firstModule;
+
+        private void Awake()
+        {
+            _instance = this;
+            gameState = GameState.INITIALIZED;
+            IsDebugBuild = Debug.isDebugBuild;
+            DontDestroyOnLoad(gameObject);
+
+            LaunchConfig.Instance = new LaunchConfig(gameID);
+            errorLogger = new ErrorLog();
+
+            PersistentObject.AddComponent<TouchHandler>();
+            MouseCursorManager.Init();
+        }
+
+        private void Start()
+        {
+            ActivateModule(firstModule);
+        }
+
+        private void Update()
+        {
+            GInput.UpdateEscapeHandlers();
+        }
+
+        private void OnApplicationQuit()
+        {
+            Exited = true;
+        }
+
+        public override void ActivateModule(SceneName moduleType)
+        {
+            if (Exited) return;
+
+            StartCoroutine(LoadModule(moduleType));
+        }
+
+        private IEnumerator LoadModule(SceneName moduleType)
+        {
+            GameState stateBefore = gameState;
+            gameState = GameState.LOADING_MODULE;
+
+            if (_currentSceneName != SceneName.none)
+            {
+                PreviousModule = _currentSceneName;
+                InvokeSceneEnded();
+            }
+
+            AsyncOperation loading = SceneManager.LoadSceneAsync(moduleType.ToString());
+            if (loading == null)
+            {
+                gameState = stateBefore;
+                yield break;
+            }
+            yield return loading;
+
+            CurrentSceneName = moduleType;
+            gameState = GameState.RUNNING;
+            InvokeSceneStarted(moduleType.ToString());
+        }
+    }
+}

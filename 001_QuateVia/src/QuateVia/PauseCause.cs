@@ -1,0 +1,8 @@
+namespace QuateVia
+{
+    public enum PauseCause
+    {
+        system,
+        OTHER
+    }
+}

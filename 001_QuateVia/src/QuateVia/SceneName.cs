@@ -1,0 +1,11 @@
+namespace QuateVia
+{
+    public enum SceneName
+    {
+        none,
+        PlayerSelection,
+        PlayerCreation,
+        AdventureMap,
+        Shop
+    }
+}

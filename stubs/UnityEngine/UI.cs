@@ -1,0 +1,137 @@
+// Stand-in for Unity's UI components (UnityEngine.UI and CanvasGroup): own code for the headless run, not Unity's.
+// Nothing is drawn or laid out; the components hold their state, and a Button clicked through the EventSystem
+// invokes onClick when it and its CanvasGroups allow interaction.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public sealed class CanvasGroup : Behaviour
+    {
+        [SerializeField]
+        private float m_Alpha = 1f;
+        [SerializeField]
+        private bool m_Interactable = true;
+        [SerializeField]
+        private bool m_BlocksRaycasts = true;
+
+        public float alpha
+        {
+            get { return m_Alpha; }
+            set { m_Alpha = value; }
+        }
+
+        public bool interactable
+        {
+            get { return m_Interactable; }
+            set { m_Interactable = value; }
+        }
+
+        public bool blocksRaycasts
+        {
+            get { return m_BlocksRaycasts; }
+            set { m_BlocksRaycasts = value; }
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : Behaviour
+    {
+        [SerializeField]
+        private Color m_Color = Color.white;
+        [SerializeField]
+        private bool m_RaycastTarget = true;
+
+        public virtual Color color
+        {
+            get { return m_Color; }
+            set { m_Color = value; }
+        }
+
+        public virtual bool raycastTarget
+        {
+            get { return m_RaycastTarget; }
+            set { m_RaycastTarget = value; }
+        }
+    }
+
+    public class Selectable : Behaviour
+    {
+        [SerializeField]
+        private bool m_Interactable = true;
+
+        public bool interactable
+        {
+            get { return m_Interactable; }
+            set { m_Interactable = value; }
+        }
+
+        /// <summary>
+        /// Interactable itself and not under an enabled CanvasGroup that is not interactable.
+        /// </summary>
+        internal bool IsInteractable()
+        {
+            if (!m_Interactable) return false;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                foreach (Component c in t.gameObject.components)
+                {
+                    CanvasGroup group = c as CanvasGroup;
+                    if (group != null && !group.destroyed && group.enabled && !group.interactable) return false;
+                }
+            }
+            return true;
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        [SerializeField]
+        private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick
+        {
+            get { return m_OnClick; }
+            set { m_OnClick = value; }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            if (!isActiveAndEnabled || !IsInteractable()) return;
+            m_OnClick.Invoke();
+        }
+    }
+
+    public class ContentSizeFitter : Behaviour
+    {
+    }
+
+    public class GridLayoutGroup : Behaviour
+    {
+        [SerializeField]
+        private Vector2 m_CellSize = new Vector2(100f, 100f);
+        [SerializeField]
+        private Vector2 m_Spacing = Vector2.zero;
+
+        public Vector2 cellSize
+        {
+            get { return m_CellSize; }
+            set { m_CellSize = value; }
+        }
+
+        public Vector2 spacing
+        {
+            get { return m_Spacing; }
+            set { m_Spacing = value; }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using QuateVia;
+using QuateViaHost;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace QuateVia.Tests
+{
+    /// <summary>
+    /// Each test starts from a fresh player and starts the game as the host does, with the host's scenes.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly StringWriter log = new StringWriter();
+
+        protected GameTest()
+        {
+            Host.Reset();
+            Host.Output = log;
+            GInput.ClearEscapeHandlers();
+            GInput.inputEnabled = true;
+            Scenes.Register();
+        }
+
+        protected Ekapeli StartGame(GameID gameID = GameID.Ekapeli_Words)
+        {
+            Ekapeli game = Program.Start(gameID, SceneName.PlayerSelection);
+            Host.Frames(2);
+            return game;
+        }
+
+        protected static void Frames(int count = 1)
+        {
+            Host.Frames(count);
+        }
+
+        public void Dispose()
+        {
+            Host.Quit();
+            Host.Output = Console.Out;
+        }
+    }
+}
