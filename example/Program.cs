@@ -13,7 +13,7 @@ namespace QuateViaHost
 
         public static int Main(string[] args)
         {
-            GameID gameID = args.Length > 0 ? (GameID)Enum.Parse(typeof(GameID), args[0]) : GameID.Ekapeli_Words;
+            GameID gameID = args.Length > 0 ? (GameID)Enum.Parse(typeof(GameID), args[0]) : GameID.EkapeliAlku;
             SceneName firstModule = args.Length > 1 ? (SceneName)Enum.Parse(typeof(SceneName), args[1]) : SceneName.PlayerSelection;
 
             Scenes.Register();

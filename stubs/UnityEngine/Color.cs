@@ -20,105 +20,11 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = 1f;
-        }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color index!");
-                }
-            }
-        }
-
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
         public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
         public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
-        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
-        public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-
-        public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
-
-        public static Color Lerp(Color a, Color b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Color LerpUnclamped(Color a, Color b, float t)
-        {
-            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        public static Color operator +(Color a, Color b)
-        {
-            return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        }
-
-        public static Color operator -(Color a, Color b)
-        {
-            return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-        }
-
-        public static Color operator *(Color a, Color b)
-        {
-            return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-        }
-
-        public static Color operator *(Color a, float f)
-        {
-            return new Color(a.r * f, a.g * f, a.b * f, a.a * f);
-        }
-
-        public static Color operator *(float f, Color a)
-        {
-            return new Color(a.r * f, a.g * f, a.b * f, a.a * f);
-        }
-
-        public static Color operator /(Color a, float f)
-        {
-            return new Color(a.r / f, a.g / f, a.b / f, a.a / f);
-        }
-
-        public static bool operator ==(Color lhs, Color rhs)
-        {
-            return (Vector4)lhs == (Vector4)rhs;
-        }
-
-        public static bool operator !=(Color lhs, Color rhs)
-        {
-            return !(lhs == rhs);
-        }
 
         public static implicit operator Vector4(Color c)
         {
@@ -173,32 +79,6 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public byte this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index!");
-                }
-            }
-        }
-
         public static implicit operator Color32(Color c)
         {
             return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
@@ -212,20 +92,6 @@ namespace UnityEngine
         private static byte ToByte(float f)
         {
             return (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-        }
-
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Color32 LerpUnclamped(Color32 a, Color32 b, float t)
-        {
-            return new Color32(
-                (byte)(a.r + (b.r - a.r) * t),
-                (byte)(a.g + (b.g - a.g) * t),
-                (byte)(a.b + (b.b - a.b) * t),
-                (byte)(a.a + (b.a - a.a) * t));
         }
 
         public bool Equals(Color32 other)

@@ -40,6 +40,14 @@ namespace UnityEngine
             Engine.executionOrder[script] = order;
         }
 
+        /// <summary>
+        /// The height of the one open walkable plane that navigation uses.
+        /// </summary>
+        public static void SetWalkablePlane(float height)
+        {
+            UnityEngine.AI.NavMesh.PlaneHeight = height;
+        }
+
         public static void SetLayerName(int layer, string layerName)
         {
             LayerMask.SetName(layer, layerName);
@@ -127,6 +135,7 @@ namespace UnityEngine
             Input.Reset();
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = 0f;
             Time.timeScale = 1f;
+            UnityEngine.AI.NavMesh.PlaneHeight = 0f;
             Application.isQuitting = false;
             HasQuit = false;
         }

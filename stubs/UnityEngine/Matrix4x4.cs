@@ -26,26 +26,6 @@ namespace UnityEngine
         public float m23;
         public float m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-        {
-            m00 = column0.x;
-            m10 = column0.y;
-            m20 = column0.z;
-            m30 = column0.w;
-            m01 = column1.x;
-            m11 = column1.y;
-            m21 = column1.z;
-            m31 = column1.w;
-            m02 = column2.x;
-            m12 = column2.y;
-            m22 = column2.z;
-            m32 = column2.w;
-            m03 = column3.x;
-            m13 = column3.y;
-            m23 = column3.z;
-            m33 = column3.w;
-        }
-
         public float this[int row, int column]
         {
             get
@@ -144,57 +124,9 @@ namespace UnityEngine
             }
         }
 
-        public float determinant
-        {
-            get
-            {
-                double[] inv;
-                double det;
-                Invert(this, out inv, out det);
-                return (float)det;
-            }
-        }
-
         public Matrix4x4 inverse
         {
             get { return Inverse(this); }
-        }
-
-        public Matrix4x4 transpose
-        {
-            get { return Transpose(this); }
-        }
-
-        // Rotation part of a TRS matrix (scale removed from each axis column).
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 c0 = new Vector3(m00, m10, m20).normalized;
-                Vector3 c1 = new Vector3(m01, m11, m21).normalized;
-                Vector3 c2 = new Vector3(m02, m12, m22).normalized;
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0f)
-                {
-                    c0 = -c0;
-                }
-                return Quaternion.FromMatrix(c0.x, c1.x, c2.x, c0.y, c1.y, c2.y, c0.z, c1.z, c2.z);
-            }
-        }
-
-        public Vector3 lossyScale
-        {
-            get
-            {
-                Vector3 c0 = new Vector3(m00, m10, m20);
-                Vector3 c1 = new Vector3(m01, m11, m21);
-                Vector3 c2 = new Vector3(m02, m12, m22);
-                float sx = c0.magnitude;
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0f)
-                {
-                    sx = -sx;
-                }
-                return new Vector3(sx, c1.magnitude, c2.magnitude);
-            }
         }
 
         public Vector4 GetColumn(int index)
@@ -205,38 +137,6 @@ namespace UnityEngine
         public Vector4 GetRow(int index)
         {
             return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
-        }
-
-        public Vector3 GetPosition()
-        {
-            return new Vector3(m03, m13, m23);
-        }
-
-        // Full projective transform of a point (divides by the resulting w).
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1f / w;
-            return new Vector3(x * w, y * w, z * w);
         }
 
         // Affine transform of a point (the bottom row is taken as 0 0 0 1).
@@ -317,17 +217,6 @@ namespace UnityEngine
             return m;
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
-        }
-
-        // Object-to-world matrix placed at from, with +Z looking at to.
-        public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
-        {
-            return TRS(from, Quaternion.LookRotation(to - from, up), Vector3.one);
-        }
-
         // OpenGL-style projection: camera looks down -Z, clip z in [-w, w]. fov is vertical, in degrees.
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
@@ -352,32 +241,6 @@ namespace UnityEngine
             m.m13 = -(top + bottom) / (top - bottom);
             m.m23 = -(zFar + zNear) / (zFar - zNear);
             return m;
-        }
-
-        public static Matrix4x4 Frustum(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = 2f * zNear / (right - left);
-            m.m02 = (right + left) / (right - left);
-            m.m11 = 2f * zNear / (top - bottom);
-            m.m12 = (top + bottom) / (top - bottom);
-            m.m22 = -(zFar + zNear) / (zFar - zNear);
-            m.m23 = -2f * zFar * zNear / (zFar - zNear);
-            m.m32 = -1f;
-            return m;
-        }
-
-        public static Matrix4x4 Transpose(Matrix4x4 m)
-        {
-            Matrix4x4 t = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    t[r, c] = m[c, r];
-                }
-            }
-            return t;
         }
 
         // General inverse by cofactors; a singular matrix gives the zero matrix.
@@ -475,28 +338,6 @@ namespace UnityEngine
                 }
             }
             return res;
-        }
-
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
-        {
-            return new Vector4(
-                lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w,
-                lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w,
-                lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w,
-                lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w);
-        }
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return lhs.GetColumn(0) == rhs.GetColumn(0)
-                && lhs.GetColumn(1) == rhs.GetColumn(1)
-                && lhs.GetColumn(2) == rhs.GetColumn(2)
-                && lhs.GetColumn(3) == rhs.GetColumn(3);
-        }
-
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public bool Equals(Matrix4x4 other)

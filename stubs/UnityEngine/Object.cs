@@ -598,4 +598,15 @@ namespace UnityEngine
             Debug.Log(message);
         }
     }
+
+    /// <summary>
+    /// Thrown by scripts when an object lacks a component they need.
+    /// </summary>
+    public class MissingComponentException : SystemException
+    {
+        public MissingComponentException(string message)
+            : base(message)
+        {
+        }
+    }
 }

@@ -24,41 +24,7 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
 
         public Vector3 eulerAngles
         {
@@ -70,13 +36,6 @@ namespace UnityEngine
             {
                 this = Euler(value);
             }
-        }
-
-        public Quaternion normalized { get { return Normalize(this); } }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
         }
 
         public static Quaternion Normalize(Quaternion q)
@@ -147,22 +106,6 @@ namespace UnityEngine
             return new Quaternion((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)Math.Cos(half));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            double w = Math.Max(-1.0, Math.Min(1.0, (double)q.w));
-            angle = (float)(2.0 * Math.Acos(w) * (180.0 / Math.PI));
-            double s = Math.Sqrt(1.0 - w * w);
-            if (s < 1e-6)
-            {
-                axis = Vector3.right;
-            }
-            else
-            {
-                axis = new Vector3((float)(q.x / s), (float)(q.y / s), (float)(q.z / s));
-            }
-        }
-
         public static Quaternion LookRotation(Vector3 forward)
         {
             return LookRotation(forward, Vector3.up);
@@ -185,16 +128,6 @@ namespace UnityEngine
             r = r.normalized;
             Vector3 u = Vector3.Cross(f, r);
             return FromBasis(r, u, f);
-        }
-
-        public void SetLookRotation(Vector3 view)
-        {
-            this = LookRotation(view);
-        }
-
-        public void SetLookRotation(Vector3 view, Vector3 up)
-        {
-            this = LookRotation(view, up);
         }
 
         // Quaternion of the rotation matrix whose columns are the given orthonormal axes.
@@ -278,11 +211,6 @@ namespace UnityEngine
             return new Quaternion((float)(cx / n), (float)(cy / n), (float)(cz / n), (float)(w / n));
         }
 
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-        {
-            this = FromToRotation(fromDirection, toDirection);
-        }
-
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
         {
             return LerpUnclamped(a, b, Mathf.Clamp01(t));
@@ -300,11 +228,6 @@ namespace UnityEngine
                 a.z + (b.z - a.z) * t,
                 a.w + (b.w - a.w) * t);
             return Normalize(r);
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -372,16 +295,6 @@ namespace UnityEngine
                 point.x + rotation.w * tx + (rotation.y * tz - rotation.z * ty),
                 point.y + rotation.w * ty + (rotation.z * tx - rotation.x * tz),
                 point.z + rotation.w * tz + (rotation.x * ty - rotation.y * tx));
-        }
-
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1f - kEpsilon;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
         }
 
         // Euler angles (degrees, each in [0, 360)) of R = Ry * Rx * Rz.

@@ -204,6 +204,12 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
         public Vector3 lossyScale
         {
             get

@@ -7,8 +7,6 @@ namespace UnityEngine
     [Serializable]
     public struct Vector2 : IEquatable<Vector2>
     {
-        public const float kEpsilon = 1e-5f;
-
         public float x;
         public float y;
 
@@ -18,137 +16,14 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-                }
-            }
-        }
-
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
         public static Vector2 one { get { return new Vector2(1f, 1f); } }
-        public static Vector2 up { get { return new Vector2(0f, 1f); } }
-        public static Vector2 down { get { return new Vector2(0f, -1f); } }
-        public static Vector2 left { get { return new Vector2(-1f, 0f); } }
-        public static Vector2 right { get { return new Vector2(1f, 0f); } }
 
         public float sqrMagnitude { get { return x * x + y * y; } }
-
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
-
-        public Vector2 normalized
-        {
-            get
-            {
-                Vector2 v = this;
-                v.Normalize();
-                return v;
-            }
-        }
-
-        public void Set(float newX, float newY)
-        {
-            x = newX;
-            y = newY;
-        }
-
-        public void Normalize()
-        {
-            float m = magnitude;
-            if (m > kEpsilon)
-            {
-                x /= m;
-                y /= m;
-            }
-            else
-            {
-                x = 0f;
-                y = 0f;
-            }
-        }
-
-        public static float Dot(Vector2 a, Vector2 b)
-        {
-            return a.x * b.x + a.y * b.y;
-        }
-
-        public static float Distance(Vector2 a, Vector2 b)
-        {
-            return (a - b).magnitude;
-        }
-
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
 
         public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t)
         {
             return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-        {
-            Vector2 d = target - current;
-            float dist = d.magnitude;
-            if (dist <= maxDistanceDelta || dist == 0f)
-            {
-                return target;
-            }
-            return current + d / dist * maxDistanceDelta;
-        }
-
-        public static Vector2 Scale(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2 Min(Vector2 a, Vector2 b)
-        {
-            return new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
-        }
-
-        public static Vector2 Max(Vector2 a, Vector2 b)
-        {
-            return new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-        }
-
-        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-        {
-            float sqr = vector.sqrMagnitude;
-            if (sqr > maxLength * maxLength)
-            {
-                float m = (float)Math.Sqrt(sqr);
-                return new Vector2(vector.x / m * maxLength, vector.y / m * maxLength);
-            }
-            return vector;
-        }
-
-        public static float Angle(Vector2 from, Vector2 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15f)
-            {
-                return 0f;
-            }
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
         public static Vector2 operator +(Vector2 a, Vector2 b)
@@ -159,48 +34,6 @@ namespace UnityEngine
         public static Vector2 operator -(Vector2 a, Vector2 b)
         {
             return new Vector2(a.x - b.x, a.y - b.y);
-        }
-
-        public static Vector2 operator -(Vector2 a)
-        {
-            return new Vector2(-a.x, -a.y);
-        }
-
-        public static Vector2 operator *(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2 operator /(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x / b.x, a.y / b.y);
-        }
-
-        public static Vector2 operator *(Vector2 a, float d)
-        {
-            return new Vector2(a.x * d, a.y * d);
-        }
-
-        public static Vector2 operator *(float d, Vector2 a)
-        {
-            return new Vector2(a.x * d, a.y * d);
-        }
-
-        public static Vector2 operator /(Vector2 a, float d)
-        {
-            return new Vector2(a.x / d, a.y / d);
-        }
-
-        public static bool operator ==(Vector2 lhs, Vector2 rhs)
-        {
-            float dx = lhs.x - rhs.x;
-            float dy = lhs.y - rhs.y;
-            return dx * dx + dy * dy < kEpsilon * kEpsilon;
-        }
-
-        public static bool operator !=(Vector2 lhs, Vector2 rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public static implicit operator Vector2(Vector3 v)
@@ -244,7 +77,6 @@ namespace UnityEngine
     public struct Vector3 : IEquatable<Vector3>
     {
         public const float kEpsilon = 1e-5f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
 
         public float x;
         public float y;
@@ -276,16 +108,6 @@ namespace UnityEngine
                     default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
                 }
             }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
         }
 
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
@@ -293,29 +115,14 @@ namespace UnityEngine
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
         public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-        public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 
         public Vector3 normalized { get { return Normalize(this); } }
-
-        public void Set(float newX, float newY, float newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
 
         public static Vector3 Normalize(Vector3 value)
         {
@@ -325,16 +132,6 @@ namespace UnityEngine
                 return value / m;
             }
             return zero;
-        }
-
-        public static float Magnitude(Vector3 vector)
-        {
-            return vector.magnitude;
-        }
-
-        public static float SqrMagnitude(Vector3 vector)
-        {
-            return vector.sqrMagnitude;
         }
 
         public static float Dot(Vector3 lhs, Vector3 rhs)
@@ -463,11 +260,6 @@ namespace UnityEngine
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
         }
 
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
         // Critically damped spring, integrated with the usual polynomial approximation of exp(-omega*dt).
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
@@ -495,58 +287,9 @@ namespace UnityEngine
             return output;
         }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqr = Dot(onNormal, onNormal);
-            if (sqr < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            return onNormal * (Dot(vector, onNormal) / sqr);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqr = Dot(planeNormal, planeNormal);
-            if (sqr < Mathf.Epsilon)
-            {
-                return vector;
-            }
-            return vector - planeNormal * (Dot(vector, planeNormal) / sqr);
-        }
-
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            return inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
-        }
-
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < kEpsilonNormalSqrt)
-            {
-                return 0f;
-            }
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float unsigned = Angle(from, to);
-            return Dot(axis, Cross(from, to)) < 0f ? -unsigned : unsigned;
-        }
-
         public static Vector3 Scale(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
-        public void Scale(Vector3 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
         }
 
         public static Vector3 Min(Vector3 a, Vector3 b)
@@ -643,8 +386,6 @@ namespace UnityEngine
     [Serializable]
     public struct Vector4 : IEquatable<Vector4>
     {
-        public const float kEpsilon = 1e-5f;
-
         public float x;
         public float y;
         public float z;
@@ -658,67 +399,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public Vector4(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = 0f;
-        }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-        }
-
-        public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
-        public static Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
-
-        public float sqrMagnitude { get { return x * x + y * y + z * z + w * w; } }
-
-        public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
-
-        public Vector4 normalized
-        {
-            get
-            {
-                float m = magnitude;
-                return m > kEpsilon ? this / m : zero;
-            }
-        }
-
-        public static float Dot(Vector4 a, Vector4 b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        }
-
-        public static Vector4 Lerp(Vector4 a, Vector4 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return a + (b - a) * t;
-        }
-
         public static Vector4 operator +(Vector4 a, Vector4 b)
         {
             return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
@@ -727,56 +407,6 @@ namespace UnityEngine
         public static Vector4 operator -(Vector4 a, Vector4 b)
         {
             return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        }
-
-        public static Vector4 operator -(Vector4 a)
-        {
-            return new Vector4(-a.x, -a.y, -a.z, -a.w);
-        }
-
-        public static Vector4 operator *(Vector4 a, float d)
-        {
-            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        }
-
-        public static Vector4 operator *(float d, Vector4 a)
-        {
-            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        }
-
-        public static Vector4 operator /(Vector4 a, float d)
-        {
-            return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
-        }
-
-        public static bool operator ==(Vector4 lhs, Vector4 rhs)
-        {
-            return (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
-        }
-
-        public static bool operator !=(Vector4 lhs, Vector4 rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public static implicit operator Vector4(Vector3 v)
-        {
-            return new Vector4(v.x, v.y, v.z, 0f);
-        }
-
-        public static implicit operator Vector3(Vector4 v)
-        {
-            return new Vector3(v.x, v.y, v.z);
-        }
-
-        public static implicit operator Vector4(Vector2 v)
-        {
-            return new Vector4(v.x, v.y, 0f, 0f);
-        }
-
-        public static implicit operator Vector2(Vector4 v)
-        {
-            return new Vector2(v.x, v.y);
         }
 
         public bool Equals(Vector4 other)

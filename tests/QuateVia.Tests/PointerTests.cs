@@ -104,6 +104,30 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void CameraWithHigherDepthShowsTheForemostObject()
+        {
+            StartGame();
+            GameObject.Find("Stone").SetActive(false);
+            Camera main = Camera.main;
+            GameObject overlay = new GameObject("Overlay Camera", typeof(Camera));
+            overlay.transform.position = main.transform.position;
+            overlay.GetComponent<Camera>().depth = 1f;
+            overlay.GetComponent<Camera>().cullingMask = 1 << 3;
+            main.cullingMask = ~(1 << 3);
+            GameObject far = new GameObject("Far", typeof(BoxCollider), typeof(EventDispatcher));
+            far.layer = 3;
+            far.transform.position = new Vector3(0.5f, 0f, 5f);
+            far.transform.localScale = Vector3.one * 4f;
+            Frames();
+            Listen("Pebble");
+            Listen("Far");
+
+            MouseAt(GameObject.Find("Pebble").transform.position);
+
+            Assert.Equal(new[] { "Far enter" }, events);
+        }
+
+        [Fact]
         public void DisabledInputIsSilent()
         {
             StartGame();
