@@ -18,7 +18,6 @@ namespace TMPro
 
         public virtual string text
         {
-            get { return m_text; }
             set { m_text = value ?? ""; }
         }
 
@@ -75,10 +74,6 @@ namespace TMPro
         }
     }
 
-    public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
     public class TMP_InputField : Selectable, IPointerClickHandler
     {
         [Serializable]
@@ -90,8 +85,6 @@ namespace TMPro
 
         [SerializeField]
         private string m_Text = "";
-        [SerializeField]
-        private int m_CharacterLimit;
         [SerializeField]
         private bool m_OnFocusSelectAll = true;
         [SerializeField]
@@ -108,7 +101,6 @@ namespace TMPro
             set
             {
                 string newText = value ?? "";
-                if (m_CharacterLimit > 0 && newText.Length > m_CharacterLimit) newText = newText.Substring(0, m_CharacterLimit);
                 if (newText == m_Text) return;
                 m_Text = newText;
                 allSelected = false;
@@ -116,25 +108,8 @@ namespace TMPro
             }
         }
 
-        public OnChangeEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set
-            {
-                m_CharacterLimit = Math.Max(0, value);
-                if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit);
-            }
-        }
-
         public bool onFocusSelectAll
         {
-            get { return m_OnFocusSelectAll; }
             set { m_OnFocusSelectAll = value; }
         }
 
@@ -201,7 +176,6 @@ namespace TMPro
             }
             if (char.IsControl(ch)) return;
             string baseText = allSelected ? "" : m_Text;
-            if (m_CharacterLimit > 0 && baseText.Length >= m_CharacterLimit) return;
             allSelected = false;
             text = baseText + ch;
         }

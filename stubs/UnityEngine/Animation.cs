@@ -9,7 +9,6 @@ namespace UnityEngine
     public enum AnimatorControllerParameterType
     {
         Float = 1,
-        Int = 3,
         Bool = 4,
         Trigger = 9
     }
@@ -21,7 +20,6 @@ namespace UnityEngine
 
         public string name
         {
-            get { return nameField; }
             set
             {
                 nameField = value;
@@ -35,12 +33,6 @@ namespace UnityEngine
         }
 
         public AnimatorControllerParameterType type { get; set; }
-
-        public float defaultFloat { get; set; }
-
-        public int defaultInt { get; set; }
-
-        public bool defaultBool { get; set; }
     }
 
     public class Animator : Behaviour
@@ -52,14 +44,12 @@ namespace UnityEngine
             public int hash;
             public AnimatorControllerParameterType type;
             public float floatValue;
-            public int intValue;
             public bool boolValue;
         }
 
         // Parameters in the order they were first set; plain fields so Instantiate copies them.
         private List<Parameter> parameterList = new List<Parameter>();
         private bool fireEventsField = true;
-        private float speedField = 1f;
 
         /// <summary>
         /// The last look-at target and weights given for IK (weight, body, head, eyes, clamp).
@@ -87,14 +77,7 @@ namespace UnityEngine
 
         public bool fireEvents
         {
-            get { return fireEventsField; }
             set { fireEventsField = value; }
-        }
-
-        public float speed
-        {
-            get { return speedField; }
-            set { speedField = value; }
         }
 
         public AnimatorControllerParameter[] parameters
@@ -165,81 +148,16 @@ namespace UnityEngine
             if (p != null) p.boolValue = value;
         }
 
-        public bool GetBool(string name)
-        {
-            return GetBool(StringToHash(name));
-        }
-
-        public bool GetBool(int id)
-        {
-            Parameter p = Find(id);
-            return p != null && p.boolValue;
-        }
-
-        public void SetFloat(string name, float value)
-        {
-            SetFloat(StringToHash(name), value);
-        }
-
         public void SetFloat(int id, float value)
         {
             Parameter p = ForSet(id, AnimatorControllerParameterType.Float);
             if (p != null) p.floatValue = value;
         }
 
-        public float GetFloat(string name)
-        {
-            return GetFloat(StringToHash(name));
-        }
-
         public float GetFloat(int id)
         {
             Parameter p = Find(id);
             return p == null ? 0f : p.floatValue;
-        }
-
-        public void SetInteger(string name, int value)
-        {
-            SetInteger(StringToHash(name), value);
-        }
-
-        public void SetInteger(int id, int value)
-        {
-            Parameter p = ForSet(id, AnimatorControllerParameterType.Int);
-            if (p != null) p.intValue = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            return GetInteger(StringToHash(name));
-        }
-
-        public int GetInteger(int id)
-        {
-            Parameter p = Find(id);
-            return p == null ? 0 : p.intValue;
-        }
-
-        public void SetTrigger(string name)
-        {
-            SetTrigger(StringToHash(name));
-        }
-
-        public void SetTrigger(int id)
-        {
-            Parameter p = ForSet(id, AnimatorControllerParameterType.Trigger);
-            if (p != null) p.boolValue = true;
-        }
-
-        public void ResetTrigger(string name)
-        {
-            ResetTrigger(StringToHash(name));
-        }
-
-        public void ResetTrigger(int id)
-        {
-            Parameter p = ForSet(id, AnimatorControllerParameterType.Trigger);
-            if (p != null) p.boolValue = false;
         }
 
         public void SetLookAtPosition(Vector3 lookAtPosition)

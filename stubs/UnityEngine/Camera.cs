@@ -15,14 +15,14 @@ namespace UnityEngine
     /// </summary>
     public class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
+        public float farClipPlane { get; } = 1000f;
+        public bool orthographic { get; }
+        public float orthographicSize { get; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public RenderTexture targetTexture { get; set; }
+        public RenderTexture targetTexture { get; }
 
         public float aspect
         {
@@ -166,11 +166,6 @@ namespace UnityEngine
             return transform.position + transform.rotation * v;
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
-        }
-
         /// <summary>
         /// The ray from the near clip plane through the viewport point (z is ignored).
         /// </summary>
@@ -207,7 +202,7 @@ namespace UnityEngine
     /// </summary>
     public class GUITexture : GUIElement
     {
-        public Rect pixelInset { get; set; }
+        public Rect pixelInset { get; }
     }
 
     public class GUILayer : Behaviour

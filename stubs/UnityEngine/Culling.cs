@@ -24,16 +24,6 @@ namespace UnityEngine
             get { return indexValue; }
         }
 
-        public bool isVisible
-        {
-            get { return isVisibleValue; }
-        }
-
-        public bool wasVisible
-        {
-            get { return wasVisibleValue; }
-        }
-
         public bool hasBecomeVisible
         {
             get { return isVisibleValue && !wasVisibleValue; }

@@ -40,9 +40,7 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton
         {
-            Left,
-            Right,
-            Middle
+            Left
         }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)

@@ -30,11 +30,6 @@ namespace UnityEngine.Events
             if (call != null) Listeners.Add(call);
         }
 
-        internal void RemoveCall(Delegate call)
-        {
-            if (call != null) Listeners.RemoveAll(d => d.Equals(call));
-        }
-
         public void RemoveAllListeners()
         {
             Listeners.Clear();
@@ -64,11 +59,6 @@ namespace UnityEngine.Events
             AddCall(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            RemoveCall(call);
-        }
-
         public void Invoke()
         {
             InvokeCalls(d => ((UnityAction)d)());
@@ -81,11 +71,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             AddCall(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            RemoveCall(call);
         }
 
         public void Invoke(T0 arg0)

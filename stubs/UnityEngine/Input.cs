@@ -7,17 +7,9 @@ namespace UnityEngine
     public enum KeyCode
     {
         None,
-        Backspace,
-        Tab,
-        Return,
         Escape,
-        Space,
-        Delete,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+        A,
+        RightShift, LeftShift, RightAlt, LeftAlt,
         Mouse0, Mouse1, Mouse2
     }
 
@@ -50,18 +42,6 @@ namespace UnityEngine
         public static bool anyKey
         {
             get { return held.Count > 0; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get
-            {
-                foreach (KeyCode k in held)
-                {
-                    if (!heldLastFrame.Contains(k)) return true;
-                }
-                return false;
-            }
         }
 
         public static bool GetKey(KeyCode key)
@@ -150,8 +130,7 @@ namespace UnityEngine
 
     public enum CursorMode
     {
-        Auto,
-        ForceSoftware
+        Auto
     }
 
     public static class Cursor
@@ -168,9 +147,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
-        public static float dpi { get; set; } = 96f;
+        public static int width { get; } = 1280;
+        public static int height { get; } = 720;
     }
 
     public static class SystemInfo
@@ -198,7 +176,6 @@ namespace UnityEngine
         public int value
         {
             get { return mask; }
-            set { mask = value; }
         }
 
         public static implicit operator int(LayerMask layerMask)
@@ -216,22 +193,6 @@ namespace UnityEngine
         public static int NameToLayer(string layerName)
         {
             return System.Array.IndexOf(names, layerName);
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int result = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0) result |= 1 << layer;
-            }
-            return result;
         }
 
         internal static void SetName(int layer, string layerName)

@@ -30,12 +30,6 @@ namespace UnityEngine
             public float constant
             {
                 get { return constantValue; }
-                set { constantValue = value; }
-            }
-
-            public static implicit operator MinMaxCurve(float constant)
-            {
-                return new MinMaxCurve(constant);
             }
         }
 
@@ -53,14 +47,7 @@ namespace UnityEngine
 
             public bool enabled
             {
-                get { return system.emissionEnabled; }
                 set { system.emissionEnabled = value; }
-            }
-
-            public MinMaxCurve rateOverTime
-            {
-                get { return system.rateOverTime; }
-                set { system.rateOverTime = value; }
             }
         }
 
@@ -76,39 +63,18 @@ namespace UnityEngine
                 this.system = system;
             }
 
-            public float duration
-            {
-                get { return system.duration; }
-                set { system.duration = Mathf.Max(0.05f, value); }
-            }
-
-            public bool loop
-            {
-                get { return system.loop; }
-                set { system.loop = value; }
-            }
-
-            public bool playOnAwake
-            {
-                get { return system.playOnAwake; }
-                set { system.playOnAwake = value; }
-            }
-
             public MinMaxCurve startLifetime
             {
                 get { return system.startLifetime; }
-                set { system.startLifetime = value; }
             }
 
             public MinMaxCurve startSize
             {
                 get { return system.startSize; }
-                set { system.startSize = value; }
             }
 
             public float simulationSpeed
             {
-                get { return system.simulationSpeed; }
                 set { system.simulationSpeed = value; }
             }
         }
@@ -123,7 +89,6 @@ namespace UnityEngine
             private Color32 startColorValue;
             private float startSizeValue;
             private float startLifetimeValue;
-            private bool applyShapeToPositionValue;
             internal bool positionSet;
             internal bool velocitySet;
             internal bool startColorSet;
@@ -179,12 +144,6 @@ namespace UnityEngine
                     startLifetimeSet = true;
                 }
             }
-
-            public bool applyShapeToPosition
-            {
-                get { return applyShapeToPositionValue; }
-                set { applyShapeToPositionValue = value; }
-            }
         }
 
         // Settings (Unity's defaults for a new system).
@@ -227,24 +186,6 @@ namespace UnityEngine
         public MainModule main
         {
             get { return new MainModule(this); }
-        }
-
-        /// <summary>
-        /// Before its first frame a system plays if it plays on awake.
-        /// </summary>
-        public bool isPlaying
-        {
-            get { return started ? playing : playOnAwake; }
-        }
-
-        public bool isEmitting
-        {
-            get { return started ? emitting : playOnAwake; }
-        }
-
-        public int particleCount
-        {
-            get { return particles.Count; }
         }
 
         public void Play()

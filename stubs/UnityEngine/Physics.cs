@@ -24,11 +24,6 @@ namespace UnityEngine
             get { return m_Point; }
         }
 
-        public Vector3 normal
-        {
-            get { return m_Normal; }
-        }
-
         public float distance
         {
             get { return m_Distance; }
@@ -37,11 +32,6 @@ namespace UnityEngine
         public Collider collider
         {
             get { return m_Collider; }
-        }
-
-        public Transform transform
-        {
-            get { return m_Collider != null ? m_Collider.transform : null; }
         }
     }
 
@@ -52,18 +42,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         private bool enabledInternal = true;
-
-        public bool enabled
-        {
-            get { return enabledInternal; }
-            set { enabledInternal = value; }
-        }
-
-        // Empty when the collider is disabled or its object inactive, as in Unity.
-        public Bounds bounds
-        {
-            get { return Live ? WorldBounds() : new Bounds(Vector3.zero, Vector3.zero); }
-        }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -87,11 +65,6 @@ namespace UnityEngine
             normal = Vector3.zero;
             return false;
         }
-
-        internal virtual Bounds WorldBounds()
-        {
-            return new Bounds(transform.position, Vector3.zero);
-        }
     }
 
     /// <summary>
@@ -99,8 +72,8 @@ namespace UnityEngine
     /// </summary>
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public Vector3 size { get; set; } = Vector3.one;
+        public Vector3 center { get; } = Vector3.zero;
+        public Vector3 size { get; } = Vector3.one;
 
         private void Frame(out Vector3 worldCenter, out Vector3[] axes, out Vector3 halfExtents)
         {
@@ -150,22 +123,6 @@ namespace UnityEngine
             normal = enterNormal;
             return true;
         }
-
-        internal override Bounds WorldBounds()
-        {
-            Vector3 c;
-            Vector3[] axes;
-            Vector3 h;
-            Frame(out c, out axes, out h);
-            Vector3 extents = Vector3.zero;
-            for (int i = 0; i < 3; i++)
-            {
-                extents.x += Math.Abs(axes[i].x) * h[i];
-                extents.y += Math.Abs(axes[i].y) * h[i];
-                extents.z += Math.Abs(axes[i].z) * h[i];
-            }
-            return new Bounds(c, extents * 2f);
-        }
     }
 
     /// <summary>
@@ -173,8 +130,8 @@ namespace UnityEngine
     /// </summary>
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
+        public Vector3 center { get; } = Vector3.zero;
+        public float radius { get; } = 0.5f;
 
         private void Frame(out Vector3 worldCenter, out float worldRadius)
         {
@@ -202,14 +159,6 @@ namespace UnityEngine
             if (distance < 0f) distance = 0f;
             normal = r > 0f ? (origin + direction * distance - c) / r : -direction;
             return true;
-        }
-
-        internal override Bounds WorldBounds()
-        {
-            Vector3 c;
-            float r;
-            Frame(out c, out r);
-            return new Bounds(c, Vector3.one * (2f * r));
         }
     }
 
@@ -269,21 +218,6 @@ namespace UnityEngine
         {
             get { return m_Point; }
         }
-
-        public float distance
-        {
-            get { return m_Distance; }
-        }
-
-        public Transform transform
-        {
-            get { return m_Collider != null ? m_Collider.transform : null; }
-        }
-
-        public static implicit operator bool(RaycastHit2D hit)
-        {
-            return hit.m_Collider != null;
-        }
     }
 
     /// <summary>
@@ -292,7 +226,7 @@ namespace UnityEngine
     /// </summary>
     public class Collider2D : Behaviour
     {
-        public Vector2 offset { get; set; } = Vector2.zero;
+        public Vector2 offset { get; } = Vector2.zero;
 
         internal bool Live
         {
@@ -332,30 +266,6 @@ namespace UnityEngine
             Vector2 local;
             if (!ToLocal(worldPoint, out local)) return false;
             return Math.Abs(local.x - offset.x) <= Math.Abs(size.x) * 0.5f && Math.Abs(local.y - offset.y) <= Math.Abs(size.y) * 0.5f;
-        }
-    }
-
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius { get; set; } = 0.5f;
-
-        internal override bool OverlapPoint2D(Vector2 worldPoint)
-        {
-            Transform t = transform;
-            Vector3 s = t.lossyScale;
-            Vector3 right = t.rotation * Vector3.right;
-            float angle = (float)Math.Atan2(right.y, right.x);
-            float cos = (float)Math.Cos(angle);
-            float sin = (float)Math.Sin(angle);
-            float ox = offset.x * s.x;
-            float oy = offset.y * s.y;
-            Vector3 p = t.position;
-            float cx = p.x + cos * ox - sin * oy;
-            float cy = p.y + sin * ox + cos * oy;
-            float r = Math.Abs(radius) * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
-            float dx = worldPoint.x - cx;
-            float dy = worldPoint.y - cy;
-            return dx * dx + dy * dy <= r * r;
         }
     }
 

@@ -8,27 +8,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         private static readonly Dictionary<string, int> propertyIDs = new Dictionary<string, int>();
-        private static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
-
-        private Shader(string shaderName)
-        {
-            name = shaderName;
-        }
-
-        /// <summary>
-        /// Gives the shader of that name; headless there is no shader list, so every name is found, one object per name.
-        /// </summary>
-        public static Shader Find(string name)
-        {
-            Shader shader;
-            if (name == null) return null;
-            if (!found.TryGetValue(name, out shader) || shader == null)
-            {
-                shader = new Shader(name);
-                found[name] = shader;
-            }
-            return shader;
-        }
 
         /// <summary>
         /// A stable id per distinct property name for the whole run.
@@ -56,12 +35,6 @@ namespace UnityEngine
         private Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
         internal Renderer owner;
 
-        public Material(Shader shader)
-        {
-            shaderField = shader;
-            colors[colorID] = Color.white;
-        }
-
         public Material(Material source)
         {
             shaderField = source.shaderField;
@@ -71,12 +44,6 @@ namespace UnityEngine
             vectors = new Dictionary<int, Vector4>(source.vectors);
         }
 
-        public Shader shader
-        {
-            get { return shaderField; }
-            set { shaderField = value; }
-        }
-
         /// <summary>
         /// The "_Color" property.
         /// </summary>
@@ -84,16 +51,6 @@ namespace UnityEngine
         {
             get { return GetColor(colorID); }
             set { SetColor(colorID, value); }
-        }
-
-        public bool HasProperty(string name)
-        {
-            return HasProperty(Shader.PropertyToID(name));
-        }
-
-        public bool HasProperty(int nameID)
-        {
-            return floats.ContainsKey(nameID) || colors.ContainsKey(nameID) || vectors.ContainsKey(nameID);
         }
 
         public void SetFloat(string name, float value)
@@ -106,40 +63,9 @@ namespace UnityEngine
             floats[nameID] = value;
         }
 
-        public float GetFloat(string name)
-        {
-            return GetFloat(Shader.PropertyToID(name));
-        }
-
-        public float GetFloat(int nameID)
-        {
-            float value;
-            return floats.TryGetValue(nameID, out value) ? value : 0f;
-        }
-
-        public void SetInt(string name, int value)
-        {
-            SetFloat(name, value);
-        }
-
-        public void SetInt(int nameID, int value)
-        {
-            SetFloat(nameID, value);
-        }
-
-        public void SetColor(string name, Color value)
-        {
-            SetColor(Shader.PropertyToID(name), value);
-        }
-
         public void SetColor(int nameID, Color value)
         {
             colors[nameID] = value;
-        }
-
-        public Color GetColor(string name)
-        {
-            return GetColor(Shader.PropertyToID(name));
         }
 
         public Color GetColor(int nameID)
@@ -148,16 +74,6 @@ namespace UnityEngine
             if (colors.TryGetValue(nameID, out value)) return value;
             Vector4 v;
             return vectors.TryGetValue(nameID, out v) ? (Color)v : new Color(0f, 0f, 0f, 0f);
-        }
-
-        public void SetVector(string name, Vector4 value)
-        {
-            SetVector(Shader.PropertyToID(name), value);
-        }
-
-        public void SetVector(int nameID, Vector4 value)
-        {
-            vectors[nameID] = value;
         }
     }
 
@@ -186,29 +102,20 @@ namespace UnityEngine
                 }
                 return sharedMaterialField;
             }
-            set
-            {
-                sharedMaterialField = value;
-                ownedMaterial = value;
-                if (!ReferenceEquals(value, null)) value.owner = this;
-            }
         }
 
         public Material sharedMaterial
         {
-            get { return sharedMaterialField; }
             set { sharedMaterialField = value; }
         }
 
         public string sortingLayerName
         {
-            get { return sortingLayerNameField; }
             set { sortingLayerNameField = value; }
         }
 
         public int sortingOrder
         {
-            get { return sortingOrderField; }
             set { sortingOrderField = value; }
         }
     }
@@ -251,19 +158,16 @@ namespace UnityEngine
 
         public Color startColor
         {
-            get { return startColorField; }
             set { startColorField = value; }
         }
 
         public Color endColor
         {
-            get { return endColorField; }
             set { endColorField = value; }
         }
 
         public bool useWorldSpace
         {
-            get { return useWorldSpaceField; }
             set { useWorldSpaceField = value; }
         }
 
@@ -310,9 +214,6 @@ namespace UnityEngine
     public class Mesh : Object
     {
         private Vector3[] verticesField = new Vector3[0];
-        private Vector3[] normalsField = new Vector3[0];
-        private int[] trianglesField = new int[0];
-        private Bounds boundsField;
         internal MeshFilter owner;
 
         public Mesh()
@@ -323,9 +224,6 @@ namespace UnityEngine
         {
             name = source.name;
             verticesField = (Vector3[])source.verticesField.Clone();
-            normalsField = (Vector3[])source.normalsField.Clone();
-            trianglesField = (int[])source.trianglesField.Clone();
-            boundsField = source.boundsField;
         }
 
         /// <summary>
@@ -335,48 +233,6 @@ namespace UnityEngine
         {
             get { return (Vector3[])verticesField.Clone(); }
             set { verticesField = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
-        }
-
-        public Vector3[] normals
-        {
-            get { return (Vector3[])normalsField.Clone(); }
-            set { normalsField = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
-        }
-
-        /// <summary>
-        /// Setting the triangles recalculates the bounds from the vertices, as Unity does.
-        /// </summary>
-        public int[] triangles
-        {
-            get { return (int[])trianglesField.Clone(); }
-            set
-            {
-                trianglesField = value == null ? new int[0] : (int[])value.Clone();
-                RecalculateBoundsInternal();
-            }
-        }
-
-        public int vertexCount
-        {
-            get { return verticesField.Length; }
-        }
-
-        public Bounds bounds
-        {
-            get { return boundsField; }
-            set { boundsField = value; }
-        }
-
-        private void RecalculateBoundsInternal()
-        {
-            if (verticesField.Length == 0)
-            {
-                boundsField = new Bounds(Vector3.zero, Vector3.zero);
-                return;
-            }
-            Bounds b = new Bounds(verticesField[0], Vector3.zero);
-            for (int i = 1; i < verticesField.Length; i++) b.Encapsulate(verticesField[i]);
-            boundsField = b;
         }
     }
 
@@ -409,18 +265,6 @@ namespace UnityEngine
                 }
                 return sharedMeshField;
             }
-            set
-            {
-                sharedMeshField = value;
-                ownedMesh = value;
-                if (!ReferenceEquals(value, null)) value.owner = this;
-            }
-        }
-
-        public Mesh sharedMesh
-        {
-            get { return sharedMeshField; }
-            set { sharedMeshField = value; }
         }
     }
 }

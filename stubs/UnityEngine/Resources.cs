@@ -3,47 +3,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)CreateInstance(typeof(T));
-        }
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
-            Engine.Send(instance, "Awake");
-            Engine.Send(instance, "OnEnable");
-            return instance;
-        }
     }
 
     public class TextAsset : Object
     {
         private readonly byte[] data;
 
-        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text))
-        {
-        }
-
         internal TextAsset(byte[] data)
         {
             this.data = data;
-        }
-
-        public string text
-        {
-            get { return Encoding.UTF8.GetString(data); }
-        }
-
-        public byte[] bytes
-        {
-            get { return data; }
         }
     }
 
@@ -77,16 +50,11 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 
-        public static string RootFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+        public static string RootFolder { get; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object
         {
             return Load(path, typeof(T)) as T;
-        }
-
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
         }
 
         public static Object Load(string path, Type systemTypeInstance)

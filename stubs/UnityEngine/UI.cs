@@ -31,7 +31,6 @@ namespace UnityEngine
         public bool blocksRaycasts
         {
             get { return m_BlocksRaycasts; }
-            set { m_BlocksRaycasts = value; }
         }
     }
 }
@@ -41,15 +40,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : Behaviour
     {
         [SerializeField]
-        private Color m_Color = Color.white;
-        [SerializeField]
         private bool m_RaycastTarget = true;
-
-        public virtual Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
-        }
 
         public virtual bool raycastTarget
         {
@@ -100,7 +91,6 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick
         {
             get { return m_OnClick; }
-            set { m_OnClick = value; }
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -125,13 +115,11 @@ namespace UnityEngine.UI
         public Vector2 cellSize
         {
             get { return m_CellSize; }
-            set { m_CellSize = value; }
         }
 
         public Vector2 spacing
         {
             get { return m_Spacing; }
-            set { m_Spacing = value; }
         }
     }
 }

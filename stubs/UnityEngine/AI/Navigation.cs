@@ -35,25 +35,21 @@ namespace UnityEngine.AI
 
         public Vector3 normal
         {
-            get { return m_Normal; }
             set { m_Normal = value; }
         }
 
         public float distance
         {
-            get { return m_Distance; }
             set { m_Distance = value; }
         }
 
         public int mask
         {
-            get { return m_Mask; }
             set { m_Mask = value; }
         }
 
         public bool hit
         {
-            get { return m_Hit; }
             set { m_Hit = value; }
         }
     }
@@ -174,16 +170,14 @@ namespace UnityEngine.AI
     /// </summary>
     public class NavMeshAgent : Behaviour
     {
-        public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
+        public float speed { get; } = 3.5f;
+        public float angularSpeed { get; } = 120f;
         public float stoppingDistance { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
-        public bool autoBraking { get; set; } = true;
+        public float radius { get; } = 0.5f;
+        public float height { get; } = 2f;
+        public float baseOffset { get; }
         public bool updateRotation { get; set; } = true;
-        public int areaMask { get; set; } = NavMesh.AllAreas;
+        public int areaMask { get; } = NavMesh.AllAreas;
 
         private bool updatePositionInternal = true;
 
@@ -259,17 +253,6 @@ namespace UnityEngine.AI
             return false;
         }
 
-        public bool updatePosition
-        {
-            get { return updatePositionInternal; }
-            set
-            {
-                if (updatePositionInternal == value) return;
-                if (!value) simulatedPosition = transform.position;
-                updatePositionInternal = value;
-            }
-        }
-
         public bool isOnNavMesh
         {
             get { return OnMesh; }
@@ -278,11 +261,6 @@ namespace UnityEngine.AI
         public bool hasPath
         {
             get { return Running && pathCorners != null; }
-        }
-
-        public bool pathPending
-        {
-            get { return false; }
         }
 
         public bool isStopped
@@ -335,17 +313,6 @@ namespace UnityEngine.AI
         {
             get { return Running ? velocityInternal : Vector3.zero; }
             set { velocityInternal = value; }
-        }
-
-        public Vector3 desiredVelocity
-        {
-            get
-            {
-                if (!OnMesh || pathCorners == null || stopped) return Vector3.zero;
-                Vector3 ground = Ground;
-                if (Remaining(ground) <= stoppingDistance) return Vector3.zero;
-                return (pathCorners[nextCorner] - ground).normalized * speed;
-            }
         }
 
         private float Remaining(Vector3 from)
@@ -466,6 +433,6 @@ namespace UnityEngine.AI
     {
         public bool carving { get; set; }
         public float radius { get; set; } = 0.5f;
-        public NavMeshObstacleShape shape { get; set; } = NavMeshObstacleShape.Box;
+        public NavMeshObstacleShape shape { get; } = NavMeshObstacleShape.Box;
     }
 }
