@@ -141,7 +141,6 @@ namespace UnityEngine
             {
                 return Activator.CreateInstance(type, value);
             }
-            if (type.IsValueType && type.IsPrimitive) return value;
             object result = type.IsValueType ? value : RuntimeHelpers.GetUninitializedObject(type);
             if (!type.IsValueType && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
     }
@@ -32,21 +31,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds)
         {
             this.seconds = seconds;
-        }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            until = Time.unscaledTime + time;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return Time.unscaledTime < until; }
         }
     }
 
@@ -92,34 +76,17 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return predicate(); }
-        }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         private readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         private object waitingFor;
         private float waitUntilTime;
-        internal IEnumerator Root { get; private set; }
         internal bool Done { get; private set; }
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            Root = routine;
             stack.Push(routine);
         }
 
@@ -193,13 +160,6 @@ namespace UnityEngine
             EndOfFrame
         }
 
-        private class Invocation
-        {
-            public MonoBehaviour target;
-            public string method;
-            public float time;
-        }
-
         private class PendingDestroy
         {
             public Object target;
@@ -211,7 +171,6 @@ namespace UnityEngine
         private static readonly List<Behaviour> pendingStart = new List<Behaviour>();
         private static readonly HashSet<Behaviour> started = new HashSet<Behaviour>();
         private static readonly HashSet<Behaviour> enabledCalled = new HashSet<Behaviour>();
-        private static readonly List<Invocation> invocations = new List<Invocation>();
         private static readonly List<PendingDestroy> destroyQueue = new List<PendingDestroy>();
         private static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
         internal static readonly List<Action> frameStartActions = new List<Action>();
@@ -245,7 +204,6 @@ namespace UnityEngine
             pendingStart.Clear();
             started.Clear();
             enabledCalled.Clear();
-            invocations.Clear();
             destroyQueue.Clear();
             frameStartActions.Clear();
             deferred.Clear();
@@ -425,21 +383,6 @@ namespace UnityEngine
             obj.destroyed = true;
         }
 
-        internal static void ScheduleInvoke(MonoBehaviour target, string method, float time)
-        {
-            invocations.Add(new Invocation { target = target, method = method, time = Time.time + time });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-        {
-            invocations.RemoveAll(i => i.target == (Object)target && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return invocations.Exists(i => i.target == (Object)target && i.method == method);
-        }
-
         private static bool Runs(Component c)
         {
             Behaviour b = c as Behaviour;
@@ -506,13 +449,6 @@ namespace UnityEngine
             }
 
             Broadcast("Update");
-
-            foreach (Invocation inv in invocations.ToArray())
-            {
-                if (inv.time > Time.time) continue;
-                invocations.Remove(inv);
-                if (inv.target != null) Send(inv.target, inv.method);
-            }
 
             StepCoroutines(Phase.Update);
 

@@ -25,19 +25,7 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static bool isEditor
-        {
-            get { return false; }
-        }
-
         public static bool isQuitting { get; internal set; }
-
-        public static string persistentDataPath { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "QuateVia");
-
-        public static void Quit()
-        {
-            Host.Quit();
-        }
 
         internal static void Raise(string condition, string stackTrace, LogType type)
         {
@@ -70,11 +58,6 @@ namespace UnityEngine
             Log(message);
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            Log(string.Format(format, args));
-        }
-
         public static void LogWarning(object message)
         {
             Write(LogType.Warning, message == null ? "Null" : message.ToString(), Environment.StackTrace);
@@ -83,11 +66,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context)
         {
             LogWarning(message);
-        }
-
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            LogWarning(string.Format(format, args));
         }
 
         public static void LogError(object message)
@@ -110,16 +88,7 @@ namespace UnityEngine
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
         }
 
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f)
         {
         }
     }

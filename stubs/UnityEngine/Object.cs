@@ -11,15 +11,7 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
+        None = 0
     }
 
     public class Object
@@ -35,7 +27,7 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
+        public HideFlags hideFlags { get; }
 
         internal void NewInstanceID()
         {
@@ -90,12 +82,6 @@ namespace UnityEngine
         {
             if (obj == null) return;
             Engine.ScheduleDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj == null) return;
-            Engine.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -181,10 +167,6 @@ namespace UnityEngine
         private bool active = true;
         private readonly Transform transformInternal;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, new Type[0])
         {
         }
@@ -206,11 +188,6 @@ namespace UnityEngine
         public Transform transform
         {
             get { return transformInternal; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return this; }
         }
 
         public int layer { get; set; }
@@ -235,11 +212,6 @@ namespace UnityEngine
                 Transform p = transform.parent;
                 return p == null || p.gameObject.activeInHierarchy;
             }
-        }
-
-        public bool CompareTag(string otherTag)
-        {
-            return tag == otherTag;
         }
 
         public void SetActive(bool value)
@@ -291,19 +263,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            List<T> list = new List<T>();
-            GetComponents(list);
-            return list.ToArray();
-        }
-
         public void GetComponents<T>(List<T> results)
         {
             results.Clear();
@@ -322,16 +281,6 @@ namespace UnityEngine
         {
             T[] all = GetComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default(T);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            foreach (GameObject go in transform.Walk(false))
-            {
-                Component c = go.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -355,24 +304,6 @@ namespace UnityEngine
                 {
                     if (c is T && !c.destroyed) results.Add((T)(object)c);
                 }
-            }
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            foreach (Component c in components.ToArray())
-            {
-                if (c is MonoBehaviour && !c.destroyed) Engine.Send((MonoBehaviour)c, methodName, value);
             }
         }
 
@@ -404,21 +335,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> found = new List<GameObject>();
-            foreach (GameObject go in Engine.AllGameObjects())
-            {
-                if (go.activeInHierarchy && go.tag == tag) found.Add(go);
-            }
-            return found.ToArray();
-        }
     }
 
     public class Component : Object
@@ -441,35 +357,9 @@ namespace UnityEngine
             set { gameObjectInternal.name = value; }
         }
 
-        public string tag
-        {
-            get { return gameObjectInternal.tag; }
-            set { gameObjectInternal.tag = value; }
-        }
-
-        public bool CompareTag(string otherTag)
-        {
-            return gameObjectInternal.CompareTag(otherTag);
-        }
-
         public T GetComponent<T>()
         {
             return gameObjectInternal.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return gameObjectInternal.GetComponent(type);
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            return gameObjectInternal.TryGetComponent(out component);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return gameObjectInternal.GetComponents<T>();
         }
 
         public void GetComponents<T>(List<T> results)
@@ -482,34 +372,9 @@ namespace UnityEngine
             return gameObjectInternal.GetComponentInChildren<T>(false);
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return gameObjectInternal.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public T[] GetComponentsInChildren<T>()
-        {
-            return gameObjectInternal.GetComponentsInChildren<T>(false);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return gameObjectInternal.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            gameObjectInternal.GetComponentsInChildren(includeInactive, results);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            return gameObjectInternal.GetComponentInParent<T>();
-        }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            gameObjectInternal.SendMessage(methodName, value);
         }
 
         internal virtual void EngineUpdate()
@@ -560,37 +425,9 @@ namespace UnityEngine
             if (routine != null) routine.Stop();
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-            {
-                if (c.Root == routine) c.Stop();
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines.ToArray()) c.Stop();
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            Engine.ScheduleInvoke(this, methodName, time);
-        }
-
-        public void CancelInvoke()
-        {
-            Engine.CancelInvoke(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            Engine.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Engine.IsInvoking(this, methodName);
         }
 
         public static void print(object message)

@@ -7,31 +7,12 @@ namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> completedHandlers;
 
         public bool isDone { get; private set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public float progress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) value(this);
-                else completedHandlers += value;
-            }
-            remove { completedHandlers -= value; }
-        }
 
         internal void Complete()
         {
             isDone = true;
-            if (completedHandlers != null) completedHandlers(this);
         }
     }
 }
@@ -71,11 +52,6 @@ namespace UnityEngine.SceneManagement
             get { return data != null && data.isLoaded; }
         }
 
-        public int rootCount
-        {
-            get { return data == null ? 0 : data.roots.Count; }
-        }
-
         public bool IsValid()
         {
             return data != null;
@@ -84,16 +60,6 @@ namespace UnityEngine.SceneManagement
         public GameObject[] GetRootGameObjects()
         {
             return data == null ? new GameObject[0] : data.roots.ToArray();
-        }
-
-        public static bool operator ==(Scene a, Scene b)
-        {
-            return a.data == b.data;
-        }
-
-        public static bool operator !=(Scene a, Scene b)
-        {
-            return a.data != b.data;
         }
 
         public override bool Equals(object other)
@@ -170,16 +136,6 @@ namespace UnityEngine.SceneManagement
             return new Scene();
         }
 
-        public static void LoadScene(string sceneName)
-        {
-            LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            LoadSceneAsync(sceneName, mode);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             return LoadSceneAsync(sceneName, LoadSceneMode.Single);
@@ -226,11 +182,6 @@ namespace UnityEngine.SceneManagement
             data.isLoaded = true;
             Engine.FlushDeferred();
             if (sceneLoaded != null) sceneLoaded(Wrap(data), mode);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
         }
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)

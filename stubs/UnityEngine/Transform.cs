@@ -40,28 +40,6 @@ namespace UnityEngine
             return children[index];
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentInternal == null ? 0 : parentInternal.children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentInternal == null) return;
-            parentInternal.children.Remove(this);
-            parentInternal.children.Insert(Mathf.Clamp(index, 0, parentInternal.children.Count), this);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
         public void SetParent(Transform newParent)
         {
             SetParent(newParent, true);
@@ -96,11 +74,6 @@ namespace UnityEngine
             return b == 0f ? a : a / b;
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray()) child.SetParent(null, true);
-        }
-
         public bool IsChildOf(Transform other)
         {
             for (Transform t = this; t != null; t = t.parentInternal)
@@ -108,26 +81,6 @@ namespace UnityEngine
                 if (t == other) return true;
             }
             return false;
-        }
-
-        public Transform Find(string path)
-        {
-            Transform current = this;
-            foreach (string part in path.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform child in current.children)
-                {
-                    if (child.name == part)
-                    {
-                        next = child;
-                        break;
-                    }
-                }
-                if (next == null) return null;
-                current = next;
-            }
-            return current;
         }
 
         public IEnumerator GetEnumerator()
@@ -198,12 +151,6 @@ namespace UnityEngine
             set { localRotation = parentInternal == null ? value : Quaternion.Inverse(parentInternal.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
             this.position = position;
@@ -226,18 +173,6 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        }
-
         public Matrix4x4 localToWorldMatrix
         {
             get
@@ -257,41 +192,6 @@ namespace UnityEngine
             return localToWorldMatrix.MultiplyPoint3x4(point);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
-        }
-
-        public Vector3 InverseTransformPoint(Vector3 point)
-        {
-            return worldToLocalMatrix.MultiplyPoint3x4(point);
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            return localToWorldMatrix.MultiplyVector(vector);
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            Translate(translation, Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
         public void Rotate(Vector3 eulers)
         {
             Rotate(eulers, Space.Self);
@@ -303,58 +203,21 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotationInternal * delta;
             else rotation = delta * rotation;
         }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-        }
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-        {
-            Quaternion delta = Quaternion.AngleAxis(angle, axis);
-            if (relativeTo == Space.Self) localRotation = localRotationInternal * delta;
-            else rotation = delta * rotation;
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 direction = worldPosition - position;
-            if (direction.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(direction, worldUp);
-        }
     }
 
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
 
         public Vector2 anchoredPosition
         {
             get { return localPosition; }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
 
         public Rect rect
         {
             get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
-        }
-
-        public void SetSizeWithCurrentAnchors(int axis, float size)
-        {
-            if (axis == 0) sizeDelta = new Vector2(size, sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size);
         }
     }
 }
