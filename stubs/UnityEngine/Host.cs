@@ -19,6 +19,12 @@ namespace UnityEngine
 
         public static bool HasQuit { get; private set; }
 
+        public static string PersistentDataPath
+        {
+            get { return Application.persistentDataPath; }
+            set { Application.persistentDataPath = value; }
+        }
+
         /// <summary>
         /// Registers the builder that creates a scene's objects, as the scene file would.
         /// </summary>

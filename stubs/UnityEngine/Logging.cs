@@ -27,6 +27,17 @@ namespace UnityEngine
 
         public static bool isQuitting { get; internal set; }
 
+        /// <summary>
+        /// Where the game keeps its data: the folder QUATEVIA_DATA names, else the user's local application data.
+        /// </summary>
+        public static string persistentDataPath { get; internal set; } = DefaultDataPath();
+
+        internal static string DefaultDataPath()
+        {
+            string setting = Environment.GetEnvironmentVariable("QUATEVIA_DATA");
+            return string.IsNullOrEmpty(setting) ? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuateVia") : setting;
+        }
+
         internal static void Raise(string condition, string stackTrace, LogType type)
         {
             if (logMessageReceivedThreaded != null) logMessageReceivedThreaded(condition, stackTrace, type);

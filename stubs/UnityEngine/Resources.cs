@@ -18,6 +18,11 @@ namespace UnityEngine
         {
             this.data = data;
         }
+
+        public string text
+        {
+            get { return System.Text.Encoding.UTF8.GetString(data); }
+        }
     }
 
     public class Texture : Object

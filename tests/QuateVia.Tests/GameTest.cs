@@ -15,11 +15,13 @@ namespace QuateVia.Tests
     public abstract class GameTest : IDisposable
     {
         protected readonly StringWriter log = new StringWriter();
+        protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Guid.NewGuid().ToString("N"));
 
         protected GameTest()
         {
             Host.Reset();
             Host.Output = log;
+            Host.PersistentDataPath = dataFolder;
             GInput.ClearEscapeHandlers();
             GInput.inputEnabled = true;
             Scenes.Register();
@@ -41,6 +43,7 @@ namespace QuateVia.Tests
         {
             Host.Quit();
             Host.Output = Console.Out;
+            if (Directory.Exists(dataFolder)) Directory.Delete(dataFolder, true);
         }
     }
 }

@@ -1,12 +1,16 @@
 using System.Collections;
+using QuateVia.files;
+using QuateVia.levels;
+using QuateVia.player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace QuateVia
 {
     /// <summary>
-    /// The game: created at startup for a GameID, it sets up the launch configuration, the error log and the
-    /// input core on the persistent object, then activates its first module.
+    /// The game: created at startup for a GameID, it sets up the launch configuration, the language, data storage,
+    /// the error log, the input core and the player data saver on the persistent object, loads the local player and
+    /// the levels, then activates its first module.
     /// </summary>
     public class Ekapeli : Game
     {
@@ -38,10 +42,17 @@ namespace QuateVia
             DontDestroyOnLoad(gameObject);
 
             LaunchConfig.Instance = new LaunchConfig(gameID);
+            Language.SwitchLanguage(LaunchConfig.Instance.Locale);
+            DataStorage.CreateInstance(LaunchConfig.Instance);
             errorLogger = new ErrorLog();
 
             PersistentObject.AddComponent<TouchHandler>();
+            PersistentObject.AddComponent<PlayerDataSaver>();
             MouseCursorManager.Init();
+
+            PlayerHandler.LoadLocalPlayer();
+            GameLevels.LevelsResourcePath = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.LevelsFile, GameLevels.LevelsResourcePath);
+            GameLevels.CreateInstance();
         }
 
         private void Start()

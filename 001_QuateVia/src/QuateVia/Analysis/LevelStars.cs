@@ -1,0 +1,8 @@
+namespace QuateVia.Analysis
+{
+    public class LevelStars
+    {
+        public int stars;
+        public int maxStars;
+    }
+}

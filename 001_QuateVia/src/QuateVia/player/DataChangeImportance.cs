@@ -1,0 +1,8 @@
+namespace QuateVia.player
+{
+    public enum DataChangeImportance
+    {
+        DoesNotTriggerSaveToServer,
+        Normal
+    }
+}

@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using QuateVia.player.stats;
+
+namespace QuateVia.player.alerts
+{
+    /// <summary>
+    /// The alerts that processing the player's data raised, such as a low overall percentage.
+    /// </summary>
+    public class PlayerAlerts
+    {
+        private readonly List<string> alerts = new List<string>();
+
+        public IList<string> All
+        {
+            get { return alerts; }
+        }
+
+        public void Add(string alert)
+        {
+            if (!alerts.Contains(alert))
+                alerts.Add(alert);
+        }
+
+        public void Clear()
+        {
+            alerts.Clear();
+        }
+
+        public void SerializeTo(ProgressOverview overview)
+        {
+            if (overview != null)
+                overview.SetAlerts(alerts);
+        }
+    }
+}
