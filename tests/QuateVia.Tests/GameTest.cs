@@ -27,7 +27,7 @@ namespace QuateVia.Tests
             Scenes.Register();
         }
 
-        protected Ekapeli StartGame(GameID gameID = GameID.Ekapeli_Words)
+        protected Ekapeli StartGame(GameID gameID = GameID.EkapeliAlku)
         {
             Ekapeli game = Program.Start(gameID, SceneName.PlayerSelection);
             Host.Frames(2);

@@ -1,5 +1,5 @@
 using System.Collections;
-using QuateVia.files;
+using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.player;
 using UnityEngine;
@@ -8,9 +8,9 @@ using UnityEngine.SceneManagement;
 namespace QuateVia
 {
     /// <summary>
-    /// The game: created at startup for a GameID, it sets up the launch configuration, the language, data storage,
-    /// the error log, the input core and the player data saver on the persistent object, loads the local player and
-    /// the levels, then activates its first module.
+    /// The game: created at startup for a GameID, it loads the settings for it (launch configuration, language, data
+    /// storage), sets up the error log, the input core and the player data saver on the persistent object, loads the
+    /// local player and the levels, processes the player's data, then activates its first module.
     /// </summary>
     public class Ekapeli : Game
     {
@@ -41,9 +41,7 @@ namespace QuateVia
             IsDebugBuild = Debug.isDebugBuild;
             DontDestroyOnLoad(gameObject);
 
-            LaunchConfig.Instance = new LaunchConfig(gameID);
-            Language.SwitchLanguage(LaunchConfig.Instance.Locale);
-            DataStorage.CreateInstance(LaunchConfig.Instance);
+            GameSettings.LoadSettings(gameID);
             errorLogger = new ErrorLog();
 
             PersistentObject.AddComponent<TouchHandler>();
@@ -53,11 +51,15 @@ namespace QuateVia
             PlayerHandler.LoadLocalPlayer();
             GameLevels.LevelsResourcePath = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.LevelsFile, GameLevels.LevelsResourcePath);
             GameLevels.CreateInstance();
+            GameSettings.PlayerDataProcessor.ProcessPlayerData(PlayerHandler.CurrentPlayer);
         }
 
+        /// <summary>
+        /// Starts at the level selector the settings name where it has a screen (the adventure map), else at the host's first module.
+        /// </summary>
         private void Start()
         {
-            ActivateModule(firstModule);
+            ActivateModule(GameSettings.levelSelection.levelSelector == LevelSelectorType.ADVENTURE_MAP ? SceneName.AdventureMap : firstModule);
         }
 
         private void Update()

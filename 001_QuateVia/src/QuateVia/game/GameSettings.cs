@@ -8,7 +8,7 @@ using QuateVia.adaptation.dimension;
 using QuateVia.player.alerts;
 using QuateVia.player.stats;
 using QuateVia.player;
-using Quatevia.levels;
+using QuateVia.levels;
 
 namespace QuateVia.game
 {

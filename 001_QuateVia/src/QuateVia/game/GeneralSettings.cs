@@ -1,5 +1,5 @@
 using QuateVia;
-using Quatevia.levels;
+using QuateVia.levels;
 using QuateVia.player.stats;
 
 namespace QuateVia.game

@@ -1,4 +1,5 @@
 using QuateVia.adaptation;
+using QuateVia.adaptation.dimension;
 
 namespace QuateVia.levels
 {
@@ -29,6 +30,7 @@ namespace QuateVia.levels
     public class LevelSettings
     {
         public bool inactive;
+        public ContentType contentType;
         public PassSettings passSettings = new PassSettings();
         public AnalysisSettings analysisSettings = new AnalysisSettings();
         public ModuleSettings moduleSettings = new ModuleSettings();

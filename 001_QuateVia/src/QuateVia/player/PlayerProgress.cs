@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json;
+using QuateVia.adaptation.dimension;
 using QuateVia.files;
 
 namespace QuateVia.player
@@ -68,6 +69,29 @@ namespace QuateVia.player
             List<string> list = GetSetting(id, new List<string>());
             list.AddRange(items);
             SetSetting(id, list);
+        }
+
+        /// <summary>
+        /// True when all the named dimension triggers have been reached.
+        /// </summary>
+        public bool CheckAdaptationTriggers(string[] triggerIDs)
+        {
+            List<string> reached = GetSetting(ProgressID.adaptationTriggers, new List<string>());
+            foreach (string id in triggerIDs)
+            {
+                if (!reached.Contains(id))
+                    return false;
+            }
+            return true;
+        }
+
+        public void SetDimensionOn(ContentType type, bool on = true)
+        {
+            List<ContentType> off = GetSetting(ProgressID.dimensionsOff, new List<ContentType>());
+            off.Remove(type);
+            if (!on)
+                off.Add(type);
+            SetSetting(ProgressID.dimensionsOff, off);
         }
 
         public override byte[] Serialize()

@@ -14,6 +14,8 @@ namespace QuateVia.player
         AdventureQuestState,
         MapHasQueuedLevel,
         adventureMapEnabledSetting,
-        showAdventureMapGuideArrowsSetting
+        showAdventureMapGuideArrowsSetting,
+        adaptationTriggers,
+        dimensionsOff
     }
 }

@@ -21,9 +21,12 @@ namespace QuateVia.player.alerts
                 alerts.Add(alert);
         }
 
-        public void Clear()
+        /// <summary>
+        /// Removes the alerts of a kind: the kind itself, and kind:detail.
+        /// </summary>
+        public void Remove(string kind)
         {
-            alerts.Clear();
+            alerts.RemoveAll(a => a == kind || a.StartsWith(kind + ":"));
         }
 
         public void SerializeTo(ProgressOverview overview)

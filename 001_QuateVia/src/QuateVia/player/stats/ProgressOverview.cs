@@ -5,7 +5,8 @@ using QuateVia.files;
 namespace QuateVia.player.stats
 {
     /// <summary>
-    /// A summary of the player's progress for the player's info: the alerts raised, kept as JSON in the player's folder.
+    /// A summary of the player's progress for the player's info: the alerts raised, the statistics and the graphs'
+    /// points that processing the player's data gives, kept as JSON in the player's folder.
     /// </summary>
     public class ProgressOverview : ChangeablePlayerData
     {
@@ -14,6 +15,8 @@ namespace QuateVia.player.stats
         private static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
         public List<string> alerts = new List<string>();
+        public Dictionary<string, float> stats = new Dictionary<string, float>();
+        public Dictionary<string, List<float>> graphs = new Dictionary<string, List<float>>();
 
         public void SetAlerts(IList<string> newAlerts)
         {

@@ -1,0 +1,10 @@
+namespace QuateVia.adaptation
+{
+    public enum ItemCase
+    {
+        NORMAL,
+        Lowercase,
+        Uppercase,
+        SmallCapitals
+    }
+}

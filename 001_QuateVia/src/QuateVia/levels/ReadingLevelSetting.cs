@@ -1,0 +1,11 @@
+namespace QuateVia.levels
+{
+    public enum ReadingLevelSetting
+    {
+        Automatic,
+        Letters,
+        Words,
+        AuditoryDuration,
+        Fluency
+    }
+}
