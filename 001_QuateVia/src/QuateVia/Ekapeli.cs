@@ -49,7 +49,7 @@ namespace QuateVia
             MouseCursorManager.Init();
 
             PlayerHandler.LoadLocalPlayer();
-            GameLevels.LevelsResourcePath = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.LevelsFile, GameLevels.LevelsResourcePath);
+            GameLevels.LevelsResourcePath = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.LevelsFile, GameLevels.DefaultLevelsResourcePath);
             GameLevels.CreateInstance();
             GameSettings.PlayerDataProcessor.ProcessPlayerData(PlayerHandler.CurrentPlayer);
         }

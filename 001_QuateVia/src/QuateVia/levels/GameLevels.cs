@@ -18,7 +18,9 @@ namespace QuateVia.levels
             Converters = { new JsonStringEnumConverter() }
         };
 
-        public static string LevelsResourcePath = "levels/levels.txt";
+        public const string DefaultLevelsResourcePath = "levels/levels.txt";
+
+        public static string LevelsResourcePath = DefaultLevelsResourcePath;
 
         public static GameLevels Instance { get; private set; }
 
