@@ -12,7 +12,7 @@ using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.levelselector.map;
 using QuateVia.player;
-using Quatevia.debug;
+using QuateVia.debug;
 using QuateVia.sound;
 using QuateVia.ui.menus;
 using Prime31.GoKitLite;

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using SaveDataSerializer;
-using QuateVia.dataconnector;
 using QuateVia.player;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace QuateVia.adventuremap
+{
+    public class AdventureMap : MonoBehaviour
+    {
+    }
+}

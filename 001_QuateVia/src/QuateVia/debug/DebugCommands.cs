@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace QuateVia.debug
+{
+    public class DebugCommands : MonoBehaviour
+    {
+    }
+}

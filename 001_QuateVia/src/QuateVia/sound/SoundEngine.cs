@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace QuateVia.sound
+{
+    public class SoundEngine : MonoBehaviour
+    {
+    }
+
+    public class PlayingSound
+    {
+    }
+
+    public class SoundSet
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SaveDataSerializer
+{
+    public static class MapSerialization
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SortingLayerOverride : MonoBehaviour
+{
+    public enum SortingLayer
+    {
+        Default
+    }
+}
