@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         None,
         Escape,
-        A,
+        A, N, Y,
         RightShift, LeftShift, RightAlt, LeftAlt,
         Mouse0, Mouse1, Mouse2
     }

@@ -6,6 +6,8 @@ namespace QuateVia
         PlayerSelection,
         PlayerCreation,
         AdventureMap,
-        Shop
+        Shop,
+        MemoryGame,
+        MemorySpanTask
     }
 }

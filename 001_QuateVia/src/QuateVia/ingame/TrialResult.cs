@@ -1,0 +1,9 @@
+namespace QuateVia.ingame
+{
+    public enum TrialResult
+    {
+        CorrectOnFirst,
+        Wrong,
+        Canceled
+    }
+}
