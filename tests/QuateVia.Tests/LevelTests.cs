@@ -14,11 +14,6 @@ namespace QuateVia.Tests
 {
     public class LevelTests : GameTest
     {
-        public LevelTests()
-        {
-            GameLevels.LevelsResourcePath = "levels/levels.txt";
-        }
-
         private static GameLevel Level(string fullName, params string[] parameters)
         {
             GameLevel level = GameLevels.Instance.GetLevel(fullName).DeepCopy();
