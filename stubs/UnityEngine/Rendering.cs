@@ -120,6 +120,10 @@ namespace UnityEngine
         }
     }
 
+    public sealed class Light : Behaviour
+    {
+    }
+
     public class MeshRenderer : Renderer
     {
     }

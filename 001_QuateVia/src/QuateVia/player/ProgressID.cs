@@ -16,6 +16,8 @@ namespace QuateVia.player
         adventureMapEnabledSetting,
         showAdventureMapGuideArrowsSetting,
         adaptationTriggers,
-        dimensionsOff
+        dimensionsOff,
+        AdventureMapState,
+        AdventureMapContents
     }
 }
