@@ -271,7 +271,7 @@ public class ShopContents : MonoBehaviour
                 }
             }
         }
-        else if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.Levels
+        else if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelsPercentage
                  || GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelCountPercentage)
         {
             allCards.Sort((c1,c2) => c1.price.CompareTo(c2.price));
@@ -279,7 +279,7 @@ public class ShopContents : MonoBehaviour
             
             float progress = 0;
 
-            if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.Levels)
+            if (GameSettings.shopSettings.progressType == ShopSettings.ProgressType.PassedLevelsPercentage)
             {
                 progress = PlayerHandler.CurrentPlayer.playedLevels.GetPassedPercentage(GameLevels.Instance);
             }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UI components (UnityEngine.UI and CanvasGroup): own code for the headless run, not Unity's.
-// Nothing is drawn or laid out; the components hold their state, and a Button clicked through the EventSystem
-// invokes onClick when it and its CanvasGroups allow interaction.
+// Nothing is drawn; the components hold their state, and a Button clicked through the EventSystem
+// invokes onClick when it and its CanvasGroups allow interaction; a grid layout places its children.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -111,6 +111,8 @@ namespace UnityEngine.UI
         private Vector2 m_CellSize = new Vector2(100f, 100f);
         [SerializeField]
         private Vector2 m_Spacing = Vector2.zero;
+        [SerializeField]
+        private int m_ConstraintCount = 2;
 
         public Vector2 cellSize
         {
@@ -120,6 +122,28 @@ namespace UnityEngine.UI
         public Vector2 spacing
         {
             get { return m_Spacing; }
+        }
+
+        /// <summary>
+        /// While enabled, sizes its active children to the cell and places them column by column, in
+        /// m_ConstraintCount rows, from its upper left corner (the only arrangement the project's grids use).
+        /// </summary>
+        internal override void EngineUpdate()
+        {
+            RectTransform rt = transform as RectTransform;
+            if (rt == null) return;
+            Rect r = rt.rect;
+            int n = 0;
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                RectTransform child = transform.GetChild(i) as RectTransform;
+                if (child == null || !child.gameObject.activeSelf) continue;
+                int column = n / m_ConstraintCount, row = n % m_ConstraintCount;
+                n++;
+                child.sizeDelta = m_CellSize;
+                child.localPosition = new Vector3(r.x + column * (m_CellSize.x + m_Spacing.x) + m_CellSize.x * child.pivot.x,
+                    r.y + r.height - row * (m_CellSize.y + m_Spacing.y) - m_CellSize.y * (1f - child.pivot.y), 0f);
+            }
         }
     }
 }

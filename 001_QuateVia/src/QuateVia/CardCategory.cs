@@ -18,6 +18,7 @@ namespace QuateVia
         Colorable = 1,
         AvatarColorUnlock = 2,
         NotForSale = 4,
+        Consumable = 8,
         Every = -1
     }
 }

@@ -27,6 +27,12 @@ namespace QuateVia
                 Swap(list, i, random.Next(i + 1));
         }
 
+        public static T AddOrGetComponent<T>(this UnityEngine.GameObject gameObject) where T : UnityEngine.Component
+        {
+            T component = gameObject.GetComponent<T>();
+            return component != null ? component : gameObject.AddComponent<T>();
+        }
+
         private static void Swap<T>(IList<T> list, int i, int j)
         {
             T item = list[i];

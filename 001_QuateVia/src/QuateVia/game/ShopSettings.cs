@@ -18,6 +18,6 @@ namespace QuateVia.game
         public bool showLockedItems = true;
         public float shopPriceMultiplier = 1f;
         public float dynamicLimit = 1f;
-        public int passedLevelsTarget = 100;
+        public float passedLevelsTarget = 100;
     }
 }
