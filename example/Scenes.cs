@@ -17,6 +17,7 @@ namespace QuateViaHost
             Host.SetExecutionOrder(typeof(TouchReader), -100);
             Host.RegisterScene("PlayerSelection", BuildPlayerSelection);
             LevelScenes.Register();
+            Host.RegisterScene("Shop", ShopScene.Build);
         }
 
         /// <summary>
