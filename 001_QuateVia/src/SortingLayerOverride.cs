@@ -1,9 +1,14 @@
 using UnityEngine;
 
+/// <summary>
+/// Puts the renderers of its object on a sorting layer.
+/// </summary>
 public class SortingLayerOverride : MonoBehaviour
 {
     public enum SortingLayer
     {
-        Default
+        Default,
+        Background,
+        Foreground
     }
 }

@@ -29,6 +29,11 @@ namespace UnityEngine
             get { return m_Distance; }
         }
 
+        public Vector3 normal
+        {
+            get { return m_Normal; }
+        }
+
         public Collider collider
         {
             get { return m_Collider; }

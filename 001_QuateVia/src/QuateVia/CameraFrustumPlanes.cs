@@ -43,5 +43,14 @@ namespace QuateVia
             }
             return true;
         }
+
+        /// <summary>
+        /// True when the camera sees the point: in front of it and inside its viewport.
+        /// </summary>
+        public static bool IsPointVisibleInViewPort(Camera camera, Vector3 point)
+        {
+            Vector3 viewport = camera.WorldToViewportPoint(point);
+            return viewport.z > 0f && viewport.x >= 0f && viewport.x <= 1f && viewport.y >= 0f && viewport.y <= 1f;
+        }
     }
 }

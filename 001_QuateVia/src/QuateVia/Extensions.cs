@@ -39,5 +39,49 @@ namespace QuateVia
             list[i] = list[j];
             list[j] = item;
         }
+
+        public static bool EqualsIgnoreCase(this string text, string other)
+        {
+            return string.Equals(text, other, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static string ListToString<T>(this IList<T> list)
+        {
+            return list == null ? "null" : "[" + string.Join(", ", list) + "]";
+        }
+
+        public static void PrintList<T>(this IList<T> list)
+        {
+            UnityEngine.Debug.Log(list.ListToString());
+        }
+
+        public static bool IsValidAndLoaded(this UnityEngine.SceneManagement.Scene scene)
+        {
+            return scene.IsValid() && scene.isLoaded;
+        }
+
+        /// <summary>
+        /// The first transform named so below this one, searched depth first; null when there is none.
+        /// </summary>
+        public static UnityEngine.Transform FindTransformInChildren(this UnityEngine.Transform transform, string name)
+        {
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                UnityEngine.Transform child = transform.GetChild(i);
+                UnityEngine.Transform found = child.name == name ? child : child.FindTransformInChildren(name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The first component of the type on the object or below it, inactive ones included.
+        /// </summary>
+        public static T GetComponentInChildrenRecursive<T>(this UnityEngine.GameObject gameObject) where T : UnityEngine.Component
+        {
+            T[] found = gameObject.GetComponentsInChildren<T>(true);
+            return found.Length > 0 ? found[0] : null;
+        }
     }
 }

@@ -32,5 +32,21 @@ namespace QuateVia
             cameras.Sort((a, b) => a.depth.CompareTo(b.depth));
             return cameras;
         }
+
+        /// <summary>
+        /// The active object named so, or else the first whose name starts with the name (a clone or a numbered copy).
+        /// </summary>
+        public static GameObject FindApproximate(string name)
+        {
+            GameObject exact = GameObject.Find(name);
+            if (exact != null)
+                return exact;
+            foreach (Transform t in Object.FindObjectsOfType<Transform>())
+            {
+                if (t.gameObject.activeInHierarchy && t.name.StartsWith(name))
+                    return t.gameObject;
+            }
+            return null;
+        }
     }
 }

@@ -110,7 +110,7 @@ namespace QuateVia
         /// </summary>
         /// <param name="value">True: pause, false: unpause</param>
         /// <param name="cause">PauseCause</param>
-        public static void SetPaused(bool value, PauseCause cause)
+        public static void SetPaused(bool value, PauseCause cause = PauseCause.OTHER)
         {
             // Cannot pause if game is exited
             if (Exited) return;

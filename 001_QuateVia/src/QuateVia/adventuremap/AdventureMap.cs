@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using QuateVia.adventuremap.serialization;
 using QuateVia.player;
-using SaveDataSerializer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -178,12 +177,13 @@ namespace QuateVia.adventuremap
                 writer.Write(pos.x);
                 writer.Write(pos.y);
                 writer.Write(pos.z);
-                SaveableScript[] scripts = obj.GetComponents<SaveableScript>();
-                writer.Write(scripts.Length);
+                List<SaveableScript> scripts = new List<SaveableScript>();
+                obj.GetComponents(scripts);
+                writer.Write(scripts.Count);
                 foreach (SaveableScript script in scripts)
                 {
                     writer.Write(script.GetType().Name);
-                    MapSerialization.WriteBytes(writer, script.SerializeBytes());
+                    MapSerialization.WriteBytesOrZero(writer, script.SerializeBytes());
                 }
             }
             writer.Flush();
@@ -221,7 +221,7 @@ namespace QuateVia.adventuremap
                 Dictionary<string, byte[]> scripts = new Dictionary<string, byte[]>();
                 int scriptCount = reader.ReadInt32();
                 for (int s = 0; s < scriptCount; s++)
-                    scripts[reader.ReadString()] = MapSerialization.ReadBytes(reader);
+                    scripts[reader.ReadString()] = MapSerialization.ReadBytesOrNull(reader);
 
                 saved.Add(id);
                 SaveableMapObject obj = FindMapObjectByID(id) as SaveableMapObject;
@@ -253,7 +253,9 @@ namespace QuateVia.adventuremap
             }
             foreach (KeyValuePair<SaveableMapObject, Dictionary<string, byte[]>> state in states)
             {
-                foreach (SaveableScript script in state.Key.GetComponents<SaveableScript>())
+                List<SaveableScript> scripts = new List<SaveableScript>();
+                state.Key.GetComponents(scripts);
+                foreach (SaveableScript script in scripts)
                 {
                     byte[] bytes;
                     if (state.Value.TryGetValue(script.GetType().Name, out bytes) && bytes != null)
@@ -302,8 +304,9 @@ namespace QuateVia.adventuremap
                 yield break;
             foreach (string scene in additionalScenes)
             {
-                if (SceneManager.GetSceneByName(scene).IsValidAndLoaded())
-                    yield return SceneManager.UnloadSceneAsync(scene);
+                Scene loaded = SceneManager.GetSceneByName(scene);
+                if (loaded.IsValidAndLoaded())
+                    yield return SceneManager.UnloadSceneAsync(loaded);
             }
         }
     }

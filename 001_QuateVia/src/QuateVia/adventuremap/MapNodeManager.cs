@@ -114,7 +114,7 @@ namespace QuateVia.adventuremap
             bool requirementsMet = true;
 
             QuestTrigger questTrigger = node.GetComponent<QuestTrigger>();
-            if(questTrigger != null && questTrigger.TriggerType == QuestTrigger.QuestTriggers.OnEnterLevelNode)
+            if(questTrigger != null && questTrigger.TriggerType == QuestTrigger.QuestTriggerType.QuestGate)
             {
                 if(state.QuestState.HasActiveQuest)
                 {

@@ -17,7 +17,7 @@ namespace QuateVia.adventuremap
 			{
 				// Something went wrong with the last save and this object doesn't match the "keyCollected" 
 				// recorded in the quest state, fix this object
-				onKeyCollected();
+				onKeyCollected.Invoke();
 			}
 			base.Start();
 		}

@@ -2,7 +2,11 @@ using UnityEngine;
 
 namespace QuateVia.debug
 {
+    // SCAFFOLD
     public class DebugCommands : MonoBehaviour
     {
+        public void ToggleFPSMeter()
+        {
+        }
     }
 }

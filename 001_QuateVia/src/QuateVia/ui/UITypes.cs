@@ -1,12 +1,15 @@
-using UnityEngine;
+using UnityEngine.UI;
 
 namespace QuateVia.ui
 {
-    public class EmptyBlockingGraphic : MonoBehaviour
+    // SCAFFOLD
+    public class EmptyBlockingGraphic : Graphic
     {
     }
 
+    // SCAFFOLD
     public static class GUIHandler
     {
+        public static bool DisabledUIObjects { get; set; }
     }
 }

@@ -5,7 +5,6 @@ using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.player;
-using SaveDataSerializer;
 using UnityEngine;
 
 namespace QuateVia.adventuremap.serialization
@@ -159,7 +158,7 @@ namespace QuateVia.adventuremap.serialization
             return true;
         }
 
-        public void QueueLevelCreation(SaveableMapObject node)
+        public void QueueLevelCreation(IdentifiableMapObject node)
         {
             if (!queuedLevelCreation.Contains(node.mapObjectID))
                 queuedLevelCreation.Add(node.mapObjectID);

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using SaveDataSerializer;
 using QuateVia.player;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
@@ -565,7 +564,7 @@ namespace QuateVia.adventuremap.serialization
           {
             Debug.LogWarning("Didn't find QuestTrigger in end gate object " + gateNode);
           }
-          else if (gateTrigger.TriggerType == QuestTrigger.QuestTriggerType.None && !gateTrigger.TriggerUsed)
+          else if (gateTrigger.TriggerType == QuestTrigger.QuestTriggerType.QuestGate && !gateTrigger.TriggerUsed)
           {
             // Activate the gate for the next quest
             gateTrigger.GetComponent<MapRandomNode>().OnActivate();
@@ -856,7 +855,7 @@ namespace QuateVia.adventuremap.serialization
             if (trigger != null)
             {
               // Just some chest, lock etc
-              if (trigger.TriggerType == QuestTrigger.QuestTriggerType.None)
+              if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestGate)
               {
                 // Nothing special here
                 continue;
@@ -933,7 +932,7 @@ namespace QuateVia.adventuremap.serialization
             if (trigger != null)
             {
               // Just some chest, lock etc
-              if (trigger.TriggerType == QuestTrigger.QuestTriggerType.None)
+              if (trigger.TriggerType == QuestTrigger.QuestTriggerType.QuestGate)
               {
                 if (!trigger.TriggerUsed && keyFound)
                 {

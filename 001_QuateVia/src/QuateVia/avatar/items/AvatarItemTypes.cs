@@ -4,10 +4,15 @@ namespace QuateVia.avatar.items
 {
     public enum AvatarBodyPart
     {
-        WHOLE
+        WHOLE,
+        HEAD
     }
 
+    // SCAFFOLD
     public class TimedAvatarScaler : MonoBehaviour
     {
+        public void SetAvatar(GameObject avatar)
+        {
+        }
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 
-namespace SaveDataSerializer
+namespace QuateVia.adventuremap.serialization
 {
     /// <summary>
     /// Writes and reads lists as a count followed by the items.
@@ -29,7 +29,7 @@ namespace SaveDataSerializer
                 list.ForEach(writer.Write);
         }
 
-        public static void WriteBytes(BinaryWriter writer, byte[] bytes)
+        public static void WriteBytesOrZero(BinaryWriter writer, byte[] bytes)
         {
             writer.Write(bytes == null ? -1 : bytes.Length);
             if (bytes != null)
@@ -63,7 +63,7 @@ namespace SaveDataSerializer
             return list;
         }
 
-        public static byte[] ReadBytes(BinaryReader reader)
+        public static byte[] ReadBytesOrNull(BinaryReader reader)
         {
             int count = reader.ReadInt32();
             return count < 0 ? null : reader.ReadBytes(count);
