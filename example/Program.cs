@@ -1,8 +1,11 @@
 // The host program: creates the game for a GameID, runs frames, and turns typed commands into input.
-// Commands, one per line: frames N | click NAME | key KEYCODE | mouse X Y [down|up] | pause on|off | quit
+// Commands, one per line: frames N | click NAME | type NAME TEXT | key KEYCODE | mouse X Y [down|up] | pause on|off | quit
+// Frames run in real time (1/60 s each), so that answers from outside (the game server) arrive as they would.
 using System;
 using System.Globalization;
+using System.Threading;
 using QuateVia;
+using TMPro;
 using UnityEngine;
 
 namespace QuateViaHost
@@ -20,7 +23,7 @@ namespace QuateViaHost
             Ekapeli game = Start(gameID, firstModule);
             Watcher watcher = new Watcher();
             Frames(2, watcher);
-            Console.WriteLine("host: " + game.CurrentSceneName + " started for " + LaunchConfig.Instance.GameName + "; commands: frames N, click NAME, key KEYCODE, mouse X Y [down|up], pause on|off, quit");
+            Console.WriteLine("host: " + game.CurrentSceneName + " started for " + LaunchConfig.Instance.GameName + "; commands: frames N, click NAME, type NAME TEXT, key KEYCODE, mouse X Y [down|up], pause on|off, quit");
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -70,6 +73,9 @@ namespace QuateViaHost
                 case "click":
                     Click(string.Join(" ", words, 1, words.Length - 1), watcher);
                     return true;
+                case "type":
+                    Type(words[1], string.Join(" ", words, 2, words.Length - 2).Replace("\\b", "\b"), watcher);
+                    return true;
                 case "key":
                     KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
                     Host.Key(key, true);
@@ -109,10 +115,29 @@ namespace QuateViaHost
             Frames(1, watcher);
         }
 
+        /// <summary>
+        /// Clicks the input field to focus it unless it has the focus, then types the text into it (\b: backspace).
+        /// </summary>
+        private static void Type(string name, string text, Watcher watcher)
+        {
+            GameObject target = GameObject.Find(name);
+            TMP_InputField field = target == null ? null : target.GetComponent<TMP_InputField>();
+            if (field == null)
+            {
+                Console.WriteLine("host: no input field named " + name);
+                return;
+            }
+            if (!field.isFocused) Click(name, watcher);
+            Host.Type(text);
+            Frames(1, watcher);
+            Console.WriteLine("host: " + name + " reads '" + field.text + "'");
+        }
+
         private static void Frames(int count, Watcher watcher)
         {
             for (int i = 0; i < count; i++)
             {
+                Thread.Sleep((int)(FrameSeconds * 1000f));
                 Host.Frame(FrameSeconds);
                 watcher.Report();
             }

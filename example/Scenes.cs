@@ -16,6 +16,7 @@ namespace QuateViaHost
             Host.SetLayerName(GuiLayer, "GUI");
             Host.SetExecutionOrder(typeof(TouchReader), -100);
             Host.RegisterScene("PlayerSelection", BuildPlayerSelection);
+            MenuScenes.Register();
         }
 
         /// <summary>

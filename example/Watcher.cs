@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using QuateVia;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace QuateViaHost
@@ -11,6 +12,7 @@ namespace QuateViaHost
     public class Watcher
     {
         private readonly HashSet<Object> watched = new HashSet<Object>();
+        private readonly Dictionary<Button, bool> buttons = new Dictionary<Button, bool>();
         private string cursor;
         private bool paused;
 
@@ -18,6 +20,7 @@ namespace QuateViaHost
         {
             foreach (EventDispatcher dispatcher in Object.FindObjectsOfType<EventDispatcher>()) Watch(dispatcher);
             foreach (PointerClickEvent clickEvent in Object.FindObjectsOfType<PointerClickEvent>()) Watch(clickEvent);
+            foreach (Button button in Object.FindObjectsOfType<Button>()) Watch(button);
 
             string now = Cursor.texture == null ? "none" : Cursor.texture.name;
             if (now != cursor) Console.WriteLine("host: cursor " + now);
@@ -25,6 +28,18 @@ namespace QuateViaHost
 
             if (Game.Paused != paused) Console.WriteLine("host: " + (Game.Paused ? "paused" : "running") + ", time scale " + Time.timeScale);
             paused = Game.Paused;
+        }
+
+        /// <summary>
+        /// Tells when a shown button turns on or off (and when one is first seen off).
+        /// </summary>
+        private void Watch(Button button)
+        {
+            bool was;
+            bool known = buttons.TryGetValue(button, out was);
+            if (!button.isActiveAndEnabled || (known ? was == button.interactable : button.interactable)) return;
+            buttons[button] = button.interactable;
+            Say(button, button.interactable ? "on" : "off");
         }
 
         private void Watch(EventDispatcher d)

@@ -74,6 +74,10 @@ namespace TMPro
         }
     }
 
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+
     public class TMP_InputField : Selectable, IPointerClickHandler
     {
         [Serializable]
@@ -106,6 +110,11 @@ namespace TMPro
                 allSelected = false;
                 m_OnValueChanged.Invoke(m_Text);
             }
+        }
+
+        public OnChangeEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
         }
 
         public bool onFocusSelectAll

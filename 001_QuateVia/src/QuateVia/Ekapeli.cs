@@ -1,4 +1,5 @@
 using System.Collections;
+using QuateVia.connection;
 using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.player;
@@ -9,8 +10,9 @@ namespace QuateVia
 {
     /// <summary>
     /// The game: created at startup for a GameID, it loads the settings for it (launch configuration, language, data
-    /// storage), sets up the error log, the input core and the player data saver on the persistent object, loads the
-    /// local player and the levels, processes the player's data, then activates its first module.
+    /// storage), sets up the error log, the input core, the player data saver and the game server client on the
+    /// persistent object, loads the local player and the levels, processes the player's data, then activates its first
+    /// module.
     /// </summary>
     public class Ekapeli : Game
     {
@@ -46,6 +48,7 @@ namespace QuateVia
 
             PersistentObject.AddComponent<TouchHandler>();
             PersistentObject.AddComponent<PlayerDataSaver>();
+            PersistentObject.AddComponent<GameServer>();
             MouseCursorManager.Init();
 
             PlayerHandler.LoadLocalPlayer();

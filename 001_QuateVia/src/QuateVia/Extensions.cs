@@ -12,6 +12,11 @@ namespace QuateVia
             return (long)(time.ToUniversalTime() - epoch).TotalMilliseconds;
         }
 
+        public static bool EqualsIgnoreCase(this string text, string other)
+        {
+            return string.Equals(text, other, StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>
         /// Shuffles the list in place with Unity's random numbers.
         /// </summary>

@@ -6,6 +6,7 @@ namespace QuateVia
         PlayerSelection,
         PlayerCreation,
         AdventureMap,
-        Shop
+        Shop,
+        PlayerGroups
     }
 }

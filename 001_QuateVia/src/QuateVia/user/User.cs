@@ -11,10 +11,19 @@ namespace QuateVia.user
     public class User
     {
         private readonly List<Player> players = new List<Player>();
+        private readonly List<PlayerGroup> playerGroups = new List<PlayerGroup>();
 
         public IList<Player> Players
         {
             get { return players; }
+        }
+
+        /// <summary>
+        /// The user's player groups, as the game server has answered them in this run.
+        /// </summary>
+        public List<PlayerGroup> GetAllPlayerGroups()
+        {
+            return playerGroups;
         }
 
         public Player GetPlayer(long id)

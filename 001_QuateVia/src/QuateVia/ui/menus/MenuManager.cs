@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+
+namespace QuateVia.ui.menus
+{
+    /// <summary>
+    /// The menus scene's menus: shows one at a time, keeping the shown ones in a stack to go back through,
+    /// and the error dialog over them.
+    /// </summary>
+    public class MenuManager : MonoBehaviour
+    {
+        public static MenuManager Instance { get; private set; }
+
+        [SerializeField]
+        private BaseMenu firstMenu;
+        [SerializeField]
+        private GameObject errorDialog;
+        [SerializeField]
+        private TMP_Text errorTitle;
+        [SerializeField]
+        private TMP_Text errorText;
+
+        private readonly Stack<BaseMenu> shownMenus = new Stack<BaseMenu>();
+
+        private void Awake()
+        {
+            Instance = this;
+        }
+
+        private void Start()
+        {
+            if (firstMenu != null)
+                ShowMenu(firstMenu);
+        }
+
+        private void OnDestroy()
+        {
+            if (Instance == this)
+                Instance = null;
+        }
+
+        public void ShowMenu(BaseMenu menu)
+        {
+            if (shownMenus.Count > 0)
+                shownMenus.Peek().gameObject.SetActive(false);
+            shownMenus.Push(menu);
+            Debug.Log("Menu " + menu.name + " shown");
+            menu.OnShowMenu();
+        }
+
+        /// <summary>
+        /// Hides the shown menu and shows again the one it was shown over; the first menu stays.
+        /// </summary>
+        public void BackToPreviousMenu()
+        {
+            if (shownMenus.Count < 2)
+                return;
+            shownMenus.Pop().gameObject.SetActive(false);
+            BaseMenu previous = shownMenus.Peek();
+            previous.gameObject.SetActive(true);
+            Debug.Log("Back to menu " + previous.name);
+        }
+
+        public void ShowErrorDialog(string title, string text)
+        {
+            Debug.Log("Error dialog: " + title + ": " + text);
+            errorTitle.text = title;
+            errorText.text = text;
+            errorDialog.SetActive(true);
+        }
+    }
+}
