@@ -18,6 +18,7 @@ namespace QuateViaHost
             Host.RegisterScene("PlayerSelection", BuildPlayerSelection);
             LevelScenes.Register();
             Host.RegisterScene("Shop", ShopScene.Build);
+            MenuScenes.Register();
         }
 
         /// <summary>
