@@ -8,6 +8,7 @@ namespace QuateVia
         AdventureMap,
         Shop,
         MemoryGame,
-        MemorySpanTask
+        MemorySpanTask,
+        PlayerGroups
     }
 }

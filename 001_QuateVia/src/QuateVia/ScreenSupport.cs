@@ -19,20 +19,6 @@ namespace QuateVia
     }
 
     // SCAFFOLD
-    public class MenuManager : MonoBehaviour
-    {
-        public delegate void MenuDelegate(GameObject lastMenu);
-
-        public static MenuManager Instance { get; private set; }
-
-        public event MenuDelegate OnEnteringMenusListener;
-
-        public void ShowMessageDialog(string title, string text, DefaultDelegate callback)
-        {
-        }
-    }
-
-    // SCAFFOLD
     public class ConversationSystem : MonoBehaviour
     {
         public static ConversationSystem Instance { get; private set; }
