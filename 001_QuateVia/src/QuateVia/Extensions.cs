@@ -45,11 +45,6 @@ namespace QuateVia
             list[j] = item;
         }
 
-        public static bool EqualsIgnoreCase(this string text, string other)
-        {
-            return string.Equals(text, other, StringComparison.OrdinalIgnoreCase);
-        }
-
         public static string ListToString<T>(this IList<T> list)
         {
             return list == null ? "null" : "[" + string.Join(", ", list) + "]";
