@@ -21,6 +21,15 @@ namespace QuateViaHost
         {
             new GameObject("EventSystem", typeof(EventSystem));
             GameObject canvas = Ui("Canvas", null, 640f, 360f, 1280f, 720f);
+            PlayerGroupsMenu menu = BuildMenus(canvas);
+            Host.Set(canvas.GetComponent<MenuManager>(), "firstMenu", menu);
+        }
+
+        /// <summary>
+        /// The menu manager on the canvas with the menus and dialogs; gives the player groups menu.
+        /// </summary>
+        internal static PlayerGroupsMenu BuildMenus(GameObject canvas)
+        {
             MenuManager manager = canvas.AddComponent<MenuManager>();
 
             GameObject menuObject = Ui("PlayerGroupsMenu", canvas, 640f, 360f, 1280f, 720f);
@@ -53,7 +62,6 @@ namespace QuateViaHost
             dialogObject.SetActive(false);
             Host.Set(menu, "groupDialog", dialog);
             Host.Set(menu, "entryTemplate", entry);
-            Host.Set(manager, "firstMenu", menu);
 
             GameObject progressObject = Ui("ProgressDialog", canvas, 640f, 360f, 1280f, 720f);
             ProgressDialogUI progress = canvas.AddComponent<ProgressDialogUI>();
@@ -71,9 +79,10 @@ namespace QuateViaHost
             Host.Set(manager, "errorText", Text("ErrorText", errorObject, 640f, 400f));
             NewButton("ErrorOkButton", errorObject, 640f, 200f).onClick.AddListener(() => errorObject.SetActive(false));
             errorObject.SetActive(false);
+            return menu;
         }
 
-        private static GameObject Ui(string name, GameObject parent, float x, float y, float width, float height)
+        internal static GameObject Ui(string name, GameObject parent, float x, float y, float width, float height)
         {
             GameObject go = new GameObject(name, typeof(RectTransform));
             go.layer = Scenes.GuiLayer;
@@ -84,12 +93,12 @@ namespace QuateViaHost
             return go;
         }
 
-        private static TMP_Text Text(string name, GameObject parent, float x, float y)
+        internal static TMP_Text Text(string name, GameObject parent, float x, float y)
         {
             return Ui(name, parent, x, y, 200f, 40f).AddComponent<TextMeshProUGUI>();
         }
 
-        private static Button NewButton(string name, GameObject parent, float x, float y)
+        internal static Button NewButton(string name, GameObject parent, float x, float y)
         {
             return Ui(name, parent, x, y, 160f, 40f).AddComponent<Button>();
         }

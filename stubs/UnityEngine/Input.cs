@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         None,
         Escape,
-        A, N, Y,
+        A, L, N, Y, F12,
         RightShift, LeftShift, RightAlt, LeftAlt,
         Mouse0, Mouse1, Mouse2
     }

@@ -12,6 +12,7 @@ namespace QuateVia
         public int sortingCategory;
         public CardFeature features;
         public bool locked;
+        public string behaviour;
 
         /// <summary>
         /// Kept once owned; consumable cards are used up.

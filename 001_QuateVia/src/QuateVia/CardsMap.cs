@@ -108,6 +108,8 @@ namespace QuateVia
             cardObject.transform.SetParent(parent, false);
             Card card = cardObject.AddComponent<Card>();
             card.info = info;
+            if (!string.IsNullOrEmpty(info.behaviour))
+                cardObject.AddComponent(Array.Find(typeof(Card).Assembly.GetTypes(), t => t.Name == info.behaviour));
             return card;
         }
     }

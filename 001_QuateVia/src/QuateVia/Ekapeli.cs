@@ -49,6 +49,7 @@ namespace QuateVia
             PersistentObject.AddComponent<TouchHandler>();
             PersistentObject.AddComponent<PlayerDataSaver>();
             PersistentObject.AddComponent<GameServer>();
+            PersistentObject.AddComponent<debug.DebugCommands>();
             MouseCursorManager.Init();
 
             PlayerHandler.LoadLocalPlayer();

@@ -15,7 +15,9 @@ namespace QuateVia
 
         public static MenuManager Instance { get; private set; }
 
-        // SCAFFOLD (G/H): raised when the player enters the menus; ShowMessageDialog below
+        /// <summary>
+        /// Raised when the player enters the menus from a module, with the menu shown before (null if none).
+        /// </summary>
         public event MenuDelegate OnEnteringMenusListener;
 
         [SerializeField]
@@ -53,6 +55,27 @@ namespace QuateVia
             shownMenus.Push(menu);
             Debug.Log("Menu " + menu.name + " shown");
             menu.OnShowMenu();
+        }
+
+        /// <summary>
+        /// Enters the menus from the module: tells the listeners, then shows the menu.
+        /// </summary>
+        public void EnterMenus(BaseMenu menu)
+        {
+            Debug.Log("Entering the menus");
+            if (OnEnteringMenusListener != null)
+                OnEnteringMenusListener(shownMenus.Count > 0 ? shownMenus.Peek().gameObject : null);
+            ShowMenu(menu);
+        }
+
+        /// <summary>
+        /// Hides every shown menu, back to the module.
+        /// </summary>
+        public void LeaveMenus()
+        {
+            while (shownMenus.Count > 0)
+                shownMenus.Pop().gameObject.SetActive(false);
+            Debug.Log("Menus left");
         }
 
         /// <summary>

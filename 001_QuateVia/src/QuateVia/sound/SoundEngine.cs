@@ -1,39 +1,90 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace QuateVia.sound
 {
-    // SCAFFOLD
+    /// <summary>
+    /// Plays sounds through a pool of audio sources on the persistent object (a 3D sound at its source's place).
+    /// </summary>
     public class SoundEngine : MonoBehaviour
     {
-        public static SoundEngine Instance { get; private set; }
+        private static SoundEngine _instance;
+
+        private readonly List<AudioSource> sources = new List<AudioSource>();
+
+        public static SoundEngine Instance
+        {
+            get
+            {
+                if (_instance == null)
+                    _instance = Game.PersistentObject.AddOrGetComponent<SoundEngine>();
+                return _instance;
+            }
+        }
 
         public PlayingSound Play(AudioClip clip, float volume = 1f, float pitch = 1f)
         {
-            return null;
+            if (clip == null)
+                return null;
+            AudioSource source = sources.Find(s => !s.isPlaying);
+            if (source == null)
+            {
+                source = new GameObject("Sound", typeof(AudioSource)).GetComponent<AudioSource>();
+                source.transform.SetParent(transform, false);
+                sources.Add(source);
+            }
+            source.clip = clip;
+            source.volume = volume;
+            source.pitch = pitch;
+            source.Play();
+            return new PlayingSound(source, clip);
         }
 
         public PlayingSound Play(SoundSet sounds, float volume = 1f, float pitch = 1f)
         {
-            return null;
+            if (sounds == null || sounds.clips == null || sounds.clips.Length == 0)
+                return null;
+            return Play(sounds.clips[Random.Range(0, sounds.clips.Length)], volume, pitch);
         }
 
         public PlayingSound Play3D(AudioClip clip, GameObject source)
         {
-            return null;
+            PlayingSound sound = Play(clip);
+            if (sound != null)
+                sound.source.transform.position = source.transform.position;
+            return sound;
         }
     }
 
-    // SCAFFOLD
+    /// <summary>
+    /// A sound started by the sound engine; it stops being this sound once its source plays another.
+    /// </summary>
     public class PlayingSound
     {
-        public bool isPlaying { get; private set; }
+        internal readonly AudioSource source;
+        private readonly AudioClip clip;
+
+        internal PlayingSound(AudioSource source, AudioClip clip)
+        {
+            this.source = source;
+            this.clip = clip;
+        }
+
+        public bool isPlaying
+        {
+            get { return source != null && source.clip == clip && source.isPlaying; }
+        }
 
         public void Stop()
         {
+            if (isPlaying)
+                source.Stop();
         }
     }
 
-    // SCAFFOLD
+    /// <summary>
+    /// Sounds of which one, chosen at random, is played.
+    /// </summary>
     [System.Serializable]
     public class SoundSet
     {

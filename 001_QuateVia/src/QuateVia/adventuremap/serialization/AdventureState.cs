@@ -205,7 +205,8 @@ namespace QuateVia.adventuremap.serialization
         }
 
         /// <summary>
-        /// Takes the outcome of the level started from the map: a passed level completes its node, which unblocks its
+        /// Takes the outcome of the level started from the map (the next levels are chosen anew when it was one of them,
+        /// not when levels were queued since): a passed level completes its node, which unblocks its
         /// path, and the random nodes near it activate. True when a level was played (the coins may have changed).
         /// </summary>
         public bool HandleLevelPlayed(LastFinishedLevelInfo info, AdventureMap map, out Transform levelNodeTransform)
@@ -215,7 +216,11 @@ namespace QuateVia.adventuremap.serialization
                 return false;
             IdentifiableMapObject node = map.FindMapObjectByID(startedLevelNodeID);
             startedLevelNodeID = 0;
-            nextPlayLevels = null;
+            if (nextPlayLevels == null || nextPlayLevels.Exists(l => l.FullName == info.level.FullName))
+            {
+                nextPlayLevels = null;
+                PlayerHandler.CurrentPlayer.progress.RemoveSetting(ProgressID.MapHasQueuedLevel);
+            }
             if (node == null)
                 return true;
             levelNodeTransform = node.transform;
