@@ -19,6 +19,7 @@ namespace QuateViaHost
             LevelScenes.Register();
             Host.RegisterScene("Shop", ShopScene.Build);
             MenuScenes.Register();
+            MapScenes.Register();
         }
 
         /// <summary>

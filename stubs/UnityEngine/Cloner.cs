@@ -34,6 +34,7 @@ namespace UnityEngine
                     if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map, IsEngineType(pair.Key.GetType()), 0);
                 }
                 root.name = sourceGo.name + "(Clone)";
+                if (sourceGo.isPrefab) root.SetActive(true);
                 if (parent != null) root.transform.SetParent(parent, false);
                 if (position.HasValue)
                 {

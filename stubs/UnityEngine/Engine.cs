@@ -437,7 +437,7 @@ namespace UnityEngine
             foreach (Behaviour b in pendingStart.ToArray())
             {
                 pendingStart.Remove(b);
-                if (b.destroyed || started.Contains(b)) continue;
+                if (b.destroyed || started.Contains(b) || !b.isActiveAndEnabled) continue;
                 started.Add(b);
                 if (b is MonoBehaviour) SendEnumerable((MonoBehaviour)b, "Start");
             }

@@ -76,6 +76,26 @@ namespace UnityEngine
             throw new MissingFieldException(target.GetType().Name, fieldName);
         }
 
+        /// <summary>
+        /// Wires an event to a method of a target object (with a constant argument, if given), as the inspector does;
+        /// Instantiate copies it, pointing at the copy.
+        /// </summary>
+        public static void AddPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, Object target, string methodName, object argument = null)
+        {
+            unityEvent.AddPersistentCall(target, methodName, argument);
+        }
+
+        /// <summary>
+        /// Makes the object a prefab asset: out of every scene, not run, and instantiated active.
+        /// </summary>
+        public static GameObject MakePrefab(GameObject gameObject)
+        {
+            gameObject.SetActive(false);
+            gameObject.isPrefab = true;
+            Object.DontDestroyOnLoad(gameObject);
+            return gameObject;
+        }
+
         public static void Frame(float seconds = 1f / 60f)
         {
             if (!HasQuit) Engine.Frame(seconds);

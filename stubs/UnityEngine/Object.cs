@@ -165,6 +165,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal Scene sceneInternal;
         private bool active = true;
+        internal bool isPrefab;
         private readonly Transform transformInternal;
 
         public GameObject(string name) : this(name, new Type[0])

@@ -39,7 +39,7 @@ namespace QuateVia.adventuremap
                 this.arrow = arrow;
                 this.path = path;
                 this.reversedPath = reversedPath;
-                spriteRenderer = arrow.GetComponentInChildren<SpriteRenderer>();
+                spriteRenderer = arrow.GetComponentInChildren<SpriteRenderer>(true);
             }
         }
 

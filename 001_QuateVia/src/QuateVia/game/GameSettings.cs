@@ -8,7 +8,6 @@ using QuateVia.adaptation.dimension;
 using QuateVia.player.alerts;
 using QuateVia.player.stats;
 using QuateVia.player;
-using QuateVia.levels;
 
 namespace QuateVia.game
 {
