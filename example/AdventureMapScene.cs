@@ -17,7 +17,6 @@ namespace QuateViaHost
 {
     public static class AdventureMapScene
     {
-        private static readonly string[] MapNames = { "Map1", "Map2" };
         private static ShopInventory mapStore;
 
         public static void Register()
@@ -28,7 +27,7 @@ namespace QuateViaHost
         private static void Build()
         {
             AdventureMapLevelSelector selector = new GameObject("AdventureMapLevelSelector").AddComponent<AdventureMapLevelSelector>();
-            selector.mapScenes = new QuateVia.adventuremap.MapScenes { sceneAssets = System.Array.ConvertAll(MapNames, n => new SceneField { sceneName = n }) };
+            selector.mapScenes = new QuateVia.adventuremap.MapScenes { sceneAssets = System.Array.ConvertAll(MapScenes.Names, n => new SceneField { sceneName = n }) };
             QuestAssets questAssets = new QuestAssets();
             Host.Set(questAssets, "questAssets", new QuestAsset[0]);
             selector.questAssets = questAssets;
