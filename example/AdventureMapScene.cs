@@ -18,6 +18,9 @@ namespace QuateViaHost
     public static class AdventureMapScene
     {
         private static ShopInventory mapStore;
+        private static readonly System.Collections.Generic.Dictionary<ParticleSystem, int> shown = new System.Collections.Generic.Dictionary<ParticleSystem, int>();
+        private static readonly System.Collections.Generic.HashSet<GameObject> seen = new System.Collections.Generic.HashSet<GameObject>();
+        private static bool avatarMoving;
 
         public static void Register()
         {
@@ -31,8 +34,8 @@ namespace QuateViaHost
             QuestAssets questAssets = new QuestAssets();
             Host.Set(questAssets, "questAssets", new QuestAsset[0]);
             selector.questAssets = questAssets;
-            Host.Set(selector, "clickEffectEmitter", new GameObject("ClickEffect", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
-            Host.Set(selector, "UnpassableClickEffectEmitter", new GameObject("UnpassableClickEffect", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
+            Host.Set(selector, "clickEffectEmitter", Effect("ClickEffect"));
+            Host.Set(selector, "UnpassableClickEffectEmitter", Effect("UnpassableClickEffect"));
 
             GameObject guiCamera = new GameObject("GUICamera", typeof(Camera));
             guiCamera.tag = "GUICamera";
@@ -144,7 +147,7 @@ namespace QuateViaHost
             GameObject graphics = new GameObject("Graphics", typeof(MeshRenderer));
             graphics.transform.SetParent(gem.transform, false);
             new GameObject("Outline", typeof(MeshRenderer)).transform.SetParent(graphics.transform, false);
-            GameObject effect = new GameObject("AvatarGemEffect", typeof(ParticleSystem));
+            ParticleSystem effect = Effect("AvatarGemEffect");
             effect.transform.SetParent(prefabs.transform, false);
 
             GameObject fading = Ui("FadingCoinCounter", canvas, 640f, 600f, 200f, 60f);
@@ -157,11 +160,54 @@ namespace QuateViaHost
 
             CollectibleRewards rewards = new GameObject("CollectibleRewards").AddComponent<CollectibleRewards>();
             Host.Set(rewards, "collectiblePrefab", gem);
-            Host.Set(rewards, "avatarEffectPrefab", effect.GetComponent<ParticleSystem>());
+            Host.Set(rewards, "avatarEffectPrefab", effect);
             Host.Set(rewards, "coinCounter", coinCounter);
             Host.Set(rewards, "fadingCoinCounter", fading.transform);
             Host.Set(rewards, "terrainLayer", (LayerMask)(1 << Scenes.TerrainLayer));
             return rewards;
+        }
+
+        private static ParticleSystem Effect(string name)
+        {
+            ParticleSystem effect = new GameObject(name, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            Host.Set(effect, "playOnAwake", false);
+            return effect;
+        }
+
+        /// <summary>
+        /// What the player sees on the map that the game does not log: the objects that appear on it (level nodes and
+        /// what random nodes spawned), the click effect's colour, the avatar walking.
+        /// </summary>
+        internal static void Report()
+        {
+            foreach (QuateVia.adventuremap.serialization.DynamicMapObject shownObject in Object.FindObjectsOfType<QuateVia.adventuremap.serialization.DynamicMapObject>())
+            {
+                Vector3 p = shownObject.transform.position;
+                if (seen.Add(shownObject.gameObject))
+                    System.Console.WriteLine("host: map shows " + shownObject.name + " at (" + p.x.ToString("0") + ", " + p.z.ToString("0") + ")");
+            }
+            foreach (string name in new[] { "ClickEffect", "UnpassableClickEffect" })
+            {
+                GameObject effect = GameObject.Find(name);
+                if (effect == null)
+                    continue;
+                Color32[] colors = Host.ParticleColors(effect.GetComponent<ParticleSystem>());
+                int before;
+                shown.TryGetValue(effect.GetComponent<ParticleSystem>(), out before);
+                if (colors.Length > before)
+                {
+                    Color32 c = colors[colors.Length - 1];
+                    System.Console.WriteLine("host: " + name + " " + (c.r == 0 ? "green" : c.g == 0 ? "red" : "yellow"));
+                }
+                shown[effect.GetComponent<ParticleSystem>()] = colors.Length;
+            }
+            bool moving = AvatarNavigator.HasInstance && AvatarNavigator.Instance.GetComponent<AvatarLocomotion>().IsMoving;
+            if (moving != avatarMoving && AvatarNavigator.HasInstance)
+            {
+                Vector3 p = AvatarNavigator.Instance.transform.position;
+                System.Console.WriteLine("host: avatar " + (moving ? "walks from" : "stops at") + " (" + p.x.ToString("0") + ", " + p.z.ToString("0") + ")");
+            }
+            avatarMoving = moving;
         }
 
         /// <summary>

@@ -28,6 +28,7 @@ namespace QuateViaHost
 
             if (Game.Paused != paused) Console.WriteLine("host: " + (Game.Paused ? "paused" : "running") + ", time scale " + Time.timeScale);
             paused = Game.Paused;
+            AdventureMapScene.Report();
         }
 
         /// <summary>

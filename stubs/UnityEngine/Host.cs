@@ -106,6 +106,14 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) Frame(seconds);
         }
 
+        /// <summary>
+        /// The colours of the particles the system shows now, as the player would see them.
+        /// </summary>
+        public static Color32[] ParticleColors(ParticleSystem system)
+        {
+            return system.particles.ConvertAll(p => p.color).ToArray();
+        }
+
         public static void MouseMove(float x, float y)
         {
             Input.FeedMouse(new Vector3(x, y, 0f));

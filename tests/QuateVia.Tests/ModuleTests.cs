@@ -33,10 +33,10 @@ namespace QuateVia.Tests
         public void ModuleWithoutSceneIsReportedAndCurrentOneStays()
         {
             Ekapeli game = StartGame();
-            game.ActivateModule(SceneName.AdventureMap);
+            game.ActivateModule(SceneName.PlayerCreation);
             Frames(2);
 
-            Assert.Contains("[Error] Scene 'AdventureMap' couldn't be loaded", log.ToString());
+            Assert.Contains("[Error] Scene 'PlayerCreation' couldn't be loaded", log.ToString());
             Assert.Equal(SceneName.PlayerSelection, game.CurrentSceneName);
             Assert.False(game.IsLoadingNextModule);
             Assert.NotNull(GameObject.Find("Stone"));

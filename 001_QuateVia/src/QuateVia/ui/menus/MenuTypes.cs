@@ -28,7 +28,10 @@ namespace QuateVia.ui.menus
         private void OnEnable()
         {
             foreach (Transform entry in cardsHolder)
+            {
+                entry.gameObject.SetActive(false);
                 Destroy(entry.gameObject);
+            }
             PlayerInventory inventory = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
             List<string> names = new List<string>();
             foreach (int id in inventory.GetCardPrefabIDsList(true))
