@@ -21,6 +21,7 @@ namespace QuateViaHost
         private static readonly System.Collections.Generic.Dictionary<ParticleSystem, int> shown = new System.Collections.Generic.Dictionary<ParticleSystem, int>();
         private static readonly System.Collections.Generic.HashSet<GameObject> seen = new System.Collections.Generic.HashSet<GameObject>();
         private static bool avatarMoving;
+        private static AdventureMap shownMap;
 
         public static void Register()
         {
@@ -175,11 +176,17 @@ namespace QuateViaHost
         }
 
         /// <summary>
-        /// What the player sees on the map that the game does not log: the objects that appear on it (level nodes and
-        /// what random nodes spawned), the click effect's colour, the avatar walking.
+        /// What the player sees on the map that the game does not log: which map it is, the objects that appear on it
+        /// (level nodes and what random nodes spawned), the click effect's colour, the avatar walking.
         /// </summary>
         internal static void Report()
         {
+            if (AdventureMap.HasInstance && AdventureMap.Instance != shownMap && AdventureMap.Instance.SaveName != null && AvatarNavigator.HasInstance)
+            {
+                shownMap = AdventureMap.Instance;
+                Vector3 a = AvatarNavigator.Instance.transform.position;
+                System.Console.WriteLine("host: map " + shownMap.SaveName + ", avatar at (" + a.x.ToString("0") + ", " + a.z.ToString("0") + ")");
+            }
             foreach (QuateVia.adventuremap.serialization.DynamicMapObject shownObject in Object.FindObjectsOfType<QuateVia.adventuremap.serialization.DynamicMapObject>())
             {
                 Vector3 p = shownObject.transform.position;
