@@ -265,10 +265,12 @@ namespace QuateVia.Tests
             Transform gems = Selector.collectibleRewards.transform;
             Assert.Equal(Mathf.CeilToInt((Progress.CoinCount - coins) * GameSettings.adventureMapSettings.CollectibleGemsMultiplier), gems.childCount);
             Assert.Equal(coins, counter.CoinCount);
+            Frames(150);
             for (int i = 0; i < gems.childCount; i++)
             {
                 Transform gem = gems.GetChild(i);
-                AvatarNavigator.Instance.NavigateTo(gem.position, null);
+                Vector3 way = gem.position - Avatar.position;
+                AvatarNavigator.Instance.NavigateTo(gem.position + new Vector3(way.x, 0f, way.z).normalized, null);
                 Until(() => !gem.gameObject.activeSelf);
                 Assert.True(counter.CoinCount > coins);
             }

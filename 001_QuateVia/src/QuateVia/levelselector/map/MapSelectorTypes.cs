@@ -11,7 +11,8 @@ namespace QuateVia.levelselector.map
 {
     /// <summary>
     /// The level choices around a level node: a button per level (LevelChoice1, LevelChoice2 ...) in a circle around
-    /// the node's place on the screen. Choosing one closes the menu and calls back with the level; Escape closes it.
+    /// the node's place on the screen. Choosing one closes the menu and calls back with the level; Escape, the avatar
+    /// walking away or the map going closes it.
     /// </summary>
     public class RadialLevelMenu : MonoBehaviour
     {
@@ -21,10 +22,14 @@ namespace QuateVia.levelselector.map
         private float radius = 120f;
 
         private readonly List<Button> buttons = new List<Button>();
+        private Camera mapCamera;
+        private Vector3 worldPosition;
 
         public void PresentLevels(List<GameLevel> levels, Action<GameLevel> onChosen, Vector3 worldPosition, Camera camera)
         {
             Close();
+            mapCamera = camera;
+            this.worldPosition = worldPosition;
             Vector3 center = camera.WorldToScreenPoint(worldPosition);
             transform.position = new Vector3(center.x, center.y, 0f);
             for (int i = 0; i < levels.Count; i++)
@@ -46,6 +51,17 @@ namespace QuateVia.levelselector.map
             }
             gameObject.SetActive(true);
             GInput.OnEscapePressedEvent += OnEscape;
+        }
+
+        private void LateUpdate()
+        {
+            if (mapCamera == null || (AvatarNavigator.HasInstance && AvatarNavigator.Instance.GetComponent<AvatarLocomotion>().IsMoving))
+            {
+                Close();
+                return;
+            }
+            Vector3 center = mapCamera.WorldToScreenPoint(worldPosition);
+            transform.position = new Vector3(center.x, center.y, 0f);
         }
 
         private bool OnEscape()
