@@ -89,7 +89,7 @@ namespace QuateViaHost
             map.sunLight = Child(root, "Sun", Vector3.up * 50f, typeof(Light)).GetComponent<Light>();
             map.randomSpawnables = new MapRandomSpawns
             {
-                spawnLists = new List<RandomSpawnList> { SpawnList(MapRandomNode.RandomNodeSpawnType.Shop, shop, 0.5f), SpawnList(MapRandomNode.RandomNodeSpawnType.Chest, chest, 0.5f) },
+                spawnLists = new List<RandomSpawnList> { SpawnList(MapRandomNode.RandomNodeSpawnType.Shop, shop, 0.5f), SpawnList(MapRandomNode.RandomNodeSpawnType.Chest, chest, 0.5f), SpawnList(MapRandomNode.RandomNodeSpawnType.StickerBook, dummy, 0.3f) },
                 spawnRequirements = new List<SpawnRequirement> { new SpawnRequirement { spawnType = MapRandomNode.RandomNodeSpawnType.Chest, enforceMin = true, minSpawns = 1, enforceMax = true, maxSpawns = 2 } },
                 fluffSpawnerPrefab = fluff
             };

@@ -47,6 +47,8 @@ namespace QuateViaHost
             ShopScreen screen = canvas.gameObject.AddComponent<ShopScreen>();
             Host.Set(screen, "contents", contents);
             Host.Set(screen, "defaultInventory", store);
+            Button back = Rect("BackButton", canvas, new Vector2(160f, 40f), new Vector3(-540f, -320f, 0f)).gameObject.AddComponent<Button>();
+            Host.AddPersistentListener(back.onClick, screen, "Back");
         }
 
         /// <summary>

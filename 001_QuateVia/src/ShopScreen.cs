@@ -23,6 +23,14 @@ public class ShopScreen : MonoBehaviour
         contents.Reload();
     }
 
+    /// <summary>
+    /// Leaves the shop for the module it was opened from.
+    /// </summary>
+    public void Back()
+    {
+        Game.Instance.ActivateModule(Game.Instance.PreviousModule);
+    }
+
     private void CardsChanged(List<ShopCard> cards)
     {
         Debug.Log("Shop " + contents.InventoryPrefabName + " sells: " + string.Join(", ", cards.Select(c => c.name + " " + c.Price

@@ -365,6 +365,8 @@ namespace QuateVia.Tests
             Until(() => Game.Instance.CurrentSceneName == SceneName.Shop);
             Until(() => log.ToString().Contains("Shop MapStore sells"));
             Assert.True(Progress.GetSetting(ProgressID.AdventureMapContents, new Dictionary<string, byte[]>()).ContainsKey(AdventureState.Instance.CurrentMapInstance));
+            Click("BackButton");
+            Until(() => Game.Instance.CurrentSceneName == SceneName.AdventureMap);
         }
 
         [Fact]

@@ -114,8 +114,11 @@ namespace QuateVia.Tests
         [Fact]
         public void ActivatedNodesRevealWhatTheySpawnedAndCompletedLevelsOpenThePath()
         {
-            StartGame(GameID.GL_Kirjain_Aanne);
-            AdventureMap map = OpenMap("MapMeadow");
+            StartGame(GameID.GL_Kirjain_Aanne_at_home);
+            for (int i = 0; i < 300 && !AvatarNavigator.HasInstance; i++)
+                Frames(1);
+            Frames(60);
+            AdventureMap map = AdventureMap.Instance;
             MapRandomNode meadow = map.FindMapObjectByID(7).GetComponent<MapRandomNode>();
             MapNodeManager.NodeActivated(meadow.GetComponent<SaveableMapObject>());
             Assert.True(meadow.Activated);
@@ -128,6 +131,15 @@ namespace QuateVia.Tests
             Frames(2);
             Assert.Null(map.FindMapObjectByID(fluffID));
             Assert.NotNull(GameObject.Find("FluffPuff(Clone)"));
+
+            GameObject chest = DynamicMapObject.InstantiatePrefab(map.randomSpawnables.spawnLists.Find(l => l.spawnType == MapRandomNode.RandomNodeSpawnType.Chest).spawnables[0], map);
+            int coins = PlayerHandler.CurrentPlayer.progress.CoinCount;
+            MapNodeManager.NodeActivated(chest.GetComponent<SaveableMapObject>());
+            Assert.Equal(coins + 10, PlayerHandler.CurrentPlayer.progress.CoinCount);
+            GameObject dummy = DynamicMapObject.InstantiatePrefab(map.randomSpawnables.spawnLists.Find(l => l.spawnType == MapRandomNode.RandomNodeSpawnType.StickerBook).spawnables[0], map);
+            MapNodeManager.NodeActivated(dummy.GetComponent<SaveableMapObject>());
+            Frames(1);
+            Assert.True(dummy == null);
 
             MapLevelNode levelNode = LevelNodesOn(map, 3, 4).Find(n => n.transform.position.x > -15f);
             GameLevel level = GameLevels.Instance.GetLevel("Stream 0:Kirjaimet 1");
