@@ -73,7 +73,7 @@ namespace QuateViaHost
             errorObject.SetActive(false);
         }
 
-        private static GameObject Ui(string name, GameObject parent, float x, float y, float width, float height)
+        internal static GameObject Ui(string name, GameObject parent, float x, float y, float width, float height)
         {
             GameObject go = new GameObject(name, typeof(RectTransform));
             go.layer = Scenes.GuiLayer;
@@ -84,12 +84,12 @@ namespace QuateViaHost
             return go;
         }
 
-        private static TMP_Text Text(string name, GameObject parent, float x, float y)
+        internal static TMP_Text Text(string name, GameObject parent, float x, float y)
         {
             return Ui(name, parent, x, y, 200f, 40f).AddComponent<TextMeshProUGUI>();
         }
 
-        private static Button NewButton(string name, GameObject parent, float x, float y)
+        internal static Button NewButton(string name, GameObject parent, float x, float y)
         {
             return Ui(name, parent, x, y, 160f, 40f).AddComponent<Button>();
         }

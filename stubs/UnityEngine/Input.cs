@@ -10,7 +10,7 @@ namespace UnityEngine
         Escape,
         A, N, Y,
         RightShift, LeftShift, RightAlt, LeftAlt,
-        Mouse0, Mouse1, Mouse2
+        Mouse0, Mouse1, Mouse2, Space, Return
     }
 
     public enum TouchPhase

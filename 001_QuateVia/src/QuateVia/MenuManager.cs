@@ -28,6 +28,7 @@ namespace QuateVia
         private TMP_Text errorText;
 
         private readonly Stack<BaseMenu> shownMenus = new Stack<BaseMenu>();
+        private DefaultDelegate messageCallback;
 
         private void Awake()
         {
@@ -68,9 +69,25 @@ namespace QuateVia
             Debug.Log("Back to menu " + previous.name);
         }
 
-        // SCAFFOLD
+        /// <summary>
+        /// Shows a message in the dialog; the callback runs once the player has closed it.
+        /// </summary>
         public void ShowMessageDialog(string title, string text, DefaultDelegate callback)
         {
+            Debug.Log("Message dialog: " + title + ": " + text);
+            errorTitle.text = title;
+            errorText.text = text;
+            errorDialog.SetActive(true);
+            messageCallback = callback;
+        }
+
+        private void Update()
+        {
+            if (messageCallback == null || errorDialog.activeSelf)
+                return;
+            DefaultDelegate callback = messageCallback;
+            messageCallback = null;
+            callback();
         }
 
         public void ShowErrorDialog(string title, string text)

@@ -559,7 +559,7 @@ namespace QuateVia.adventuremap.serialization
         var gateNode = AdventureMap.Instance.FindMapObjectByID(ActiveQuest.endGateNodeID);
         if (gateNode != null)
         {
-          var gateTrigger = gateNode.GetComponentInChildren<QuestTrigger>();
+          var gateTrigger = gateNode.gameObject.GetComponentInChildren<QuestTrigger>(true);
           if (gateTrigger == null)
           {
             Debug.LogWarning("Didn't find QuestTrigger in end gate object " + gateNode);
