@@ -6,6 +6,7 @@ using QuateVia.player;
 using QuateViaHost;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Phase = QuateVia.adventuremap.serialization.QuestState.QuestPhase;
@@ -37,6 +38,7 @@ namespace QuateVia.Tests
                 map.InitializeMap();
             Quests.CheckForBrokenQuests();
             QuestContent.AddToMapScreen(new GameObject("Canvas", typeof(RectTransform)));
+            new GameObject("EventSystem", typeof(EventSystem));
             Frames(2);
             return map;
         }
@@ -208,7 +210,11 @@ namespace QuateVia.Tests
             Assert.Contains("Baa! Player 1, I have lost", log.ToString());
             Quests.DisplayQuestText("@sheep_in_progress", null, null);
             Quests.DisplayQuestText("@no_such_text", null, null);
-            Read();
+            Host.MouseMove(640f, 360f);
+            Host.MouseButton(0, true);
+            Frames(1);
+            Host.MouseButton(0, false);
+            Frames(1);
             Assert.Contains("(Avatar & -): Have you found my bell and my ribbon?", log.ToString());
             Assert.Contains("Didn't find quest text translation for key 'no_such_text'!", log.ToString());
             Assert.Contains("(Avatar & -): <color=#FF0000>@no_such_text</color>", log.ToString());
