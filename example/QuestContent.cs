@@ -79,6 +79,7 @@ namespace QuateViaHost
             Text("BannerText", contents, 640f, 450f).text = "Quest completed!";
             NewButton("BannerCloseButton", contents, 640f, 300f).onClick.AddListener(banner.Close);
             Host.Set(banner, "contents", contents);
+            Host.Set(banner, "fanfareSound", AudioClip.Create("Fanfare", 88200, 1, 44100, false));
             Host.Set(banner, "particles", Child(bannerObject, "BannerParticles", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
             return banner;
         }
@@ -128,6 +129,7 @@ namespace QuateViaHost
             gate.lockedParticleEffect = Child(gateObject, "Sparkles", typeof(ParticleSystem));
             gate.waitBeforeOpeningTime = 0.5f;
             gate.openingAnimationTime = 1.5f;
+            gateObject.GetComponent<AudioSource>().clip = AudioClip.Create("GateSound", 22050, 1, 44100, false);
             gate.openingSound = new[] { gateObject.GetComponent<AudioSource>() };
             gate.finishSound = gate.pathAppearSound = gate.openingSound[0];
             gate.path = Host.MakePrefab(new GameObject("PathStone", typeof(SpriteRenderer)));

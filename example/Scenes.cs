@@ -20,6 +20,7 @@ namespace QuateViaHost
             Host.RegisterScene("Shop", ShopScene.Build);
             MenuScenes.Register();
             MapScenes.Register();
+            AdventureMapScene.Register();
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
 using QuateVia.game;
@@ -6,7 +5,6 @@ using QuateVia.player;
 using QuateViaHost;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Phase = QuateVia.adventuremap.serialization.QuestState.QuestPhase;
@@ -20,64 +18,71 @@ namespace QuateVia.Tests
             get { return AdventureState.Instance.QuestState; }
         }
 
-        /// <summary>
-        /// Opens a map as the map screen does, with the host's quests and the conversation view.
-        /// </summary>
-        private static AdventureMap Open(string scene)
+        private static AdventureMap Map
         {
-            AdventureState.LoadState();
-            Quests.questAssets = QuestContent.Assets();
-            Quests.LoadState();
-            if (scene != null)
-                AdventureState.Instance.AddMapToHistory(scene);
-            SceneManager.LoadSceneAsync(AdventureState.Instance.CurrentMap);
-            Frames(1);
-            AdventureMap map = AdventureMap.Instance;
-            map.SaveName = AdventureState.Instance.CurrentMapInstance;
-            if (!map.LoadContent())
-                map.InitializeMap();
-            Quests.CheckForBrokenQuests();
-            QuestContent.AddToMapScreen(new GameObject("Canvas", typeof(RectTransform)));
-            new GameObject("EventSystem", typeof(EventSystem));
-            Frames(2);
-            return map;
+            get { return AdventureMap.Instance; }
+        }
+
+        /// <summary>
+        /// Starts the build (quests on) and waits until the map screen shows its map.
+        /// </summary>
+        private void ShowMap()
+        {
+            StartGame(GameID.GL_General_Groups_and_Mobile);
+            Until(() => AdventureMap.HasInstance && AvatarNavigator.HasInstance && GameObject.Find("ZoomFill") == null);
+        }
+
+        private static void Until(System.Func<bool> condition)
+        {
+            for (int i = 0; i < 1500 && !condition(); i++)
+                Frames(1);
+            Assert.True(condition());
         }
 
         /// <summary>
         /// A player who has passed enough levels for quests, on a new map whose quest gate has been reached.
         /// </summary>
-        private AdventureMap AtGate(int usedKeyNode = 0)
+        private void AtGate(int usedKeyNode = 0)
         {
-            StartGame(GameID.GL_General_Groups_and_Mobile);
+            ShowMap();
             PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Stream 0:Kirjaimet 1", 5, 5);
-            AdventureMap map = Open("MapMeadow");
             if (usedKeyNode != 0)
-                Trigger(map, usedKeyNode).TriggerUsed = true;
-            Activate(map, 4);
-            return map;
+                Trigger(usedKeyNode).TriggerUsed = true;
+            Activate(4);
         }
 
-        private static void Save(AdventureMap map)
+        /// <summary>
+        /// Through the end portal (2) to the next map or the start portal (1) back (the map screen saves the one left).
+        /// </summary>
+        private static void Travel(int portal = 2)
         {
-            AdventureState.Instance.SaveState();
-            map.SaveContent();
+            string from = AdventureState.Instance.CurrentMapInstance;
+            Map.FindMapObjectByID(portal).GetComponent<MapObjectClickable>().onClick.Invoke();
+            Until(() => AdventureState.Instance.CurrentMapInstance != from && AdventureMap.HasInstance && GameObject.Find("ZoomFill") == null);
         }
 
-        private static QuestTrigger Trigger(AdventureMap map, int id)
+        private static QuestTrigger Trigger(int id)
         {
-            return map.FindMapObjectByID(id).GetComponent<QuestTrigger>();
+            return Map.FindMapObjectByID(id).GetComponent<QuestTrigger>();
         }
 
-        private static void Activate(AdventureMap map, int id)
+        private static void Activate(int id)
         {
-            MapNodeManager.NodeActivated(map.FindMapObjectByID(id).GetComponent<SaveableMapObject>());
+            MapNodeManager.NodeActivated(Map.FindMapObjectByID(id).GetComponent<SaveableMapObject>());
         }
 
-        private static GameObject Spawned(AdventureMap map, int pathNodeID)
+        /// <summary>
+        /// The quest object the active quest spawned at the node.
+        /// </summary>
+        private static GameObject Spawned(int nodeID)
         {
             QuestState.Quest quest = Quests.ActiveQuest;
-            IdentifiableMapObject obj = map.FindMapObjectByID(quest.questObjectIDs[quest.pathNodeIDs.LastIndexOf(pathNodeID)]);
-            return obj == null ? null : obj.gameObject;
+            return Map.FindMapObjectByID(quest.questObjectIDs[quest.pathNodeIDs.LastIndexOf(nodeID)]).gameObject;
+        }
+
+        private static GameObject SpawnedKey()
+        {
+            return Map.levelNodesHolder.gameObject.GetComponentInChildren<QuestKeyObject>(true).gameObject;
         }
 
         /// <summary>
@@ -103,62 +108,60 @@ namespace QuateVia.Tests
         [Fact]
         public void QuestStartsOnlyWithQuestsOnEnoughLevelsInItsRegionWithAFittingAssetAndOneEndGate()
         {
-            StartGame(GameID.GL_General_Groups_and_Mobile);
-            AdventureMap map = Open("MapMeadow");
-            QuestTrigger gate = Trigger(map, 4);
+            ShowMap();
+            QuestTrigger gate = Trigger(4);
             Assert.False(Quests.QueryQuestAvailable(gate));
             PlayerHandler.CurrentPlayer.playedLevels.AddTimes("Stream 0:Kirjaimet 1", 5, 5);
             Assert.True(Quests.QueryQuestAvailable(gate));
             GameSettings.adventureMapSettings.EnableQuests = false;
             Assert.False(Quests.QueryQuestAvailable(gate));
             GameSettings.adventureMapSettings.EnableQuests = true;
-            Trigger(map, 6).TriggerUsed = Trigger(map, 8).TriggerUsed = true;
+            Trigger(6).TriggerUsed = Trigger(8).TriggerUsed = true;
             Assert.False(Quests.QueryQuestAvailable(gate));
-            Trigger(map, 6).TriggerUsed = Trigger(map, 8).TriggerUsed = false;
+            Trigger(6).TriggerUsed = Trigger(8).TriggerUsed = false;
 
             gate.questGatePair = null;
             Assert.False(Quests.BeginQuest(gate));
             Assert.Contains("No end gate found!", log.ToString());
-            gate.questGatePair = Trigger(map, 5);
+            gate.questGatePair = Trigger(5);
             Assert.False(Quests.QueryQuestAvailable(gate));
             Assert.False(Quests.BeginQuest(gate));
-            Assert.True(Trigger(map, 5).TriggerUsed);
+            Assert.True(Trigger(5).TriggerUsed);
             Assert.False(Quests.QueryQuestAvailable(gate));
             Assert.False(Quests.HasActiveQuest);
 
-            Save(map);
-            map = Open("MapForest");
-            Assert.True(Quests.QueryQuestAvailable(Trigger(map, 4)));
+            Travel();
+            Assert.True(Quests.QueryQuestAvailable(Trigger(4)));
         }
 
         [Fact]
-        public void SheepQuestGoesFromTheGateThroughItsKeysToTheOpenedLock()
+        public void SheepQuestGoesFromTheGateThroughItsKeysToTheOpenedLockAndTheBanner()
         {
-            AdventureMap map = AtGate();
+            AtGate();
             QuestState.Quest quest = Quests.ActiveQuest;
             Assert.Equal("LostSheep", quest.asset.questId);
-            GameObject sheep = Spawned(map, 4);
+            GameObject sheep = Spawned(4);
             Assert.Equal(Phase.ReadyToStart, quest.CurrentPhase);
             Assert.Equal(-5f, sheep.transform.position.x);
             Assert.DoesNotContain("Gate(4) -> Meadow(7)", log.ToString());
 
             Talk(sheep);
             Assert.Equal(Phase.InProgress, quest.CurrentPhase);
-            Assert.Contains("Conversation (Avatar & Sheep): Will you find them for me?", log.ToString());
+            Assert.Contains("Conversation (Avatar & " + sheep.name + "): Will you find them for me?", log.ToString());
             Assert.Contains("Gate(4) -> KeyNodeA(6)", log.ToString());
             int notified = 0;
             sheep.GetComponent<QuestObject>().onKeyCollected.AddListener(() => notified++);
-            Activate(map, 8);
-            Activate(map, 6);
-            Activate(map, 5);
+            Activate(8);
+            Activate(6);
+            Activate(5);
             Assert.Equal(new[] { "bell", "ribbon" }, quest.spawnedKeys);
-            GameObject bell = Spawned(map, 8), ribbon = Spawned(map, 6), gateLock = Spawned(map, 5);
+            GameObject bell = Spawned(8), ribbon = Spawned(6), gateLock = Spawned(5);
             Assert.Equal("bell", bell.GetComponent<QuestKeyObject>().KeyInfo.keyID);
             Talk(gateLock);
-            Assert.Contains("(Avatar & SheepGate): The gate is locked.", log.ToString());
+            Assert.Contains("The gate is locked. The sheep's things are still missing.", log.ToString());
 
             Talk(bell);
-            Assert.Contains("(Avatar & QuestKey): The bell! Now the sheep can be heard again.", log.ToString());
+            Assert.Contains("The bell! Now the sheep can be heard again.", log.ToString());
             Assert.Equal(1, notified);
             Assert.False(bell.activeSelf);
             Talk(ribbon);
@@ -166,36 +169,46 @@ namespace QuateVia.Tests
             Assert.Equal(Phase.NeedToOpenLock, quest.CurrentPhase);
 
             Talk(gateLock);
-            Assert.Contains("(Avatar & SheepGate): The gate opens! The sheep is home again.", log.ToString());
+            Assert.Contains("The gate opens! The sheep is home again.", log.ToString());
             Assert.Null(Quests.ActiveQuest);
             Assert.True(Quests.HaveCompletedQuest("LostSheep"));
-            Assert.True(sheep.GetComponent<QuestObject>().QuestCompleted);
+            Assert.True(sheep.GetComponent<QuestObject>().QuestCompleted && gateLock.GetComponent<QuestObject>().QuestCompleted);
             Frames(1);
             Assert.True(ribbon == null);
-            Assert.True(gateLock.GetComponent<QuestObject>().QuestCompleted);
             Assert.Contains("EndGate(5) -> PortalB(2)", log.ToString());
             Assert.DoesNotContain("Didn't find QuestTrigger", log.ToString());
-            Assert.False(Quests.QueryQuestAvailable(Trigger(map, 4)));
+            Assert.False(Quests.QueryQuestAvailable(Trigger(4)));
+
+            GameObject banner = GameObject.Find("QuestCompletionBanner");
+            Assert.Null(banner);
+            Frames(70);
+            banner = GameObject.Find("QuestCompletionBanner");
+            Assert.False(GameObject.Find("ButtonsHolder").GetComponent<CanvasGroup>().interactable);
+            Frames(60);
+            GameObject.Find("BannerCloseButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Frames(70);
+            Assert.False(banner.activeSelf);
+            Assert.True(GameObject.Find("ButtonsHolder").GetComponent<CanvasGroup>().interactable);
         }
 
         [Fact]
         public void FetchQuestIsTurnedInAtItsIntroWithoutVisitingTheGate()
         {
-            AdventureMap map = AtGate(usedKeyNode: 6);
+            AtGate(usedKeyNode: 6);
             QuestState.Quest quest = Quests.ActiveQuest;
             Assert.Equal("Basket", quest.asset.questId);
-            GameObject hedgehog = Spawned(map, 4);
+            GameObject hedgehog = Spawned(4);
             Talk(hedgehog);
             Talk(hedgehog);
-            Assert.Contains("(Avatar & Hedgehog): The basket must be somewhere near.", log.ToString());
-            Activate(map, 8);
-            GameObject basket = Spawned(map, 8);
+            Assert.Contains("The basket must be somewhere near.", log.ToString());
+            Activate(8);
+            GameObject basket = Spawned(8);
             Talk(basket);
             Assert.Equal(Phase.ReadyToTurnIn, quest.CurrentPhase);
 
             Talk(hedgehog);
-            Assert.Contains("(Avatar & Hedgehog): Thank you! Here is your reward.", log.ToString());
-            Assert.Contains("(Avatar & Hedgehog): The hedgehog shares its berries with you.", log.ToString());
+            Assert.Contains("): Thank you! Here is your reward.", log.ToString());
+            Assert.Contains("): The hedgehog shares its berries with you.", log.ToString());
             Assert.Null(Quests.ActiveQuest);
             Assert.True(Quests.HaveCompletedQuest("Basket"));
             Frames(1);
@@ -205,8 +218,8 @@ namespace QuateVia.Tests
         [Fact]
         public void QuestTextsNameThePlayerTranslateKeysAndFallBackToTheMessageDialog()
         {
-            AdventureMap map = AtGate();
-            Talk(Spawned(map, 4));
+            AtGate();
+            Talk(Spawned(4));
             Assert.Contains("Baa! Player 1, I have lost", log.ToString());
             Quests.DisplayQuestText("@sheep_in_progress", null, null);
             Quests.DisplayQuestText("@no_such_text", null, null);
@@ -220,8 +233,7 @@ namespace QuateVia.Tests
             Assert.Contains("(Avatar & -): <color=#FF0000>@no_such_text</color>", log.ToString());
 
             Object.Destroy(ConversationSystem.Instance.gameObject);
-            SceneManager.LoadSceneAsync("PlayerGroups", LoadSceneMode.Additive);
-            Frames(2);
+            Frames(1);
             bool done = false;
             Quests.DisplayQuestText("Hello", null, null, () => done = true);
             Assert.Contains("Message dialog: Quest updated: Hello", log.ToString());
@@ -237,34 +249,32 @@ namespace QuateVia.Tests
         [Fact]
         public void QuestStateIsKeptPerMapInstanceAndBrokenQuestsAreAborted()
         {
-            AdventureMap map = AtGate();
+            AtGate();
             Quests.EndQuest(null);
             Read();
             GameSettings.adventureMapSettings.QuestSpawnInterval = 1;
-            Save(map);
-            map = Open("MapForest");
-            Activate(map, 4);
-            Talk(Spawned(map, 4));
-            Activate(map, 6);
-            Activate(map, 8);
-            Talk(map.levelNodesHolder.GetComponentInChildren<QuestKeyObject>().gameObject);
+            Travel();
+            Activate(4);
+            Talk(Spawned(4));
+            Activate(6);
+            Activate(8);
+            Talk(SpawnedKey());
             Assert.Equal("Basket", Quests.ActiveQuest.asset.questId);
-            Save(map);
+            AdventureState.Instance.SaveState();
+            Map.SaveContent();
             byte[] saved = PlayerHandler.CurrentPlayer.progress.GetSetting<byte[]>(ProgressID.AdventureQuestState, null);
             Host.Quit();
 
             Host.Reset();
             Host.PersistentDataPath = dataFolder;
             Scenes.Register();
-            StartGame(GameID.GL_General_Groups_and_Mobile);
-            map = Open(null);
+            ShowMap();
             Quests.SaveState();
             Assert.Equal(saved, PlayerHandler.CurrentPlayer.progress.GetSetting<byte[]>(ProgressID.AdventureQuestState, null));
             Assert.Equal(Phase.ReadyToTurnIn, Quests.ActiveQuest.CurrentPhase);
             Assert.True(Quests.HaveCompletedQuest("LostSheep"));
-            QuestKeyObject key = map.levelNodesHolder.gameObject.GetComponentInChildren<QuestKeyObject>(true);
-            Assert.Equal("basket", key.KeyInfo.keyID);
-            Assert.False(key.gameObject.activeSelf);
+            Assert.Equal("basket", SpawnedKey().GetComponent<QuestKeyObject>().KeyInfo.keyID);
+            Assert.False(SpawnedKey().activeSelf);
             AdventureState.Instance.TravelMapHistory(-1);
             Assert.Null(Quests.ActiveQuest);
             AdventureState.Instance.TravelMapHistory(1);
@@ -274,22 +284,22 @@ namespace QuateVia.Tests
             Quests.LoadState();
             Assert.Contains("QuestState version is too new, probably causes problems! 9 vs 2", log.ToString());
 
-            GameObject hedgehog = Spawned(map, 4);
-            map.DeleteMapObject(hedgehog.GetComponent<IdentifiableMapObject>().mapObjectID);
+            GameObject hedgehog = Spawned(4);
+            Map.DeleteMapObject(hedgehog.GetComponent<IdentifiableMapObject>().mapObjectID);
             Object.Destroy(hedgehog);
             Quests.CheckForBrokenQuests();
             Frames(1);
             Assert.Contains("Quest state is in error, aborting the quest..", log.ToString());
             Assert.Null(Quests.ActiveQuest);
-            Assert.Empty(map.levelNodesHolder.GetComponentsInChildren<QuestObject>(true));
+            Assert.Empty(Map.levelNodesHolder.GetComponentsInChildren<QuestObject>(true));
             Assert.Contains("Gate(4) -> Meadow(7)", log.ToString());
         }
 
         [Fact]
         public void SheepFollowsAndWandersThenTheOpenedLockDrawsItToSleepAndBothStaySo()
         {
-            AdventureMap map = AtGate();
-            GameObject sheep = Spawned(map, 4);
+            AtGate();
+            GameObject sheep = Spawned(4);
             NavMeshAgent agent = sheep.GetComponent<NavMeshAgent>();
             WalkAroundQuest walker = sheep.GetComponent<WalkAroundQuest>();
             Talk(sheep);
@@ -297,12 +307,12 @@ namespace QuateVia.Tests
             Assert.False(agent.enabled);
             Frames(70);
             Assert.True(agent.enabled);
-            Assert.Equal(-45f, agent.destination.x);
+            Assert.Equal(AvatarNavigator.Instance.transform.position, agent.destination);
 
             walker.followTarget = false;
-            sheep.transform.position = new Vector3(-40f, 0f, 0f);
+            sheep.transform.position = AvatarNavigator.Instance.transform.position + new Vector3(5f, 0f, 0f);
             Frames(420);
-            Assert.NotEqual(-45f, agent.destination.x);
+            Assert.NotEqual(AvatarNavigator.Instance.transform.position, agent.destination);
             sheep.transform.position = new Vector3(30f, 0f, 0f);
             Vector3 destination = agent.destination;
             Frames(420);
@@ -310,31 +320,34 @@ namespace QuateVia.Tests
             walker.followTarget = true;
             sheep.transform.position = new Vector3(10f, 0f, 0f);
 
-            Activate(map, 6);
-            Activate(map, 8);
-            Activate(map, 5);
-            Talk(Spawned(map, 6));
-            Talk(Spawned(map, 8));
-            GameObject gateLock = Spawned(map, 5);
+            Activate(6);
+            Activate(8);
+            Activate(5);
+            Talk(Spawned(6));
+            Talk(Spawned(8));
+            GameObject gateLock = Spawned(5);
             GenericQuestLock opening = gateLock.GetComponent<GenericQuestLock>();
             Talk(gateLock);
-            Frames(60);
-            Assert.True(map.MapCamera.GetComponent<MapCamera>().ShakeTimer > 0f);
+            Frames(45);
+            Assert.True(Map.MapCamera.GetComponent<MapCamera>().ShakeTimer > 0f);
             Assert.True(opening.openingEffect.activeSelf);
+            Assert.True(opening.openingSound[0].isPlaying);
+            Assert.False(AdventureMapLevelSelector.Instance.EnableInputs);
             Frames(900);
+            Assert.True(AdventureMapLevelSelector.Instance.EnableInputs);
             Assert.True(opening.openedPrefab.activeSelf);
             Assert.False(opening.lockedPrefab.activeSelf);
             Assert.Equal(14, gateLock.GetComponentsInChildren<SpriteRenderer>(false).Length);
             Assert.False(walker.isWake());
             Assert.True(Vector3.Distance(sheep.transform.position, gateLock.transform.position) < 1.6f);
 
-            Save(map);
-            map = Open(null);
-            gateLock = GameObject.Find("SheepGate");
-            Assert.True(gateLock.GetComponent<GenericQuestLock>().openedPrefab.activeSelf);
-            Assert.Equal(14, gateLock.GetComponentsInChildren<SpriteRenderer>(false).Length);
-            Assert.False(GameObject.Find("Sheep").GetComponent<WalkAroundQuest>().isWake());
-            Assert.False(GameObject.Find("Sheep").GetComponent<NavMeshAgent>().enabled);
+            Travel();
+            Travel(1);
+            opening = Object.FindObjectOfType<GenericQuestLock>();
+            Assert.True(opening.openedPrefab.activeSelf);
+            Assert.Equal(14, opening.GetComponentsInChildren<SpriteRenderer>(false).Length);
+            Assert.False(Object.FindObjectOfType<WalkAroundQuest>().isWake());
+            Assert.False(Object.FindObjectOfType<WalkAroundQuest>().GetComponent<NavMeshAgent>().enabled);
         }
     }
 }

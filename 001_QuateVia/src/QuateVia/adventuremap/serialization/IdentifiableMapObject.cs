@@ -48,7 +48,7 @@ namespace QuateVia.adventuremap.serialization
         internal static GameObject InstantiatePrefab(GameObject prefab, AdventureMap map, int id)
         {
             GameObject obj = Instantiate(prefab);
-            obj.name = prefab.name;
+            obj.name = prefab.name + " " + id;
             DynamicMapObject dynamic = obj.GetComponent<DynamicMapObject>();
             dynamic.prefabName = prefab.name;
             dynamic.mapObjectID = id;
