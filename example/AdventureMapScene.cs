@@ -32,9 +32,7 @@ namespace QuateViaHost
         {
             AdventureMapLevelSelector selector = new GameObject("AdventureMapLevelSelector").AddComponent<AdventureMapLevelSelector>();
             selector.mapScenes = new QuateVia.adventuremap.MapScenes { sceneAssets = System.Array.ConvertAll(MapScenes.Names, n => new SceneField { sceneName = n }) };
-            QuestAssets questAssets = new QuestAssets();
-            Host.Set(questAssets, "questAssets", new QuestAsset[0]);
-            selector.questAssets = questAssets;
+            selector.questAssets = QuestContent.Assets();
             Host.Set(selector, "clickEffectEmitter", Effect("ClickEffect"));
             Host.Set(selector, "UnpassableClickEffectEmitter", Effect("UnpassableClickEffect"));
 
@@ -97,6 +95,7 @@ namespace QuateViaHost
             NewButton("CancelShopButton", dialog, 640f, 250f).onClick.AddListener(chooseShop.CancelShop);
             dialog.SetActive(false);
             selector.chooseShopDialog = dialog;
+            selector.questCompletionBanner = QuestContent.AddToMapScreen(canvas);
 
             GameObject menus = Ui("MenuCanvas", null, 640f, 360f, 1280f, 720f);
             PlayerGroupsMenu menu = BuildMenus(menus);
