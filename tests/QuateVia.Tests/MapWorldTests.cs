@@ -151,6 +151,13 @@ namespace QuateVia.Tests
             Assert.True(map.FindMapObjectByID(4).GetComponent<MapRandomNode>().Activated);
             Frames(60);
             Assert.True(levelNode == null);
+
+            GameObject spawnedLevel = DynamicMapObject.InstantiatePrefab(map.levelNodePrefab, map);
+            spawnedLevel.GetComponent<SpawnableNode>().SpawnerObjectID = 5;
+            AdventureState.Instance.WillStartLevel(level, spawnedLevel.GetComponent<MapLevelNode>());
+            AdventureState.Instance.HandleLevelPlayed(new LastFinishedLevelInfo(level, true, 0, SceneName.AdventureMap), map, out nodeTransform);
+            Frames(2);
+            Assert.Equal(2, LevelNodesOn(map, 5, 2).Count);
             Assert.False(AdventureState.Instance.HandleLevelPlayed(new LastFinishedLevelInfo(level, true, 0, SceneName.AdventureMap), map, out nodeTransform));
         }
 

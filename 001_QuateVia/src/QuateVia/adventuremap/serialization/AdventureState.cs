@@ -206,8 +206,8 @@ namespace QuateVia.adventuremap.serialization
 
         /// <summary>
         /// Takes the outcome of the level started from the map (the next levels are chosen anew when it was one of them,
-        /// not when levels were queued since): a passed level completes its node, which unblocks its
-        /// path, and the random nodes near it activate. True when a level was played (the coins may have changed).
+        /// not when levels were queued since): a passed level completes its node, which unblocks its path (a level a
+        /// random node spawned opens the paths on from that node), and the random nodes near it activate. True when a level was played (the coins may have changed).
         /// </summary>
         public bool HandleLevelPlayed(LastFinishedLevelInfo info, AdventureMap map, out Transform levelNodeTransform)
         {
@@ -232,6 +232,10 @@ namespace QuateVia.adventuremap.serialization
             levelNode.OnLevelComplete();
             map.DeleteMapObject(node.mapObjectID);
             EventScheduler.Instance.ScheduleEvent(levelNode.UnblockPath, MapLevelNode.LEVEL_EFFECT_DELAY + 0.6f);
+            SpawnableNode spawned = node.GetComponent<SpawnableNode>();
+            IdentifiableMapObject spawner = spawned != null ? map.FindMapObjectByID(spawned.SpawnerObjectID) : null;
+            if (spawner != null)
+                QueueLevelCreation(spawner);
 
             List<MapRandomNode> randomNodes = map.NodeManager.FindRandomNodes(true);
             if (randomNodes != null)
