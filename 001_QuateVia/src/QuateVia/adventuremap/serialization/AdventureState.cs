@@ -207,7 +207,8 @@ namespace QuateVia.adventuremap.serialization
         /// <summary>
         /// Takes the outcome of the level started from the map (the next levels are chosen anew when it was one of them,
         /// not when levels were queued since): a passed level completes its node, which unblocks its path (a level a
-        /// random node spawned opens the paths on from that node), and the random nodes near it activate. True when a level was played (the coins may have changed).
+        /// random node spawned opens the paths on from that node), and the random nodes near it activate. True when a
+        /// level was played (the coins may have changed).
         /// </summary>
         public bool HandleLevelPlayed(LastFinishedLevelInfo info, AdventureMap map, out Transform levelNodeTransform)
         {
