@@ -11,27 +11,46 @@ namespace QuateVia.player.alerts
     public class OverallPercentageAlertProcessor : PlayerDataListener
     {
         public const string Alert = "overallPercentageLow";
+        private readonly string alert;
+        private readonly int logCount;
+        private readonly string streamName;
         private int logs;
         private int trials;
         private int correct;
 
+        public OverallPercentageAlertProcessor() : this(Alert, 10, null)
+        {
+        }
+
+        /// <summary>
+        /// Counts only the levels of the stream, when one is given.
+        /// </summary>
+        protected OverallPercentageAlertProcessor(string alert, int logCount, string streamName)
+        {
+            this.alert = alert;
+            this.logCount = logCount;
+            this.streamName = streamName;
+        }
+
         public override void OnPlayerDataProcessBegin(Player player)
         {
             logs = trials = correct = 0;
-            player.Alerts.Remove(Alert);
+            player.Alerts.Remove(alert);
         }
 
         public override bool OnPlayerDataProcessLog(Player player, ProtoMiniLog log)
         {
+            if (streamName != null && (log.levelName == null || !log.levelName.StartsWith(streamName + ":")))
+                return true;
             trials += log.trials.Count;
             correct += log.GetCorrectTrialCount();
-            return ++logs < 10;
+            return ++logs < logCount;
         }
 
         public override void OnPlayerDataProcessEnd(Player player)
         {
             if (trials > 0 && correct < trials * 0.5f)
-                player.Alerts.Add(Alert);
+                player.Alerts.Add(alert);
         }
     }
 
@@ -169,33 +188,13 @@ namespace QuateVia.player.alerts
     /// <summary>
     /// Alerts when fewer than half of the trials of the last five auditory duration levels were right.
     /// </summary>
-    public class AuditoryDurationAlertProcessor : PlayerDataListener
+    public class AuditoryDurationAlertProcessor : OverallPercentageAlertProcessor
     {
-        public const string Alert = "auditoryDuration";
+        public new const string Alert = "auditoryDuration";
         public const string StreamName = "DurationPractice";
-        private int logs;
-        private int trials;
-        private int correct;
 
-        public override void OnPlayerDataProcessBegin(Player player)
+        public AuditoryDurationAlertProcessor() : base(Alert, 5, StreamName)
         {
-            logs = trials = correct = 0;
-            player.Alerts.Remove(Alert);
-        }
-
-        public override bool OnPlayerDataProcessLog(Player player, ProtoMiniLog log)
-        {
-            if (log.levelName == null || !log.levelName.StartsWith(StreamName + ":"))
-                return true;
-            trials += log.trials.Count;
-            correct += log.GetCorrectTrialCount();
-            return ++logs < 5;
-        }
-
-        public override void OnPlayerDataProcessEnd(Player player)
-        {
-            if (trials > 0 && correct < trials * 0.5f)
-                player.Alerts.Add(Alert);
         }
     }
 }
