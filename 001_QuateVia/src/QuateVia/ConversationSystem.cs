@@ -78,7 +78,7 @@ namespace QuateVia
 
         private void Update()
         {
-            if (Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Return))
+            if (GInput.GetKeyDown(KeyCode.Space) || GInput.GetKeyDown(KeyCode.Return))
                 NextLine();
         }
 

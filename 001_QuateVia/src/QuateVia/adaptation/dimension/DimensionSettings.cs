@@ -106,11 +106,7 @@ namespace QuateVia.adaptation.dimension
         public override bool OnPlayerDataProcessTrial(Player player, ProtoMiniLogTrial trial, ProtoMiniLog log)
         {
             if (trial.correct && trial.target != null)
-            {
-                int count;
-                correctAnswers.TryGetValue(trial.target, out count);
-                correctAnswers[trial.target] = count + 1;
-            }
+                CountUp(correctAnswers, trial.target);
             return true;
         }
 

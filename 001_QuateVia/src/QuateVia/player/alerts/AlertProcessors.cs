@@ -128,12 +128,7 @@ namespace QuateVia.player.alerts
         public override bool OnPlayerDataProcessTrial(Player player, ProtoMiniLogTrial trial, ProtoMiniLog log)
         {
             if (!trial.correct && IsOneOf(trial.target, letters))
-            {
-                string letter = trial.target.ToUpperInvariant();
-                int count;
-                mistakes.TryGetValue(letter, out count);
-                mistakes[letter] = count + 1;
-            }
+                CountUp(mistakes, trial.target.ToUpperInvariant());
             return true;
         }
 

@@ -30,6 +30,16 @@ namespace QuateVia.player.stats
         {
         }
 
+        /// <summary>
+        /// Adds one to the item's count.
+        /// </summary>
+        protected static void CountUp(System.Collections.Generic.Dictionary<string, int> counts, string item)
+        {
+            int count;
+            counts.TryGetValue(item, out count);
+            counts[item] = count + 1;
+        }
+
         protected static bool IsOneOf(string item, string[] items)
         {
             if (item == null || items == null)

@@ -43,25 +43,62 @@ namespace QuateVia.player.stats
     }
 
     /// <summary>
-    /// Counts the levels played and the trials right at the first try, and the letters learned (answered right four times).
+    /// Counts, trial by trial, the right answers to each of the letters; a letter answered right four times is learned.
     /// </summary>
-    public class EkapeliAlkuPlayerStatsProvider : PlayerDataListener, IPlayerStatsProvider
+    public abstract class CorrectLettersListener : PlayerDataListener
     {
         private readonly string[] letters;
         private readonly Dictionary<string, int> correctLetters = new Dictionary<string, int>();
-        private int logs;
-        private int trials;
-        private int correct;
 
-        public EkapeliAlkuPlayerStatsProvider(string[] letters)
+        protected CorrectLettersListener(string[] letters)
         {
             this.letters = letters;
         }
 
+        protected int LearnedLetters
+        {
+            get
+            {
+                int learned = 0;
+                foreach (int count in correctLetters.Values)
+                {
+                    if (count >= 4)
+                        learned++;
+                }
+                return learned;
+            }
+        }
+
         public override void OnPlayerDataProcessBegin(Player player)
         {
-            logs = trials = correct = 0;
             correctLetters.Clear();
+        }
+
+        public override bool OnPlayerDataProcessTrial(Player player, ProtoMiniLogTrial trial, ProtoMiniLog log)
+        {
+            if (trial.correct && IsOneOf(trial.target, letters))
+                CountUp(correctLetters, trial.target.ToUpperInvariant());
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Counts the levels played and the trials right at the first try, and the letters learned (answered right four times).
+    /// </summary>
+    public class EkapeliAlkuPlayerStatsProvider : CorrectLettersListener, IPlayerStatsProvider
+    {
+        private int logs;
+        private int trials;
+        private int correct;
+
+        public EkapeliAlkuPlayerStatsProvider(string[] letters) : base(letters)
+        {
+        }
+
+        public override void OnPlayerDataProcessBegin(Player player)
+        {
+            base.OnPlayerDataProcessBegin(player);
+            logs = trials = correct = 0;
         }
 
         public override bool OnPlayerDataProcessLog(Player player, ProtoMiniLog log)
@@ -72,28 +109,11 @@ namespace QuateVia.player.stats
             return true;
         }
 
-        public override bool OnPlayerDataProcessTrial(Player player, ProtoMiniLogTrial trial, ProtoMiniLog log)
-        {
-            if (trial.correct && IsOneOf(trial.target, letters))
-            {
-                int count;
-                correctLetters.TryGetValue(trial.target.ToUpperInvariant(), out count);
-                correctLetters[trial.target.ToUpperInvariant()] = count + 1;
-            }
-            return true;
-        }
-
         public override void OnPlayerDataProcessEnd(Player player)
         {
-            int learned = 0;
-            foreach (int count in correctLetters.Values)
-            {
-                if (count >= 4)
-                    learned++;
-            }
             player.progressOverview.stats["levelsPlayed"] = logs;
             player.progressOverview.stats["correctPercentage"] = trials > 0 ? 100f * correct / trials : 0f;
-            player.progressOverview.stats["lettersLearned"] = learned;
+            player.progressOverview.stats["lettersLearned"] = LearnedLetters;
         }
     }
 
@@ -148,43 +168,23 @@ namespace QuateVia.player.stats
     /// <summary>
     /// A point for each level, oldest first: the letters learned (answered right four times) by then.
     /// </summary>
-    public class LetterLearnedGraph : PlayerDataListener
+    public class LetterLearnedGraph : CorrectLettersListener
     {
-        private readonly string[] letters;
-        private readonly Dictionary<string, int> correctLetters = new Dictionary<string, int>();
         private readonly List<float> points = new List<float>();
 
-        public LetterLearnedGraph(string[] letters)
+        public LetterLearnedGraph(string[] letters) : base(letters)
         {
-            this.letters = letters;
         }
 
         public override void OnPlayerDataProcessBegin(Player player)
         {
-            correctLetters.Clear();
+            base.OnPlayerDataProcessBegin(player);
             points.Clear();
-        }
-
-        public override bool OnPlayerDataProcessTrial(Player player, ProtoMiniLogTrial trial, ProtoMiniLog log)
-        {
-            if (trial.correct && IsOneOf(trial.target, letters))
-            {
-                int count;
-                correctLetters.TryGetValue(trial.target.ToUpperInvariant(), out count);
-                correctLetters[trial.target.ToUpperInvariant()] = count + 1;
-            }
-            return true;
         }
 
         public override bool OnPlayerDataEndProcessLog(Player player, ProtoMiniLog log)
         {
-            int learned = 0;
-            foreach (int count in correctLetters.Values)
-            {
-                if (count >= 4)
-                    learned++;
-            }
-            points.Add(learned);
+            points.Add(LearnedLetters);
             return true;
         }
 
