@@ -82,6 +82,10 @@ namespace QuateVia.Tests
             Assert.Equal("PretestExtra:Fonologinen tietoisuus 1", Next(ReadAll()));
             Played("PretestExtra:Fonologinen tietoisuus 1", 2);
             Assert.Equal("Stream 0:Kirjaimet 1", Next(ReadAll()));
+
+            foreach (string level in new[] { "Stream 0:Kirjaimet 1", "Stream 0:Kirjaimet 2", "Stream 1:Tavut 1", "Stream 1:Muisti 1", "Stream 5:Sanat 1", "Stream 5:Sanat 3", "Stream 10:Lukeminen 1", "Stream 10:Lukeminen 2", "Practice:Letters 1", "Practice:Letters 2", "Practice:Letters 3" })
+                Played(level, 4);
+            Assert.Equal("Words:Words 1", Next(ReadAll()));
         }
 
         [Fact]
