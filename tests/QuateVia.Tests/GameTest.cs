@@ -39,6 +39,23 @@ namespace QuateVia.Tests
             Host.Frames(count);
         }
 
+        /// <summary>Clicks the object where it shows on screen: a UI rect at its position, a world object through the main camera.</summary>
+        protected static void Click(GameObject target)
+        {
+            Vector3 screen = target.transform is RectTransform ? target.transform.position : Camera.main.WorldToScreenPoint(target.transform.position);
+            Host.MouseMove(screen.x, screen.y);
+            Frames(1);
+            Host.MouseButton(0, true);
+            Frames(1);
+            Host.MouseButton(0, false);
+            Frames(1);
+        }
+
+        protected static void Click(string name)
+        {
+            Click(GameObject.Find(name));
+        }
+
         public void Dispose()
         {
             Host.Quit();

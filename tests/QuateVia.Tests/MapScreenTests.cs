@@ -72,22 +72,6 @@ namespace QuateVia.Tests
         /// <summary>
         /// As the host's click: the pointer onto the object (through the main camera unless it is UI), press, release.
         /// </summary>
-        private static void Click(GameObject target)
-        {
-            Vector3 screen = target.transform is RectTransform ? target.transform.position : Camera.main.WorldToScreenPoint(target.transform.position);
-            Host.MouseMove(screen.x, screen.y);
-            Frames(1);
-            Host.MouseButton(0, true);
-            Frames(1);
-            Host.MouseButton(0, false);
-            Frames(1);
-        }
-
-        private static void Click(string name)
-        {
-            Click(GameObject.Find(name));
-        }
-
         private static void Key(KeyCode key)
         {
             Host.Key(key, true);

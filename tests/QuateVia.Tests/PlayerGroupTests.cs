@@ -62,16 +62,6 @@ namespace QuateVia.Tests
             }
         }
 
-        private static void Click(string name)
-        {
-            Host.MouseMove(GameObject.Find(name).transform.position.x, GameObject.Find(name).transform.position.y);
-            Frames(1);
-            Host.MouseButton(0, true);
-            Frames(1);
-            Host.MouseButton(0, false);
-            Frames(1);
-        }
-
         private static void Enter(string name)
         {
             Field.text = name;

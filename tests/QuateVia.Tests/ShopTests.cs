@@ -35,16 +35,6 @@ namespace QuateVia.Tests
             return cards.Select(c => c.name).ToArray();
         }
 
-        private static void Click(ShopCard card)
-        {
-            Host.MouseMove(card.transform.position.x, card.transform.position.y);
-            Frames(1);
-            Host.MouseButton(0, true);
-            Frames(1);
-            Host.MouseButton(0, false);
-            Frames(1);
-        }
-
         [Fact]
         public void ShopSellsItsCategoriesAndFeaturesLessBlacklistedPlusWhitelistedSorted()
         {
@@ -113,7 +103,7 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { "Shop Ticket", "Magic Lamp" }, Names(cards.Take(2)));
             Assert.All(cards.Skip(2), c => Assert.True(c.Locked));
 
-            Click(cards.Last());
+            Click(cards.Last().gameObject);
             Assert.Equal(1000, Progress.CoinCount);
             Assert.Null(Progress.GetSetting<PlayerInventory>(ProgressID.playerInventory, null));
 
@@ -134,18 +124,18 @@ namespace QuateVia.Tests
             ShopCard compass = cards[0], lamp = cards[1], stickers = cards[2];
             Assert.DoesNotContain(cards, c => c.TooExpensive);
 
-            Click(lamp);
+            Click(lamp.gameObject);
             Assert.Equal(50, Progress.CoinCount);
             Assert.True(lamp.SoldOut);
             Assert.True(compass.TooExpensive);
             Assert.False(stickers.TooExpensive);
 
-            Click(compass);
-            Click(lamp);
+            Click(compass.gameObject);
+            Click(lamp.gameObject);
             Assert.Equal(50, Progress.CoinCount);
             Assert.False(compass.SoldOut);
 
-            Click(stickers);
+            Click(stickers.gameObject);
             Assert.Equal(10, Progress.CoinCount);
             Assert.DoesNotContain(stickers, cards);
             Assert.True(lamp.TooExpensive);
