@@ -78,7 +78,7 @@ public class GInput
             return processed;
         }
 
-        return true;
+        return false;
     }
     
     public static void ClearEscapeHandlers()

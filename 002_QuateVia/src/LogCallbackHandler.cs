@@ -14,19 +14,28 @@ public static class LogCallbackHandler
 
 	public static void RegisterLogCallback(Application.LogCallback logCallback)
 	{
-		if (!callbacks.Contains(logCallback)) callbacks.Add(logCallback);
+		lock (callbacks)
+		{
+			if (!callbacks.Contains(logCallback)) callbacks.Add(logCallback);
+		}
 	}
 	
 	public static bool UnregisterLogCallback(Application.LogCallback logCallback)
 	{
-		return callbacks.Remove(logCallback);
+		lock (callbacks)
+		{
+			return callbacks.Remove(logCallback);
+		}
 	}
 	
 	private static void HandleLog(string condition, string stackTrace, LogType type)
 	{
-		for (int c = 0; c < callbacks.Count; c++)
+		lock (callbacks)
 		{
-			callbacks[c](condition, stackTrace, type);
+			for (int c = 0; c < callbacks.Count; c++)
+			{
+				callbacks[c](condition, stackTrace, type);
+			}
 		}
 	}
 }

@@ -202,7 +202,7 @@ public class TouchHandler : Singleton<TouchHandler>
 		        if(cam.targetTexture != null) continue;
                 
                 // when the game is paused, we shouldn't ray cast for the paused menu (the user can't even see it, just red indicator bars). This fixes noticing red bars while dragging paused menu with a box swipe.
-		        if (Game.Paused && (cam.cullingMask & LAYER_GUI) == 0) continue;
+		        if (Game.Paused && (cam.cullingMask & LAYER_GUI) != 0) continue;
 
                 Ray ray = cam.ScreenPointToRay(actualMousePosition);
 		        RaycastHit2D raycastHit2D = Physics2D.GetRayIntersection(ray, Mathf.Infinity, cam.cullingMask);
@@ -330,7 +330,7 @@ public class TouchHandler : Singleton<TouchHandler>
 
 	public static bool	Unregister(EventDispatcher target)
     {
-        if(instance != null && !Game.Exited) instance.UnregisterInternal(target);
+        if(instance != null && !Game.Exited) return instance.UnregisterInternal(target);
 		return false;
 	}
 

@@ -38,6 +38,7 @@ namespace QuateVia.Tests
             Assert.Contains("[Warning] Cannot send escape handler", log.ToString());
             PressEscape();
             Assert.Equal(new[] { "dialog" }, calls);
+            Assert.False(GInput.UpdateEscapeHandlers());
         }
     }
 }

@@ -27,6 +27,7 @@ namespace QuateVia.Tests
         {
             Assert.Equal("data-n.example", new LaunchConfig(GameID.QuateViaNorwegian).DataFolderName);
             Assert.Equal("game-g.example", new LaunchConfig(GameID.MoniLukuFi).DataFolderName);
+            Assert.Equal(LanguageCode.FI, new LaunchConfig(GameID.MoniLukuFi).Locale);
             Assert.Equal("central-server.example", new LaunchConfig(GameID.ReadAll).DataFolderName);
             Assert.True(new LaunchConfig(GameID.ReadAll).UseCommonStorage);
             Assert.Equal("Sanatreeni D", new LaunchConfig(GameID.SanatreeniD).GameName);

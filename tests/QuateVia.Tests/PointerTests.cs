@@ -128,6 +128,30 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void PausedGameIsNotRaycastThroughTheGuiCamera()
+        {
+            StartGame();
+            GameObject.Find("Stone").SetActive(false);
+            Camera.main.cullingMask = ~(1 << QuateViaHost.Scenes.GuiLayer);
+            Camera gui = new GameObject("GUI Camera", typeof(Camera)).GetComponent<Camera>();
+            gui.transform.position = Camera.main.transform.position;
+            gui.depth = 1f;
+            gui.cullingMask = 1 << QuateViaHost.Scenes.GuiLayer;
+            GameObject menu = new GameObject("PauseMenu", typeof(BoxCollider), typeof(EventDispatcher));
+            menu.layer = QuateViaHost.Scenes.GuiLayer;
+            menu.transform.position = new Vector3(0.5f, 0f, -4f);
+            Frames();
+            Listen("Pebble");
+            Listen("PauseMenu");
+
+            Game.SetPaused(true, PauseCause.OTHER);
+            MouseAt(GameObject.Find("Pebble").transform.position);
+
+            Assert.Contains("Pebble enter", events);
+            Assert.DoesNotContain("PauseMenu enter", events);
+        }
+
+        [Fact]
         public void DisabledInputIsSilent()
         {
             StartGame();

@@ -200,7 +200,7 @@ namespace QuateVia
                     brandName = "Monilukutaito";
                     gameName = "Monilukutaito";
                     executableName = "Monilukutaito";
-                    locale = LanguageCode.SV;
+                    locale = LanguageCode.FI;
                     UseCommonStorage = true;
                     _authServerSettings = new ServerSettings("https", "auth-a.example", 443, "authclient");
                     _gameServerSettings = new ServerSettings("https", "game-g.example", 443, "gameclient");
