@@ -300,7 +300,7 @@ namespace QuateVia.Analysis
                     passedCount++;
             }
 
-            return (float)passedCount / levelCount;
+            return levelCount > 0 ? (float)passedCount / levelCount : 0f;
         }
     }
 

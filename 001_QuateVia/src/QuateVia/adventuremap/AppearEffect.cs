@@ -52,7 +52,7 @@ namespace QuateVia.adventuremap {
         public void PlayEffect() {
             try {
                 if(!appearAnimPlayed) {
-                    float distToPlayer = (transform.position - AvatarNavigator.Instance.transform.position).sqrMagnitude;
+                    float distToPlayer = AvatarNavigator.HasInstance ? (transform.position - AvatarNavigator.Instance.transform.position).sqrMagnitude : float.MaxValue;
                     if(appearParticlesPrefab != null && distToPlayer <= 900) {
                         ParticleSystem sys = Instantiate(appearParticlesPrefab);
                         sys.transform.position = transform.position + effectOffset;

@@ -299,6 +299,7 @@ namespace QuateVia.adventuremap
                     if (collectibles.Count <= 0)
                     {
                         currentState = State.Finishing;
+                        hideTimer = COIN_COUNTER_TIME_TO_HIDE;
                     }
                     if (avatarEffect != null)
                     {
@@ -356,6 +357,8 @@ namespace QuateVia.adventuremap
             currentState = delay > 0f ? State.Waiting : State.CollectingRewards;
 
             avatarNav = AvatarNavigator.Instance;
+            avatarHasMoved = false;
+            avatarStartPos = avatarNav.transform.position;
 
             this.previousPlayerMoney = previousPlayerMoney;
             collectedRewards = 0;

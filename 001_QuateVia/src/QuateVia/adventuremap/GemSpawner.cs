@@ -12,7 +12,7 @@ namespace QuateVia.adventuremap
 
         public void SpawnRewardGems(int amount)
         {
-            if (AdventureMapLevelSelector.Instance.collectibleRewards != null)
+            if (AdventureMapLevelSelector.Instance.collectibleRewards != null && PlayerHandler.CurrentPlayer != null)
             {
                 if (spawnSound != null)
                 {

@@ -141,9 +141,9 @@ namespace QuateVia.adventuremap
 
         private void FixRoutePathDirections(List<MapPath> route, int startNodeID, int endNodeID, HashSet<MapPath> reversedPaths)
         {
-            if (route == null || route.Count < 2)
+            if (route == null || route.Count == 0)
             {
-                // Single path, nothing to fix.
+                // No path, nothing to fix.
                 return;
             }
 

@@ -97,8 +97,7 @@ namespace QuateVia.ui.menus
                     return;
                 }
                 nameField.text = GroupToRename.groupName;
-                if (previousGroupName == null)
-                    previousGroupName = GroupToRename.groupName;
+                previousGroupName = GroupToRename.groupName;
                 nameField.onFocusSelectAll = true;
             }
 
