@@ -52,7 +52,8 @@ public class ShopContents : MonoBehaviour
 
     void CoinsChanged(int amount)
     {
-        ColorizePriceTags();
+        if (currentCards != null)
+            ColorizePriceTags();
     }
 
     public void Reload()
@@ -391,6 +392,10 @@ public class ShopContents : MonoBehaviour
             playerInventoryCardIds = playerInventory.GetCardPrefabIDsList(true);
         }
 
+        for (int i = 0; i < self.currentCards.Count; i++)
+        {
+            Destroy(self.currentCards[i].gameObject);
+        }
         self.currentCards.Clear();
 
         int childCount = self.transform.childCount;

@@ -30,6 +30,8 @@ namespace UnityEngine
 
         public float pitch { get; set; } = 1f;
 
+        public float spatialBlend { get; set; }
+
         public bool isPlaying
         {
             get { return Time.unscaledTime < endTime; }

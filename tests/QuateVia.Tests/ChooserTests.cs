@@ -100,6 +100,7 @@ namespace QuateVia.Tests
             Player.MiniLogs.AddMiniLog(new ProtoMiniLog { levelName = "Words:Words 1", startDate = 0, endDate = 25 * 60000 });
             Player.MiniLogs.AddMiniLog(new ProtoMiniLog { levelName = "Practice:Letters 2", startDate = 0, endDate = 21 * 60000 });
             Assert.Equal(new[] { "Words:Writing 1" }, chooser.FindNextPlayLevels(1, new GenericModuleChooser(), null).ConvertAll(l => l.FullName));
+            Assert.Equal(new[] { "Words:Writing 1" }, chooser.FindNextPlayLevels(1, new GenericModuleChooser(), new[] { "Words:Words 9" }).ConvertAll(l => l.FullName));
         }
 
         [Fact]
@@ -124,6 +125,7 @@ namespace QuateVia.Tests
             levels = chooser.FindNextPlayLevels(3, new GenericModuleChooser(), restrict);
             levels.Sort((a, b) => string.CompareOrdinal(a.FullName, b.FullName));
             Assert.Equal(restrict, levels.ConvertAll(l => l.FullName));
+            Assert.Equal(new[] { "words:word talo" }, chooser.FindNextPlayLevels(3, new GenericModuleChooser(), new[] { "words:word talo" }).ConvertAll(l => l.FullName));
         }
     }
 }

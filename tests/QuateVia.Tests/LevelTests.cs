@@ -128,6 +128,14 @@ namespace QuateVia.Tests
             Assert.Equal(7, played);
             Assert.Equal(0, span.GetTrialsLeft());
             Assert.False(span.IsLevelPassed());
+
+            GameLevel few = Level("Stream 5:Sanat 3");
+            few.content.RemoveRange(3, 3);
+            foreach (Trial trial in Play(Setup<MemorySpanTaskAdaptation>(few)))
+            {
+                List<int> orders = trial.Items.Select(i => ((TrialItemWithOrder)i).correctOrder).Where(o => o >= 0).OrderBy(o => o).ToList();
+                Assert.Equal(Enumerable.Range(0, orders.Count), orders);
+            }
         }
 
         [Fact]

@@ -200,6 +200,15 @@ namespace QuateVia.Tests
             Object.Destroy(Avatar.GetComponent<Wall>());
             Key(KeyCode.Escape);
 
+            // Out of the activation radius the click is unpassable: the avatar stays and nothing is reached.
+            Vector3 standing = Avatar.position;
+            bool reached = false;
+            AvatarNavigator.Instance.NavigateTo(standing + Vector3.right * 5f, null, 0.5f, () => reached = true, 0.1f);
+            Frames(60);
+            Assert.Equal((Color32)Color.red, LastParticle("UnpassableClickEffect"));
+            Assert.Equal(standing, Avatar.position);
+            Assert.False(reached);
+
             MapLevelNode far = NodeNearest(GameObject.Find("Gate").transform.position);
             Key(KeyCode.F12);
             Assert.True(Ekapeli.CheatsEnabled);
@@ -361,6 +370,9 @@ namespace QuateVia.Tests
             AvatarButtonManager.UpdateButtonsAvailability();
             UseCard("Giant Potion");
             Until(() => AvatarAnimationAudio.GiantMode);
+            AvatarFootstepEffects footsteps = Avatar.gameObject.AddComponent<AvatarFootstepEffects>();
+            footsteps.InitializeFootstepEffects(Avatar.gameObject);
+            footsteps.UpdateEffect();
             Assert.Equal(new Vector3(2f, 2f, 2f), Avatar.localScale);
             Assert.NotNull(GameObject.Find("ScaleSprite0"));
             Assert.Null(GameObject.Find("ScaleSprite1"));

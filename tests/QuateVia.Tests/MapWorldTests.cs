@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.Reflection;
 using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.player;
+using QuateVia.sound;
 using QuateViaHost;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -109,6 +111,20 @@ namespace QuateVia.Tests
             Assert.Equal(before, Snapshot(map));
             Assert.Equal(2, LevelNodesOn(map, 7, 8).Count);
             Assert.Equal(0, map.PathManager.CreateLevelNodes(7));
+
+            // A shop's saved nav-mesh space, loaded after its Awake made one, stays one; saved off, it leaves with the shop.
+            FieldInfo handlersField = typeof(MapPathManager).GetField("OnNavMeshCollectSurfaces", BindingFlags.NonPublic | BindingFlags.Static);
+            System.Func<int> handlers = () => handlersField.GetValue(null) == null ? 0 : ((System.Delegate)handlersField.GetValue(null)).GetInvocationList().Length;
+            GameObject shop = DynamicMapObject.InstantiatePrefab(map.randomSpawnables.spawnLists.Find(l => l.spawnType == MapRandomNode.RandomNodeSpawnType.Shop).spawnables[0], map);
+            NavMeshSpace space = shop.GetComponent<NavMeshSpace>();
+            int withShop = handlers();
+            space.DeserializeBytes(space.SerializeBytes());
+            Assert.Equal(1, shop.transform.childCount);
+            Assert.Equal(withShop, handlers());
+            space.DeserializeBytes(new byte[] { 0, 0 });
+            Object.Destroy(shop);
+            Frames(1);
+            Assert.Equal(withShop - 1, handlers());
         }
 
         [Fact]
@@ -136,6 +152,11 @@ namespace QuateVia.Tests
             int coins = PlayerHandler.CurrentPlayer.progress.CoinCount;
             MapNodeManager.NodeActivated(chest.GetComponent<SaveableMapObject>());
             Assert.Equal(coins + 10, PlayerHandler.CurrentPlayer.progress.CoinCount);
+            PlayingSound drop = SoundEngine.Instance.Play3D(AudioClip.Create("drop", 100, 1, 1000, false), chest);
+            Assert.Equal(1f, drop.source.spatialBlend);
+            Assert.Equal(chest.transform.position, drop.source.transform.position);
+            Frames(10);
+            Assert.Equal(0f, SoundEngine.Instance.Play(AudioClip.Create("click", 100, 1, 1000, false)).source.spatialBlend);
             GameObject dummy = DynamicMapObject.InstantiatePrefab(map.randomSpawnables.spawnLists.Find(l => l.spawnType == MapRandomNode.RandomNodeSpawnType.StickerBook).spawnables[0], map);
             MapNodeManager.NodeActivated(dummy.GetComponent<SaveableMapObject>());
             Frames(1);
@@ -171,6 +192,23 @@ namespace QuateVia.Tests
             Vector3[] line = new Vector3[route[3].pathLineRenderer.positionCount];
             route[3].pathLineRenderer.GetPositions(line);
             Assert.True(line[0].x < line[line.Length - 1].x);
+
+            // Even points lie between the sampled lengths that hold their share of the path.
+            float[] lengths = null;
+            float realT;
+            route[0].ComputePathPointEvenly(0f, ref lengths, 0f, out realT);
+            float length = lengths[lengths.Length - 1];
+            for (int k = 1; k < 100; k++)
+            {
+                int below = System.Array.FindLastIndex(lengths, l => l <= k / 100f * length);
+                route[0].ComputePathPointEvenly(k / 100f, ref lengths, length, out realT);
+                Assert.InRange(realT * lengths.Length, below, below + 1);
+            }
+
+            // A path manager without the nav-path holder starts all the same.
+            new GameObject("BareMap", typeof(MapPathManager));
+            Frames(1);
+            Assert.DoesNotContain("NullReferenceException", log.ToString());
 
             Frames(400);
             SpriteRenderer[] arrows = MapGuidanceSystem.Instance.GetComponentsInChildren<SpriteRenderer>(true);

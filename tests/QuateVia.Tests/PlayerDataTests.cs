@@ -117,7 +117,7 @@ namespace QuateVia.Tests
             processor.ProcessPlayerData(player);
 
             Assert.Contains("[Warning] Trying to add already existing data processing listener", log.ToString());
-            Assert.Equal("begin log:C trial:c2 trial:c1 end:C log:B trial:b1 end:B end", string.Join(" ", backwards.heard));
+            Assert.Equal("begin log:C trial:c2 trial:c1 end:C log:B trial:b1 end:B end:A end", string.Join(" ", backwards.heard));
             Assert.Equal("begin log:A trial:a1 trial:a2 end:A log:B trial:b1 end:B log:C trial:c1 trial:c2 end:C end", string.Join(" ", forwards.heard));
             Assert.Equal(new[] { "lowPercentage" }, player.progressOverview.alerts);
         }

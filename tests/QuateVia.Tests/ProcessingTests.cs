@@ -55,6 +55,14 @@ namespace QuateVia.Tests
             Assert.Equal(4f, PlayerKnowledge.GetItemKnowledge("a"));
             Assert.Equal(0f, PlayerKnowledge.GetItemKnowledge("b"));
             Assert.Equal(new List<float> { 25f, 50f, 100f, 0f, 33.3f, 0f }, Player.progressOverview.graphs["readingLevel"].ConvertAll(p => (float)Math.Round(p, 1)));
+
+            // Mistakes older than the last twenty levels no longer alert; an upper-case letter counts for the seeded letter.
+            Log("Words:Words 3", 0, 2, ("A", "A"));
+            for (int i = 0; i < 20; i++) Log("Words:Words 1", 0, 1);
+            Process();
+            Assert.DoesNotContain("reverseReading", Player.Alerts.All);
+            Assert.DoesNotContain("letterMistakes:A", Player.Alerts.All);
+            Assert.Equal(5f, PlayerKnowledge.GetItemKnowledge("a"));
         }
 
         [Fact]

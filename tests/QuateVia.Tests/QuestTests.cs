@@ -293,6 +293,11 @@ namespace QuateVia.Tests
             Assert.Null(Quests.ActiveQuest);
             Assert.Empty(Map.levelNodesHolder.GetComponentsInChildren<QuestObject>(true));
             Assert.Contains("Gate(4) -> Meadow(7)", log.ToString());
+
+            AdventureMapLevelSelector.Instance.ResetMap();
+            AdventureState.Instance.SaveState();
+            Until(() => AdventureMap.HasInstance && GameObject.Find("ZoomFill") == null);
+            Assert.False(Quests.HaveCompletedQuest("LostSheep"));
         }
 
         [Fact]

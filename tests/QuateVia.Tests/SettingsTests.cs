@@ -40,6 +40,11 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { "EkapeliAlkuPlayerStatsProvider", "CurrentPlayerKnowledge", "LetterMistakeAlertProcessor", "ReverseReadingAlertProcessor" }, Listeners("listenersBackWards"));
             Assert.Equal(new[] { "LetterLearnedGraph", "ReadingLevelGraph" }, Listeners("listenersForwards"));
 
+            GameSettings.LoadSettings(GameID.Ekapeli_Stories);
+            Assert.True(GameSettings.levelSelection.showAdventureMapAd);
+            GameSettings.LoadSettings(GameID.Ekapeli_Emma);
+            Assert.True(GameSettings.levelSelection.showAdventureMapAd);
+
             GameSettings.LoadSettings(GameID.GL_General_Groups_and_Mobile);
             Assert.IsType<ReadAllLevelChooser>(GameSettings.levelSelection.levelChooser);
             Assert.True(GameSettings.adventureMapSettings.EnableQuests);

@@ -107,6 +107,16 @@ namespace QuateVia.Tests
             Assert.Equal(1000, Progress.CoinCount);
             Assert.Null(Progress.GetSetting<PlayerInventory>(ProgressID.playerInventory, null));
 
+            // Scrolled far right, the cards wait under the hidden parent; a reload replaces them all.
+            ShopContents contents = Object.FindObjectOfType<ShopContents>();
+            Transform hidden = contents.nonVisibleCardsParent.transform;
+            contents.transform.localPosition = new Vector3(-800f, 0f, 0f);
+            contents.ScrollPanelMoved();
+            Assert.Equal(10, hidden.childCount);
+            contents.Reload();
+            Frames(40);
+            Assert.Equal(10, contents.transform.childCount + hidden.childCount);
+
             List<GameLevel> levels = new List<GameLevel>();
             GameLevels.Instance.GetLevelList(levels);
             foreach (GameLevel level in levels)
@@ -119,7 +129,12 @@ namespace QuateVia.Tests
         public void ClickingAnAffordableCardBuysItAndPriceTagsFollowTheCoins()
         {
             Game game = StartGame(GameID.GraphoLearn);
+            // Shop contents that have not loaded their cards yet hear the coins change too.
+            GameObject view = new GameObject("View", typeof(RectTransform));
+            new GameObject("Grid", typeof(RectTransform)).transform.SetParent(view.transform, false);
+            view.transform.GetChild(0).gameObject.AddComponent<ShopContents>();
             Progress.ChangeCoinCount(70);
+            Object.Destroy(view);
             List<ShopCard> cards = OpenShop(game);
             ShopCard compass = cards[0], lamp = cards[1], stickers = cards[2];
             Assert.DoesNotContain(cards, c => c.TooExpensive);

@@ -86,7 +86,7 @@ namespace QuateVia.adaptation
 				list.Add(trialItemWithOrder);
 				trial.AddItem(trialItemWithOrder);
 			}
-			int num = 2 + (10 - this.trialsLeft) / 2;
+			int num = Math.Min(2 + (10 - this.trialsLeft) / 2, list.Count);
 			int num2 = 0;
 			while (list.Count > 0 && num2 < num)
 			{

@@ -41,10 +41,10 @@ namespace QuateVia.adventuremap {
                 footstepsParent = new GameObject("Footstep Particles");
                 leftFootEffect.transform.SetParent(footstepsParent.transform, true);
                 rightFootEffect.transform.SetParent(footstepsParent.transform, true);
-            }
 
-            EnableEffect(false);
-            footstepsParent.SetActive(false);
+                EnableEffect(false);
+                footstepsParent.SetActive(false);
+            }
         }
 
         public void UpdateEffect() {
@@ -59,6 +59,9 @@ namespace QuateVia.adventuremap {
         }
 
         public void EnableEffect(bool enable) {
+            if(footstepsParent == null) {
+                return;
+            }
             if(!footstepsParent.activeSelf && enable) {
                 // Enabling particle effects will also possibly emit a burst of particles
                 // Thus, we need to disable empty footstep parent until the avatar starts moving

@@ -185,7 +185,7 @@ namespace QuateVia.adventuremap {
             if(AdventureMapLevelSelector.HasInstance) {
                 AdventureMapLevelSelector.Instance.VisualizeClick(rawTargetPos, pathStatus);
             }
-            if(path.status == NavMeshPathStatus.PathInvalid) {
+            if(pathStatus == NavMeshPathStatus.PathInvalid) {
                 onNavigationFinished = null;
             } else {
                 agent.SetPath(path);

@@ -161,10 +161,11 @@ namespace QuateVia.adventuremap
                 }
                 else
                 {
-                    vmax = imid - 1;
+                    vmax = imid;
                 }
             }
 
+            imid = vmin;
             if (lengthsLookup[imid] > desiredLength)
             {
                 imid -= 1;

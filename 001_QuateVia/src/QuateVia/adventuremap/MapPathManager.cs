@@ -81,7 +81,8 @@ namespace QuateVia.adventuremap
             {
                 if (!navPathHolder)
                 {
-                    navPathHolder = transform.FindTransformInChildren(NAV_PATH_HOLDER).gameObject;
+                    Transform holder = transform.FindTransformInChildren(NAV_PATH_HOLDER);
+                    navPathHolder = holder != null ? holder.gameObject : null;
                 }
 
                 if (navPathHolder)
@@ -418,7 +419,7 @@ namespace QuateVia.adventuremap
             }
 
             // Finally color finished paths if they exist on level paths:
-            var levelPaths = Map.levelNodesHolder.GetComponent<LevelPathState>();
+            var levelPaths = Map.levelNodesHolder != null ? Map.levelNodesHolder.GetComponent<LevelPathState>() : null;
             if (levelPaths != null)
             {
                 levelPaths.ColorFinishedPaths(Map, MapPath.OPEN_PATH_COLOR);

@@ -81,7 +81,7 @@ namespace QuateVia.adventuremap
 
 		void ToggleNavMeshDisc(bool visible)
 		{
-			if ((makeNavMeshSpace && navMeshDisc != null) || visible == false)
+			if (navMeshDisc != null && (makeNavMeshSpace || visible == false))
 				navMeshDisc.SetActive(visible);
 		}
 
@@ -108,7 +108,11 @@ namespace QuateVia.adventuremap
 					reader.ReadByte(); // version
 					makeNavMeshSpace = reader.ReadBoolean();
 
-					if (makeNavMeshSpace)
+					if (!makeNavMeshSpace)
+					{
+						MapPathManager.OnNavMeshCollectSurfaces -= ToggleNavMeshDisc;
+					}
+					else if (navMeshDisc == null)
 					{
 						EnableSpace();
 					}

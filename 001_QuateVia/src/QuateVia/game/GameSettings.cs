@@ -188,15 +188,15 @@ namespace QuateVia.game
 
                     if (gameID == GameID.Ekapeli_Stories)
                     {
-                        //All other levels are available from level selection on adventure map
-                        levelSelection.showAdventureMapAd = true;
-
                         //Print method
                         textSettings.letterCase = ItemCase.Uppercase;
 
                         //All levels hardcoded
                         levelSelection = new LevelSelectionSettings(LevelSelectorType.MAP, null, null, -1, false,
                             new EkapeliMaahanmuuttajaLevelChooser("Practice", "StoryRewards"));
+
+                        //All other levels are available from level selection on adventure map
+                        levelSelection.showAdventureMapAd = true;
 
                         //Items
                         generalSettings.defaultSoundFolder = "sound";
@@ -223,13 +223,13 @@ namespace QuateVia.game
                     }
                     else //for Auk, Emma, v2
                     {
-                        //All other levels are available from level selection on adventure map
-                        levelSelection.showAdventureMapAd = true;
-
                         //Print method
                         textSettings.letterCase = ItemCase.Lowercase;
 
                         levelSelection = new LevelSelectionSettings(LevelSelectorType.MAP, "Practice", "Assessment", -1, false, new EkapeliAlkuLevelChooser("Practice", "Words", "Fluency", "DurationPractice"));
+
+                        //All other levels are available from level selection on adventure map
+                        levelSelection.showAdventureMapAd = true;
 
                         //Items
                         generalSettings.defaultSoundFolder = "sound/kirjainaanet";

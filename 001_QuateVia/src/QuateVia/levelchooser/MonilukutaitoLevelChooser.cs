@@ -366,7 +366,7 @@ namespace QuateVia.levelchooser {
             GameLevels.Instance.GetLevelList(allLevels);
             List<GameLevel> writingLevels = new List<GameLevel>();
             foreach (GameLevel level in allLevels) {
-                if ((level.FullName.Contains("Writing") && streamNames.Contains(level.StreamName)) || streamNames.Count == 0) {
+                if (level.FullName.Contains("Writing") && (streamNames.Contains(level.StreamName) || streamNames.Count == 0)) {
                     writingLevels.Add(level.DeepCopy());
                 }
             }
@@ -425,8 +425,10 @@ namespace QuateVia.levelchooser {
             }
 
             // Choose main game level & insert into list
-            list.Add(letterStream.streamLevels[0]);
-            letterStream.streamLevels.RemoveAt(0);
+            if (letterStream.streamLevels.Count > 0) {
+                list.Add(letterStream.streamLevels[0]);
+                letterStream.streamLevels.RemoveAt(0);
+            }
 
             for (int failsafe = 0; list.Count < preferredCount && failsafe < 100; ++failsafe) {
                 GameLevelStream stream = letterStream;

@@ -36,6 +36,7 @@ namespace QuateVia.sound
             source.clip = clip;
             source.volume = volume;
             source.pitch = pitch;
+            source.spatialBlend = 0f;
             source.Play();
             return new PlayingSound(source, clip);
         }
@@ -51,7 +52,10 @@ namespace QuateVia.sound
         {
             PlayingSound sound = Play(clip);
             if (sound != null)
+            {
                 sound.source.transform.position = source.transform.position;
+                sound.source.spatialBlend = 1f;
+            }
             return sound;
         }
     }

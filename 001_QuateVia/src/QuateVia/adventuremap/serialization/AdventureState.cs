@@ -114,6 +114,7 @@ namespace QuateVia.adventuremap.serialization
             progress.RemoveSetting(ProgressID.AdventureMapState);
             progress.RemoveSetting(ProgressID.AdventureMapContents);
             progress.RemoveSetting(ProgressID.AdventureQuestState);
+            QuestState = new QuestState();
             Init();
         }
 

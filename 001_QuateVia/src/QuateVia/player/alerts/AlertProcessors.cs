@@ -127,6 +127,8 @@ namespace QuateVia.player.alerts
 
         public override bool OnPlayerDataProcessTrial(Player player, ProtoMiniLogTrial trial, ProtoMiniLog log)
         {
+            if (logs >= 20)
+                return false;
             if (!trial.correct && IsOneOf(trial.target, letters))
                 CountUp(mistakes, trial.target.ToUpperInvariant());
             return true;
@@ -154,15 +156,19 @@ namespace QuateVia.player.alerts
     {
         public const string Alert = "reverseReading";
         private int reversed;
+        private int logs;
 
         public override void OnPlayerDataProcessBegin(Player player)
         {
             reversed = 0;
+            logs = 0;
             player.Alerts.Remove(Alert);
         }
 
         public override bool OnPlayerDataProcessTrial(Player player, ProtoMiniLogTrial trial, ProtoMiniLog log)
         {
+            if (logs >= 20)
+                return false;
             if (!trial.correct && trial.target != null && trial.target.Length > 1 && trial.answer != null)
             {
                 char[] backwards = trial.target.ToCharArray();
@@ -171,6 +177,11 @@ namespace QuateVia.player.alerts
                     reversed++;
             }
             return true;
+        }
+
+        public override bool OnPlayerDataEndProcessLog(Player player, ProtoMiniLog log)
+        {
+            return ++logs < 20;
         }
 
         public override void OnPlayerDataProcessEnd(Player player)

@@ -81,7 +81,7 @@ namespace QuateVia.player.stats
                         var log = logs[i];
 
                         LogListenersCount = ProcessLog(player, listeners, LogListenersCount, log, false, LogListenersDone);
-                        if (trialListenersCount <= 0 && LogListenersCount <= 0) break;
+                        if (trialListenersCount <= 0 && LogListenersCount <= 0 && LogEndedListenersCount <= 0) break;
 
                         for (int t = log.trials.Count - 1; t >= 0; t--)
                         {
@@ -99,7 +99,7 @@ namespace QuateVia.player.stats
                         var log = logs[i];
 
                         LogListenersCount = ProcessLog(player, listeners, LogListenersCount, log, false, LogListenersDone);
-                        if (trialListenersCount <= 0 && LogListenersCount <= 0) break;
+                        if (trialListenersCount <= 0 && LogListenersCount <= 0 && LogEndedListenersCount <= 0) break;
 
                         for (int t = 0; t < log.trials.Count; t++)
                         {

@@ -27,9 +27,10 @@ namespace QuateVia.player.stats
         {
             if (trial.target != null)
             {
+                string item = IsOneOf(trial.target, letters) ? trial.target.ToLowerInvariant() : trial.target;
                 float value;
-                knowledge.TryGetValue(trial.target, out value);
-                knowledge[trial.target] = value + (trial.correct ? 1f : 0f);
+                knowledge.TryGetValue(item, out value);
+                knowledge[item] = value + (trial.correct ? 1f : 0f);
             }
             return true;
         }

@@ -39,7 +39,7 @@ namespace QuateVia.ui.menus
                 Card card = CardsMap.Instance.GetCard(id);
                 if (card == null)
                     continue;
-                GameObject entry = new GameObject(card.info.name, typeof(RectTransform), typeof(Button));
+                GameObject entry = new GameObject(card.info.name, typeof(RectTransform), typeof(EmptyBlockingGraphic), typeof(Button));
                 entry.transform.SetParent(cardsHolder, false);
                 ((RectTransform)entry.transform).sizeDelta = entrySize;
                 entry.GetComponent<Button>().onClick.AddListener(() => SelectCard(card));
