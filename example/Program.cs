@@ -34,7 +34,7 @@ namespace QuateViaHost
                 {
                     if (!Run(words, watcher)) break;
                 }
-                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+                catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is IndexOutOfRangeException)
                 {
                     Console.WriteLine("host: cannot read '" + line + "': " + e.Message);
                 }
