@@ -100,8 +100,7 @@ public class GenericQuestLock : SaveableScript {
 
         opened = true;
 
-        AvatarNavigator player = AvatarNavigator.Instance;
-        var locomotion = player.GetComponent<AvatarLocomotion>();
+        var locomotion = AvatarNavigator.Instance.GetComponent<AvatarLocomotion>();
         locomotion.OverrideLookAtPosition(transform.position, -1f);
         locomotion.IsLooking = true;
 
@@ -122,8 +121,7 @@ public class GenericQuestLock : SaveableScript {
             sound.Play();
         }
 
-        AdventureMap map = AdventureMap.Instance;
-        MapCamera mapCamera = map.MapCamera.GetComponent<MapCamera>();
+        MapCamera mapCamera = AdventureMap.Instance.MapCamera.GetComponent<MapCamera>();
         mapCamera.ShakeTimer = Mathf.Max(mapCamera.ShakeTimer, 1f);
         openingEffect.SetActive(true);
 

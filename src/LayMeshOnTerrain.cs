@@ -10,9 +10,7 @@ public class LayMeshOnTerrain : MonoBehaviour
 
     private void Awake()
     {
-        MeshFilter meshFilter = GetComponent<MeshFilter>();
-        Mesh mesh = meshFilter.mesh;
-        originalVertices = mesh.vertices;
+        originalVertices = GetComponent<MeshFilter>().mesh.vertices;
     }
 
     private void OnEnable()
@@ -34,14 +32,13 @@ public class LayMeshOnTerrain : MonoBehaviour
         Matrix4x4 worldToLocalMatrix = transform.worldToLocalMatrix;
         if (localToWorldMatrix.isIdentity)
             return;
-        MeshFilter meshFilter = GetComponent<MeshFilter>();
-        Mesh mesh = meshFilter.mesh;
+        Mesh mesh = GetComponent<MeshFilter>().mesh;
         Vector3[] vertices = (Vector3[])originalVertices.Clone();
         for (int i = 0; i < vertices.Length; i++)
         {
-            Vector3 vector = localToWorldMatrix.MultiplyPoint3x4(vertices[i]);
+            Vector3 worldPoint = localToWorldMatrix.MultiplyPoint3x4(vertices[i]);
             RaycastHit hit;
-            if (Physics.Raycast(vector+Vector3.up*5, Vector3.down, out hit, 30f, terrainLayer))
+            if (Physics.Raycast(worldPoint+Vector3.up*5, Vector3.down, out hit, 30f, terrainLayer))
             {
                 vertices[i] = worldToLocalMatrix.MultiplyPoint3x4(hit.point) + new Vector3(0f, offset, 0f);
             }

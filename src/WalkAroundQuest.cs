@@ -84,7 +84,7 @@ public class WalkAroundQuest : SaveableScript {
                 {
                     timer = 5;
                     NavMeshHit hit;
-                    if (NavMesh.SamplePosition(this.transform.position, out hit, 1f, -1))
+                    if (NavMesh.SamplePosition(this.transform.position, out hit, 1f, NavMesh.AllAreas))
                         agent.Warp(hit.position);
                 }
             }
@@ -127,7 +127,7 @@ public class WalkAroundQuest : SaveableScript {
                             Vector3 randomPoint = UnityEngine.Random.insideUnitSphere * WalkRange;
                             randomPoint += this.transform.position;
                             NavMeshHit hit;
-                            if (NavMesh.SamplePosition(randomPoint, out hit, WalkRange, -1))
+                            if (NavMesh.SamplePosition(randomPoint, out hit, WalkRange, NavMesh.AllAreas))
                             {
 
                                 agent.destination = (hit.position);
@@ -199,10 +199,10 @@ public class WalkAroundQuest : SaveableScript {
 
 
 	void UpdateAnim () {
-        NavMeshObstacle ob = this.GetComponentInChildren<NavMeshObstacle>();
-        if(ob != null)
+        NavMeshObstacle obstacle = this.GetComponentInChildren<NavMeshObstacle>();
+        if(obstacle != null)
         {
-			ob.enabled = !wake;
+			obstacle.enabled = !wake;
         }
 
         agent = this.GetComponentInChildren<NavMeshAgent>();
@@ -213,8 +213,8 @@ public class WalkAroundQuest : SaveableScript {
 		}
 
 		if(wake){
-			NavMeshSpace nms = this.GetComponent<NavMeshSpace>();
-            if (nms != null) nms.makeNavMeshSpace = false;
+			NavMeshSpace navMeshSpace = this.GetComponent<NavMeshSpace>();
+            if (navMeshSpace != null) navMeshSpace.makeNavMeshSpace = false;
 			
 		}
 	}

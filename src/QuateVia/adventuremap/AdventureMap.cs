@@ -183,7 +183,7 @@ namespace QuateVia.adventuremap
                 foreach (SaveableScript script in scripts)
                 {
                     writer.Write(script.GetType().Name);
-                    MapSerialization.WriteBytesOrZero(writer, script.SerializeBytes());
+                    MapSerialization.WriteBytesOrNull(writer, script.SerializeBytes());
                 }
             }
             writer.Flush();

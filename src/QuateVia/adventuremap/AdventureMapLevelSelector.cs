@@ -250,12 +250,12 @@ namespace QuateVia.adventuremap
 
 	    private void HandleCardChanged(Card card)
 	    {
-		    bool flag = false;
+		    bool canSelect = false;
 		    if (card != null && card.CanUse())
 		    {
-                flag = (card.Category == CardCategory.MAP || card.Category == CardCategory.INVENTORY);
+                canSelect = (card.Category == CardCategory.MAP || card.Category == CardCategory.INVENTORY);
 		    }
-		    inventory.selectedCard.EnableSelecting = flag;
+		    inventory.selectedCard.EnableSelecting = canSelect;
 	    }
 
 	    private IEnumerator UseCard(Card card, float delay = 0f)
@@ -552,7 +552,7 @@ namespace QuateVia.adventuremap
 
 		    for (int mapCounter = 0; mapCounter < mapScenes.sceneAssets.Length; mapCounter++)
 		    {
-			    string mapScene = (string)mapScenes.sceneAssets[mapCounter];
+			    string mapScene = mapScenes.sceneAssets[mapCounter];
 			    mapList.Add(mapScene);
 			    if (currentIndex < 0 && mapScene.EqualsIgnoreCase(currentSceneName))
 			    {
@@ -672,10 +672,10 @@ namespace QuateVia.adventuremap
 
             if (MapScreen.UseCardQueue != null)
             {
-                Card temp = MapScreen.UseCardQueue;
+                Card queuedCard = MapScreen.UseCardQueue;
                 MapScreen.UseCardQueue = null;
-                yield return StartCoroutine(UseCard(temp, 1f));
-                temp = null;
+                yield return StartCoroutine(UseCard(queuedCard, 1f));
+                queuedCard = null;
             }
         }
 
@@ -712,14 +712,13 @@ namespace QuateVia.adventuremap
             List<string> mapList = new List<string>();
             foreach (SceneField scene in mapScenes.sceneAssets)
             {
-                mapList.Add((string)scene);
+                mapList.Add(scene);
             }
             if (!string.IsNullOrEmpty(currentSceneName))
             {
                 mapList.Remove(currentSceneName);
             }
-            string mapSceneName = mapList[Random.Range(0, mapList.Count)];
-            return mapSceneName;
+            return mapList[Random.Range(0, mapList.Count)];
         }
 
         public void ChangeMapScene(string sceneName)
@@ -864,8 +863,8 @@ namespace QuateVia.adventuremap
             if (ps != null)
             {
                 Vector3 upVector = Vector3.up;
-                int placeLayer;
-                if (PlaceOnTerrain.GetTerrainPlacement(worldPos + Vector3.up, out worldPos, out upVector, out placeLayer, terrainLayer, 0.05f))
+                int instanceID;
+                if (PlaceOnTerrain.GetTerrainPlacement(worldPos + Vector3.up, out worldPos, out upVector, out instanceID, terrainLayer, 0.05f))
                 {
                     Debug.DrawLine(worldPos, worldPos + upVector * 3f, Color.green, 1f);
                 }

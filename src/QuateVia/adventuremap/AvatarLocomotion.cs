@@ -99,8 +99,7 @@ namespace QuateVia.adventuremap {
 
             IsLooking = true;
             
-            AdventureMap adventureMap = AdventureMap.Instance;
-            mapCamera = adventureMap.MapCamera.GetComponent<MapCamera>();
+            mapCamera = AdventureMap.Instance.MapCamera.GetComponent<MapCamera>();
 
             if(footstepEffects != null) {
                 footstepEffects.InitializeFootstepEffects(gameObject);

@@ -20,9 +20,7 @@ public class ChooseShopDialog : MonoBehaviour {
                 return;
             }
 
-            string name = buttonComponent.shopInventoryPrefab.name;
-
-            ShopInventory.AdvanceShopProgress(name);
+            ShopInventory.AdvanceShopProgress(buttonComponent.shopInventoryPrefab.name);
             AdventureMapLevelSelector.Instance.SaveAndChangeScene(SceneName.Shop, true, AvatarNavigator.Instance.transform.position);
         }
 		gameObject.SetActive (false);	

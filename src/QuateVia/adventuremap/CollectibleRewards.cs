@@ -395,33 +395,33 @@ namespace QuateVia.adventuremap
             {
                 randomPos = SampleTerrain(randomPos) + Vector3.up * heightOffset;
             }
-            GameObject col = Instantiate(collectiblePrefab, levelPos, collectiblePrefab.transform.rotation, transform);
-            var cc = new Collectible
+            GameObject collectibleObject = Instantiate(collectiblePrefab, levelPos, collectiblePrefab.transform.rotation, transform);
+            var collectible = new Collectible
             {
-                go = col,
-                transform = col.transform,
-                graphicsTr = col.transform.GetChild(0),
+                go = collectibleObject,
+                transform = collectibleObject.transform,
+                graphicsTr = collectibleObject.transform.GetChild(0),
                 spawnPos = levelPos,
                 landingPos = randomPos,
                 flightHeight = Random.Range(0.75f, 1.5f),
-                trails = col.GetComponentInChildren<TrailRenderer>()
+                trails = collectibleObject.GetComponentInChildren<TrailRenderer>()
             };
             if (delay > 0f)
             {
-                col.SetActive(false);
+                collectibleObject.SetActive(false);
             }
 
-            cc.graphicsTr.Rotate(rotationSpeed * Random.value * 2);
+            collectible.graphicsTr.Rotate(rotationSpeed * Random.value * 2);
 
-            cc.graphicsTr.GetComponent<MeshRenderer>().sortingOrder = 1000;
-            cc.graphicsTr.GetChild(0).GetComponent<MeshRenderer>().sortingOrder = 900;
+            collectible.graphicsTr.GetComponent<MeshRenderer>().sortingOrder = 1000;
+            collectible.graphicsTr.GetChild(0).GetComponent<MeshRenderer>().sortingOrder = 900;
 
             Vector3 distVec = randomPos - levelPos;
             distVec.y = 0;
             float dist = distVec.magnitude;
-            cc.flightDuration = (0.5f * cc.flightHeight) + dist * Random.Range(0.05f, 0.10f);
+            collectible.flightDuration = (0.5f * collectible.flightHeight) + dist * Random.Range(0.05f, 0.10f);
 
-            collectibles.Add(cc);
+            collectibles.Add(collectible);
         }
 
         private void UpdateFadingCounter(bool animate = false, bool updateText = true)

@@ -24,8 +24,8 @@ namespace QuateVia.adventuremap
             print("DUMMY NODE ACTIVATED!");
             if (destroyAfterActivation)
             {
-                var obj = GetComponent<SaveableMapObject>();
-                obj.ParentMap.DeleteMapObject(obj.mapObjectID);
+                var mapObject = GetComponent<SaveableMapObject>();
+                mapObject.ParentMap.DeleteMapObject(mapObject.mapObjectID);
                 Destroy(gameObject);
             }
         }

@@ -49,7 +49,7 @@ namespace QuateVia.adventuremap
 
             if (shadow != null)
             {
-                if (PlaceOnTerrain.GetTerrainPlacement(transform.position+new Vector3(0,3,0), out Vector3 pos, out Vector3 normal, out int layer, terrainLayer))
+                if (PlaceOnTerrain.GetTerrainPlacement(transform.position+new Vector3(0,3,0), out Vector3 pos, out Vector3 normal, out int instanceID, terrainLayer))
                 {
                     shadow.enabled = true;
                     shadow.transform.position = pos + normal * shadowOffset;

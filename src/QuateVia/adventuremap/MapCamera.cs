@@ -124,8 +124,6 @@ namespace QuateVia.adventuremap
 
 				Vector3 navigatorVelocity = Vector3.zero;
 
-				Transform thisTransform = this.transform;
-
 				if (avatarNavMeshAgent != null)
 				{
 					navigatorVelocity = avatarNavMeshAgent.velocity;

@@ -104,10 +104,10 @@ namespace QuateVia.adventuremap {
 
 		internal void OnLevelComplete() {
 			MapBillboard billboard = GetComponent<MapBillboard>();
-            MapObjectClickable l = GetComponent<MapObjectClickable>();
-            if (l != null)
+            MapObjectClickable clickable = GetComponent<MapObjectClickable>();
+            if (clickable != null)
             {
-                l.enabled = false;
+                clickable.enabled = false;
             }
 
 			levelCompleteEvent = EventScheduler.Instance.ScheduleEvent(() => {

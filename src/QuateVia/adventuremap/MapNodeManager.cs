@@ -186,8 +186,7 @@ namespace QuateVia.adventuremap
 
 		public bool UnregisterMapNode(MapNode node)
 		{
-			bool removeOk = mapNodes.Remove(node);
-			return removeOk;
+			return mapNodes.Remove(node);
 		}
 
 		public void RegisterLevelStarNode(MapLevelNode level)

@@ -88,9 +88,9 @@ namespace QuateVia.adventuremap
             if (normalSampleArea > 0f)
             {
                 Vector3 sum = normal;
-                foreach (Vector3 offset in new[] { Vector3.forward, -Vector3.forward, Vector3.right, -Vector3.right })
+                foreach (Vector3 sampleDirection in new[] { Vector3.forward, -Vector3.forward, Vector3.right, -Vector3.right })
                 {
-                    if (Physics.Raycast(position + offset * normalSampleArea, Vector3.down, out hit, 50f, layerMask))
+                    if (Physics.Raycast(position + sampleDirection * normalSampleArea, Vector3.down, out hit, 50f, layerMask))
                         sum += hit.normal;
                 }
                 normal = sum.normalized;
@@ -132,10 +132,10 @@ namespace QuateVia.adventuremap
             RandomSpawnList forced = null;
             foreach (SpawnRequirement r in spawnRequirements)
             {
-                int short_ = r.enforceMin ? r.minSpawns - Count(r.spawnType) : 0;
-                if (short_ <= 0)
+                int shortfall = r.enforceMin ? r.minSpawns - Count(r.spawnType) : 0;
+                if (shortfall <= 0)
                     continue;
-                missing += short_;
+                missing += shortfall;
                 if (forced == null && (allowed & r.spawnType) != 0)
                     forced = spawnLists.Find(l => l.spawnType == r.spawnType && l.spawnables.Count > 0);
             }

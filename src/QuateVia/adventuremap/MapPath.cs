@@ -137,9 +137,7 @@ namespace QuateVia.adventuremap
                 {
                     float t = step * i;
                     Vector3 B = GetBezierPoint(P0, P1, P2, P3, t);
-                    Vector3 dir = B - previousPoint;
-                    float magn = dir.magnitude;
-                    len += magn;
+                    len += (B - previousPoint).magnitude;
                     lengthsLookup[i] = len;
                     previousPoint = B;
                 }
@@ -175,11 +173,11 @@ namespace QuateVia.adventuremap
 
             if (Mathf.Abs(len1 - desiredLength) < 0.001f)
             {
-                result = (float)imid / (float)lengthsLookup.Length;
+                result = (float)imid / lengthsLookup.Length;
             }
             else
             {
-                float ilerp1 = (float)imid / (float)lengthsLookup.Length;
+                float ilerp1 = (float)imid / lengthsLookup.Length;
                 float ilerp2 = (imid + 1) / (float)lengthsLookup.Length;
 
                 // NOTE: this appears to be simplification of proper LERP, for the time being it produces good results
@@ -282,8 +280,7 @@ namespace QuateVia.adventuremap
                       6f * oneMinusT * t * (p2.z - p1.z) +
                       3f * t * t * (p3.z - p2.z);
 
-            Vector3 B = new Vector3(x, y, z);
-            return B;
+            return new Vector3(x, y, z);
         }
 
 

@@ -151,7 +151,7 @@ namespace QuateVia.adventuremap
                 return 0;
             }
 
-            int disabledPaths = 0;
+            int processedPaths = 0;
             foreach (var path in connectedPaths)
             {
                 if (path.type != MapPathType.Path) 
@@ -210,7 +210,7 @@ namespace QuateVia.adventuremap
 
                 // Render level path in the world:
                 path.SetRuntimePathColor(MapPath.OPEN_PATH_COLOR);
-                disabledPaths++;
+                processedPaths++;
 
                 if (Game.IsDebugBuild)
                 {
@@ -219,7 +219,7 @@ namespace QuateVia.adventuremap
             }
 
             // Return the amount of processed paths
-            return disabledPaths;
+            return processedPaths;
         }
 
         public bool IsNodeReachable(int startNodeID, int endNodeID, HashSet<int> processedNodes = null, List<MapPath> routePaths = null)
@@ -244,10 +244,10 @@ namespace QuateVia.adventuremap
                 }
 
                 //Check if another path of this node points to the goal node
-                int otherNode = (path.fromID == startNodeID) ? path.toID : path.fromID;
-                if (processedNodes.Contains(otherNode)) continue;
+                int otherNodeID = (path.fromID == startNodeID) ? path.toID : path.fromID;
+                if (processedNodes.Contains(otherNodeID)) continue;
 
-                bool result = IsNodeReachable(otherNode, endNodeID, processedNodes, routePaths);
+                bool result = IsNodeReachable(otherNodeID, endNodeID, processedNodes, routePaths);
                 if (result)
                 {
                     routePaths?.Insert(0, path);
@@ -315,10 +315,10 @@ namespace QuateVia.adventuremap
             yield return new WaitForFixedUpdate();
 
             GatherMeshes();
-            var updateMethod = navMeshSurf.UpdateNavMesh(navMeshSurf.navMeshData);
+            var updateOperation = navMeshSurf.UpdateNavMesh(navMeshSurf.navMeshData);
             HideMeshes();
 
-            yield return updateMethod;
+            yield return updateOperation;
 
             asyncBakeRoutine = null;
 
@@ -398,7 +398,7 @@ namespace QuateVia.adventuremap
                 newPathLine.positionCount = pathPoints + 1;
                 for (int k = 0; k <= pathPoints; ++k)
                 {
-                    float ratio = ((float)k / (float)pathPoints);
+                    float ratio = ((float)k / pathPoints);
                     newPathLine.SetPosition(k, p.GetPathPoint(ratio));
                 }
 
@@ -500,15 +500,15 @@ namespace QuateVia.adventuremap
 
         public int CountAllPathsForNode(int nodeID)
         {
-            int idx = 0;
+            int count = 0;
             foreach (var p in paths)
             {
                 if (p.fromID == nodeID || p.toID == nodeID)
                 {
-                    ++idx;
+                    ++count;
                 }
             }
-            return idx;
+            return count;
         }
 
         public bool AddPathBetween(MapNode a, MapNode b, MapPathType type)

@@ -83,7 +83,7 @@ namespace QuateVia.adventuremap
 				using (BinaryWriter writer = new BinaryWriter(m))
 				{
 					byte[] baseData = base.SerializeBytes();
-					MapSerialization.WriteBytesOrZero(writer, baseData);
+					MapSerialization.WriteBytesOrNull(writer, baseData);
 
 					writer.Write(KeyInfo.keyID);
 					writer.Write(keyCollected);

@@ -78,8 +78,6 @@ namespace QuateVia.adventuremap
         {
             if (QuestCompleted) return false;
 
-            var questState = AdventureState.Instance.QuestState;
-
             if (!HasActiveQuest)
             {
                 Debug.LogError("No active quest when activating " + gameObject);

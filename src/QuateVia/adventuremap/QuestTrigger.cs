@@ -97,10 +97,10 @@ namespace QuateVia.adventuremap
                     var nextQuestKey = questState.GetNextKey(this);
                     if (nextQuestKey == null) return false;
 
-                    var obj = questState.ActiveQuest.SpawnQuestObject(nextQuestKey.keyPrefab, transform, AdventureMap.Instance);
-                    var key = obj.GetComponent<QuestKeyObject>();
+                    var spawnedKey = questState.ActiveQuest.SpawnQuestObject(nextQuestKey.keyPrefab, transform, AdventureMap.Instance);
+                    var key = spawnedKey.GetComponent<QuestKeyObject>();
                     if (key == null)
-                        throw new MissingComponentException("Quest key object " + obj + " needs to have 'QuestKeyObject' component!");
+                        throw new MissingComponentException("Quest key object " + spawnedKey + " needs to have 'QuestKeyObject' component!");
 
                     key.KeyInfo = nextQuestKey;
                     return true;
@@ -122,10 +122,10 @@ namespace QuateVia.adventuremap
 
             if (!questState.GetLock(this)) return false;
 
-            var obj = questState.ActiveQuest.SpawnQuestObject(questState.ActiveQuest.asset.questLockPrefab, transform, AdventureMap.Instance);
-            var lockObj = obj.GetComponent<QuestLockObject>();
+            var spawnedLock = questState.ActiveQuest.SpawnQuestObject(questState.ActiveQuest.asset.questLockPrefab, transform, AdventureMap.Instance);
+            var lockObj = spawnedLock.GetComponent<QuestLockObject>();
             if (lockObj == null)
-                throw new MissingComponentException("Quest lock object " + obj + " needs to have 'QuestLockObject' component!");
+                throw new MissingComponentException("Quest lock object " + spawnedLock + " needs to have 'QuestLockObject' component!");
 
             return true;
         }
@@ -168,10 +168,8 @@ namespace QuateVia.adventuremap
                 var quest = AdventureState.Instance.QuestState.ActiveQuest;
                 if (quest == null || quest.asset == null) return false;
 
-                bool spawnKeyHere = quest.CurrentPhase == QuestState.QuestPhase.InProgress
+                return quest.CurrentPhase == QuestState.QuestPhase.InProgress
                     && AdventureState.Instance.QuestState.WillSpawnKeyHere(this);
-
-                return spawnKeyHere;
             }
 
             return false;

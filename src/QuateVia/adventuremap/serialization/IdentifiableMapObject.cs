@@ -47,14 +47,14 @@ namespace QuateVia.adventuremap.serialization
 
         internal static GameObject InstantiatePrefab(GameObject prefab, AdventureMap map, int id)
         {
-            GameObject obj = Instantiate(prefab);
-            obj.name = prefab.name + " " + id;
-            DynamicMapObject dynamic = obj.GetComponent<DynamicMapObject>();
+            GameObject instance = Instantiate(prefab);
+            instance.name = prefab.name + " " + id;
+            DynamicMapObject dynamic = instance.GetComponent<DynamicMapObject>();
             dynamic.prefabName = prefab.name;
             dynamic.mapObjectID = id;
             dynamic.ParentMap = map;
             dynamic.RegisterToMap();
-            return obj;
+            return instance;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace QuateVia.adventuremap.serialization
                 list.ForEach(writer.Write);
         }
 
-        public static void WriteBytesOrZero(BinaryWriter writer, byte[] bytes)
+        public static void WriteBytesOrNull(BinaryWriter writer, byte[] bytes)
         {
             writer.Write(bytes == null ? -1 : bytes.Length);
             if (bytes != null)

@@ -158,10 +158,10 @@ namespace QuateVia.adventuremap.serialization
 
             foreach (var objId in questObjectIDs)
             {
-                var obj = AdventureMap.Instance.FindMapObjectByID(objId);
-                if (obj != null)
+                var mapObject = AdventureMap.Instance.FindMapObjectByID(objId);
+                if (mapObject != null)
                 {
-                    var questObject = obj.GetComponent<QuestObject>();
+                    var questObject = mapObject.GetComponent<QuestObject>();
                     if (questObject != null) action(questObject);
                 }
             }
@@ -179,10 +179,10 @@ namespace QuateVia.adventuremap.serialization
 
         public int GetPathNodeID(int questObjectID)
         {
-            var j = questObjectIDs.IndexOf(questObjectID);
-            if (j >= 0)
+            var index = questObjectIDs.IndexOf(questObjectID);
+            if (index >= 0)
             {
-                return pathNodeIDs[j];
+                return pathNodeIDs[index];
             }
             else
             {
@@ -336,8 +336,7 @@ namespace QuateVia.adventuremap.serialization
           return null;
         }
 
-        var mapQuests = CurrentMapQuests;
-        return mapQuests.activeQuest;
+        return CurrentMapQuests.activeQuest;
       }
     }
 
@@ -671,14 +670,14 @@ namespace QuateVia.adventuremap.serialization
         return false;
       }
 
-      var triggerPathNodeIndex = ActiveQuest.keyLocations.IndexOf(trigger.GetComponent<IdentifiableMapObject>().mapObjectID);
+      var keyLocationIndex = ActiveQuest.keyLocations.IndexOf(trigger.GetComponent<IdentifiableMapObject>().mapObjectID);
 
-      if (triggerPathNodeIndex < 0 || triggerPathNodeIndex >= ActiveQuest.keySpawnQueue.Count)
+      if (keyLocationIndex < 0 || keyLocationIndex >= ActiveQuest.keySpawnQueue.Count)
       {
         Debug.LogErrorFormat(
           "Error in quest key spawning? " +
           "keyLocationIndex:{0}, trigger ID:{1}, quest:{2}, key locations:{3}, key spawn queue:{4}", 
-          triggerPathNodeIndex,
+          keyLocationIndex,
           trigger.GetComponent<IdentifiableMapObject>().mapObjectID,
           ActiveQuest.asset.questId, 
           ActiveQuest.keyLocations.ListToString(), 
@@ -687,9 +686,7 @@ namespace QuateVia.adventuremap.serialization
         return false;
       }
 
-      var willSpawn = ActiveQuest.keySpawnQueue[triggerPathNodeIndex];
-
-      return willSpawn;
+      return ActiveQuest.keySpawnQueue[keyLocationIndex];
     }
 
     public QuestKeyInfo GetNextKey(QuestTrigger trigger)
@@ -726,10 +723,10 @@ namespace QuateVia.adventuremap.serialization
       {
         spawnIDs.Shuffle();
       }
-      var spawnIndex = spawnIDs[0];
+      var keyID = spawnIDs[0];
 
       // Create a new key to spawn
-      var key = ActiveQuest.asset.GetQuestKeyInfo(spawnIndex);
+      var key = ActiveQuest.asset.GetQuestKeyInfo(keyID);
       ActiveQuest.spawnedKeys.Add(key.keyID);
 
       return key;
@@ -1162,9 +1159,9 @@ namespace QuateVia.adventuremap.serialization
             mapsCount = reader.ReadUInt16();
             for (var i = 0; i < mapsCount; i++)
             {
-              var mapInstance = reader.ReadString();
+              var questID = reader.ReadString();
               var timestamp = reader.ReadInt64();
-              completedQuestTimes[mapInstance] = timestamp;
+              completedQuestTimes[questID] = timestamp;
             }
 
             if (version >= 2)
