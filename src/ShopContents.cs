@@ -126,15 +126,15 @@ public class ShopContents : MonoBehaviour
                 // Check that this card ID exists in this shops sellable cards 
                 // (shop config could have been changed and shouldn't screw up expected shop contents...?)
                 
-                int newCardIndex = allCards.FindIndex(c => c.prefabID == cardID);
+                int cardIndex = allCards.FindIndex(c => c.prefabID == cardID);
 
-                if (newCardIndex < 0)
+                if (cardIndex < 0)
                 {
                     Debug.LogWarning("Didn't find shop stored inventory card " + cardID + " from shops sellable cards!?");
                     continue;
                 }
 
-                CardInfo card = allCards[newCardIndex];
+                CardInfo card = allCards[cardIndex];
 
                 if (card.IsPermanent()
                     && playerInventoryCardIds != null
@@ -201,8 +201,7 @@ public class ShopContents : MonoBehaviour
                         if (cardsInCategory.Count > 0)
                         {
                             // Hacky chance measurement
-                            var cardRandomnessBasedOnCost = random.Value();
-                            bool lotsaMoney = cardRandomnessBasedOnCost <= 0.15f;
+                            bool lotsaMoney = random.Value() <= 0.15f;
                             
                             int randomIndex = lotsaMoney ? 
                                 random.Range(cardsInCategory.Count - 4, cardsInCategory.Count) 
@@ -297,11 +296,11 @@ public class ShopContents : MonoBehaviour
                 Debug.Log(String.Format("{0} cards, progress {1}, dynamic percentage {2}", totalCount, progress, percentage));
             }
             CardCategory[] categories = System.Enum.GetValues(typeof(CardCategory)) as CardCategory[];
-            List<CardInfo> info = new List<CardInfo>();
+            List<CardInfo> cardsInCategory = new List<CardInfo>();
 
             foreach (CardCategory category in categories)
             {
-                info.Clear();
+                cardsInCategory.Clear();
 
                 for (int i = 0; i < totalCount; i++)
                 {
@@ -309,17 +308,17 @@ public class ShopContents : MonoBehaviour
 
                     if (card.cardCategory == category)
                     {
-                        info.Add(card);
+                        cardsInCategory.Add(card);
                     }
                 }
 
-                int count = info.Count;
+                int count = cardsInCategory.Count;
 
                 if (count > 0)
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        CardInfo card = info[i];
+                        CardInfo card = cardsInCategory[i];
 
                         if (i > 0) // Let them have at least one cosmetic item per category
                         {
