@@ -42,15 +42,15 @@ namespace QuateVia.adaptation
 			for (int i = 0; i < this.currentPairs && list.Count > 0; i++)
 			{
 				int index = UnityEngine.Random.Range(0, list.Count);
-				TrialItem trialItem = list[index];
+				TrialItem poolItem = list[index];
 				list.RemoveAt(index);
-				TrialItem item = new TrialItem(trialItem.name, null, trialItem.Image);
-				TrialItem item2 = new TrialItem("txt_" + trialItem.name, trialItem.RichText, null);
-				item2.presetSoundName = ((!string.IsNullOrEmpty(trialItem.presetSoundName)) ? trialItem.presetSoundName : trialItem.name);
-				item2.InitItemSound(true);
-				item.FindImage(base.level.settings.trialSettings.imageFolder);
-				trial.AddItem(item);
-				trial.AddItem(item2);
+				TrialItem imageItem = new TrialItem(poolItem.name, null, poolItem.Image);
+				TrialItem textItem = new TrialItem("txt_" + poolItem.name, poolItem.RichText, null);
+				textItem.presetSoundName = ((!string.IsNullOrEmpty(poolItem.presetSoundName)) ? poolItem.presetSoundName : poolItem.name);
+				textItem.InitItemSound(true);
+				imageItem.FindImage(base.level.settings.trialSettings.imageFolder);
+				trial.AddItem(imageItem);
+				trial.AddItem(textItem);
 			}
 			trial.Items.Shuffle<TrialItem>();
 			this.trialsLeft--;
@@ -75,9 +75,9 @@ namespace QuateVia.adaptation
 			this.lastTrialPairs = Mathf.Clamp(this.lastTrialPairs, 2, 5);
 			if (this.firstTrialPairs > this.lastTrialPairs)
 			{
-				int num = this.firstTrialPairs;
+				int swap = this.firstTrialPairs;
 				this.firstTrialPairs = this.lastTrialPairs;
-				this.lastTrialPairs = num;
+				this.lastTrialPairs = swap;
 			}
 			this.currentPairs = this.firstTrialPairs;
 			this.trialsLeft = this.lastTrialPairs - this.firstTrialPairs + 1;

@@ -54,7 +54,7 @@ namespace QuateVia.adaptation
 			this.playedTrialCounter = 0;
 			this.errorCounter = 0;
 			this.twoCounter = 0;
-			this.trialsLeft = 10;
+			this.trialsLeft = maxTrials;
 			this.instructionsEndedAudioClip = TrialItem.FindItemSound("piip.ogg", "sound/effects/");
 			this.backwards = this.levelSettings.adaptationSettings.GetAdaptationParam<bool>(MemorySpanTaskAdaptation.AdaptationParams.backwards, this.backwards);
 			this.fixedOrderItems = this.levelSettings.adaptationSettings.GetAdaptationParam<bool>(MemorySpanTaskAdaptation.AdaptationParams.fixedOrderItems, this.fixedOrderItems);
@@ -74,28 +74,28 @@ namespace QuateVia.adaptation
 			}
 			Trial trial = new Trial();
 			trial.AddSoundInstruction(this.instructionsEndedAudioClip);
-			List<TrialItemWithOrder> list = new List<TrialItemWithOrder>(this.allItems.Count);
+			List<TrialItemWithOrder> unpickedItems = new List<TrialItemWithOrder>(this.allItems.Count);
 			for (int i = this.allItems.Count - 1; i >= 0; i--)
 			{
-				TrialItemWithOrder trialItemWithOrder = new TrialItemWithOrder(this.allItems[i]);
-				if (!string.IsNullOrEmpty(trialItemWithOrder.Image))
+				TrialItemWithOrder item = new TrialItemWithOrder(this.allItems[i]);
+				if (!string.IsNullOrEmpty(item.Image))
 				{
-					trialItemWithOrder.itemType = ItemType.TEXT;
+					item.itemType = ItemType.TEXT;
 				}
-				trialItemWithOrder.correctOrder = -1;
-				list.Add(trialItemWithOrder);
-				trial.AddItem(trialItemWithOrder);
+				item.correctOrder = -1;
+				unpickedItems.Add(item);
+				trial.AddItem(item);
 			}
-			int num = Math.Min(2 + (10 - this.trialsLeft) / 2, list.Count);
-			int num2 = 0;
-			while (list.Count > 0 && num2 < num)
+			int sequenceLength = Math.Min(2 + (maxTrials - this.trialsLeft) / 2, unpickedItems.Count);
+			int pickedCount = 0;
+			while (unpickedItems.Count > 0 && pickedCount < sequenceLength)
 			{
-				int index = this.rand.Next(list.Count);
-				TrialItemWithOrder trialItemWithOrder2 = list[index];
-				list.RemoveAt(index);
-				trialItemWithOrder2.correctOrder = ((!this.backwards) ? num2 : (num - num2 - 1));
-				trial.AddSoundInstruction(trialItemWithOrder2.ItemSounds);
-				num2++;
+				int index = this.rand.Next(unpickedItems.Count);
+				TrialItemWithOrder pickedItem = unpickedItems[index];
+				unpickedItems.RemoveAt(index);
+				pickedItem.correctOrder = ((!this.backwards) ? pickedCount : (sequenceLength - pickedCount - 1));
+				trial.AddSoundInstruction(pickedItem.ItemSounds);
+				pickedCount++;
 			}
 			if (!this.fixedOrderItems)
 			{
@@ -139,9 +139,9 @@ namespace QuateVia.adaptation
 		public override void SetContent(IList<string> content)
 		{
 			this.allItems = base.ParseItemList(content);
-			foreach (TrialItem current in this.allItems)
+			foreach (TrialItem item in this.allItems)
 			{
-				current.InitItemSound(true);
+				item.InitItemSound(true);
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace QuateVia.adaptation
 
 		public override bool IsLevelPassed()
 		{
-			return (float)this.passedTrialCounter > (float)this.playedTrialCounter * 0.5f;
+			return this.passedTrialCounter > this.playedTrialCounter * 0.5f;
 		}
 	}
 }

@@ -475,9 +475,9 @@ namespace QuateVia.game
 
                     uiSettings.itemTextBraceReplacement1 = "<color=#850000>";
                     textSettings.letterCase = ItemCase.Lowercase;
-                    var gdclc = new GeneralDimensionLevelChooser();
-                    gdclc.preAssessmentStreamName = "Pre-Assessment";
-                    levelSelection = new LevelSelectionSettings(LevelSelectorType.MAP, "Practice", null, -1, false, gdclc);
+                    var dimensionChooser = new GeneralDimensionLevelChooser();
+                    dimensionChooser.preAssessmentStreamName = "Pre-Assessment";
+                    levelSelection = new LevelSelectionSettings(LevelSelectorType.MAP, "Practice", null, -1, false, dimensionChooser);
                     generalSettings.defaultSoundFolder = "sound";
                     uiSettings.ScoreMeterProgressType = ScoreMeterProgressType.CORRECT_AND_INCORRECT;
                     rewardSettings.defaultReward = RewardType.Coins;
@@ -546,20 +546,20 @@ namespace QuateVia.game
                         minimalPairTrigger.AddTriggerEnabledListener(minimalPairListener);
                         dimensionSettings.AddDimensionTrigger(minimalPairTrigger);
 
-                        DimensionLimit syllableLimitForMinimalPairs = new DimensionLimit(ContentType.Words, 19, minimalPairTriggerNames);
-                        dimensionSettings.AddDimensionLimit(syllableLimitForMinimalPairs);
+                        DimensionLimit wordLimitForMinimalPairs = new DimensionLimit(ContentType.Words, 19, minimalPairTriggerNames);
+                        dimensionSettings.AddDimensionLimit(wordLimitForMinimalPairs);
                     }
 
-                    DimensionTrigger fluencyEnably = new DimensionTrigger("FluencyContents", ContentType.Words, 1f);
-                    dimensionSettings.AddDimensionTrigger(fluencyEnably);
-                    fluencyEnably.AddTriggerEnabledListener(
+                    DimensionTrigger fluencyTrigger = new DimensionTrigger("FluencyContents", ContentType.Words, 1f);
+                    dimensionSettings.AddDimensionTrigger(fluencyTrigger);
+                    fluencyTrigger.AddTriggerEnabledListener(
                         () =>
                         {
                             Debug.LogWarning("Fluency trigger reached - contents should be changed");
                             //Load all the Fluency levels instead of regular ones
                             string levelResourcePath = "levels/fluency_levels.txt";
                             //Save the new preference on levels
-                            PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.LevelsFile, "levels/fluency_levels.txt");
+                            PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.LevelsFile, levelResourcePath);
                             //Tell GameLevels to actually load the levels rightly
                             GameLevels.LevelsResourcePath = levelResourcePath;
                             //And create GameLevels
@@ -764,20 +764,20 @@ namespace QuateVia.game
                     logging.sendLogsAfterEachLevel = true;
                     logging.sendLogs = true;
 
-                    ReadAllLevelChooser ralc = new ReadAllLevelChooser();
+                    ReadAllLevelChooser readAllChooser = new ReadAllLevelChooser();
 
                     if (gameID == GameID.GL_General_Groups_and_Mobile)
                     {
-                        ralc.AddPretestLevel("Pretest", "Sanojen tunnistustehtävä", 10, 35);
-                            ralc.AddPretestLevel("Pretest", "Luksu 1", 15, 50);
-                            ralc.AddPretestLevel("Pretest", "Kirjoitustehtävä 1", 7, 15);
-                            ralc.SetPretestCondition("Pretest", "PretestExtra", "Stream 10", "Stream 5"); //only applies if the condition level wasn't completed
-                            ralc.AddPretestLevel("PretestExtra", "Fonologinen tietoisuus 1", 7, 8);
-                            ralc.SetPretestCondition("PretestExtra", "Stream 0" ,"Stream 1", null); //only applies if the condition level wasn't completed
+                        readAllChooser.AddPretestLevel("Pretest", "Sanojen tunnistustehtävä", 10, 35);
+                            readAllChooser.AddPretestLevel("Pretest", "Luksu 1", 15, 50);
+                            readAllChooser.AddPretestLevel("Pretest", "Kirjoitustehtävä 1", 7, 15);
+                            readAllChooser.SetPretestCondition("Pretest", "PretestExtra", "Stream 10", "Stream 5"); //only applies if the condition level wasn't completed
+                            readAllChooser.AddPretestLevel("PretestExtra", "Fonologinen tietoisuus 1", 7, 8);
+                            readAllChooser.SetPretestCondition("PretestExtra", "Stream 0" ,"Stream 1", null); //only applies if the condition level wasn't completed
                         generalSettings.expirationDays = -1;
                     }
 
-                    levelSelection = new LevelSelectionSettings(LevelSelectorType.ADVENTURE_MAP, null, null, -1, false, ralc);
+                    levelSelection = new LevelSelectionSettings(LevelSelectorType.ADVENTURE_MAP, null, null, -1, false, readAllChooser);
                     cardSettings.availableCardCategories &= ~CardCategory.WordCardOptions;
 
                     playerCreation.playerCreationScene = SceneName.PlayerCreation;

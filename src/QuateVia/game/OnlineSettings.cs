@@ -40,7 +40,7 @@ namespace QuateVia.game
         {
             get
             {
-                return !forceLocalModeOnly && (object)LaunchConfig.Instance.AuthServerSettings != null &&
+                return !forceLocalModeOnly && LaunchConfig.Instance.AuthServerSettings != null &&
                        LaunchConfig.Instance.AuthServerSettings.ServerName != null;
             }
         }

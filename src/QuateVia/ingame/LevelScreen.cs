@@ -30,7 +30,7 @@ namespace QuateVia.ingame
                 Debug.LogError("No level was started");
                 return;
             }
-            adaptation = level.settings.moduleSettings.gameModule == GameModule.MemorySpanTask ? (AdaptationBase)new MemorySpanTaskAdaptation() : new MemoryGameAdaptation();
+            adaptation = level.settings.moduleSettings.gameModule == GameModule.MemorySpanTask ? new MemorySpanTaskAdaptation() : new MemoryGameAdaptation();
             adaptation.level = level;
             adaptation.SetContent(level.content);
             adaptation.SetupAdaptation();

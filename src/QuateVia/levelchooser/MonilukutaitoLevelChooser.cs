@@ -73,7 +73,7 @@ namespace QuateVia.levelchooser {
 			long currentLastPointStamp = DateTime.UtcNow.UnixTimeStampMilliSeconds();
 			for (int i = miniLogs.Count-1; i >= miniLogs.Count-maxLevels && i >= 0; --i) {
 				ProtoMiniLog log = miniLogs[i];
-				TimeSpan breakTime = new TimeSpan((currentLastPointStamp-log.startDate)*10000L);
+				TimeSpan breakTime = new TimeSpan((currentLastPointStamp-log.startDate)*TimeSpan.TicksPerMillisecond);
 				if (breakTime.TotalMinutes > maxBreakMinutes) {
 					break; // Too long a break..
 				}
@@ -199,8 +199,7 @@ namespace QuateVia.levelchooser {
 					return false;
 				}
 				// If stream passed, do not give new, not yet passed levels
-				bool streamPassed = PlayerHandler.CurrentPlayer.playedLevels.IsPassed(unit);
-				return !streamPassed;
+				return !PlayerHandler.CurrentPlayer.playedLevels.IsPassed(unit);
 			});
 			return playLevel != null ? playLevel.DeepCopy() : null;
 		}
@@ -224,43 +223,43 @@ namespace QuateVia.levelchooser {
         }
 
         public void SetPretestCondition(string testName, string failStream, string successStream, string elseStream) {
-            PretestCondition ptc = new PretestCondition {
+            PretestCondition condition = new PretestCondition {
                 failStream = failStream,
                 successStream = successStream,
                 elseStream = elseStream
             };
-            conditions[testName] = ptc;
+            conditions[testName] = condition;
         }
 
         private string EvaluatePretestCondition(string testName) {
             List<Pretest> tests = null;
             if (pretests.TryGetValue(testName, out tests)) {
-                PretestCondition test = null;
-                if (!conditions.TryGetValue(testName, out test)) {
+                PretestCondition condition = null;
+                if (!conditions.TryGetValue(testName, out condition)) {
                     UnityEngine.Debug.LogError("No pretest condition set for pretest '" + testName + "'!");
                     return null;
                 }
-                PretestResult ptr = PretestResult.Unplayed;
+                PretestResult combinedResult = PretestResult.Unplayed;
                 foreach(Pretest t in tests) {
                     PretestResult result = t.GetPretestResult();
                     if (result == PretestResult.Unplayed) {
                         return null;
                     }
-                    if (ptr == PretestResult.Unplayed) {
-                        ptr = result;
-                    } else if (ptr != result) {
-                        ptr = PretestResult.WithinLimits;
+                    if (combinedResult == PretestResult.Unplayed) {
+                        combinedResult = result;
+                    } else if (combinedResult != result) {
+                        combinedResult = PretestResult.WithinLimits;
                         break;
                     }
                 }
-                UnityEngine.Debug.Log(" -- pretest " + testName + " evaluates to " + ptr);
+                UnityEngine.Debug.Log(" -- pretest " + testName + " evaluates to " + combinedResult);
                 // Figure out the next stream by test outcome
-                if (ptr == PretestResult.BelowMinLimit) {
-                    return test.failStream;
-                } else if (ptr == PretestResult.AboveMaxLimit) {
-                    return test.successStream;
+                if (combinedResult == PretestResult.BelowMinLimit) {
+                    return condition.failStream;
+                } else if (combinedResult == PretestResult.AboveMaxLimit) {
+                    return condition.successStream;
                 } else { // WithinLimits
-                    return test.elseStream;
+                    return condition.elseStream;
                 }
             }
             return null;
@@ -351,8 +350,7 @@ namespace QuateVia.levelchooser {
                     }
                 }
             }
-            List<GameLevel> nextLevels = base.FindNextPlayLevels(preferredCount, genericModuleChooser, restrictToLevels);
-            return nextLevels;
+            return base.FindNextPlayLevels(preferredCount, genericModuleChooser, restrictToLevels);
         }
 
         private List<GameLevel> GiveWritingLevel(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels) {
@@ -420,8 +418,8 @@ namespace QuateVia.levelchooser {
                         learnedLetters++;
                     }
                 }
-                float ratio = (float)learnedLetters / (float)letters.Length;
-                currentWordProb = (float)Math.Max(0, (ratio - 0.5f) * 2); // 50% -> 0.0 WordLevelProb, 100% -> 1.0 WordLevelProb
+                float ratio = (float)learnedLetters / letters.Length;
+                currentWordProb = Math.Max(0, (ratio - 0.5f) * 2); // 50% -> 0.0 WordLevelProb, 100% -> 1.0 WordLevelProb
             }
 
             // Choose main game level & insert into list
@@ -464,14 +462,14 @@ namespace QuateVia.levelchooser {
         private GameLevelStream HandleRestriction(GameLevelStream gameLevelStream, string[] restrictToLevels) {
             if (restrictToLevels != null) {
                 for (int i = 0; i < gameLevelStream.streamLevels.Count; ++i) {
-                    bool skip = false;
+                    bool isListed = false;
                     for (int j = 0; j < restrictToLevels.Length; ++j) {
                         if (restrictToLevels[j] == gameLevelStream.streamLevels[i].FullName) {
-                            skip = true;
+                            isListed = true;
                             break;
                         }
                     }
-                    if (!skip) {
+                    if (!isListed) {
                         gameLevelStream.streamLevels.RemoveAt(i);
                         i--;
                     }

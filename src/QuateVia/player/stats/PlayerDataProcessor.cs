@@ -131,11 +131,11 @@ namespace QuateVia.player.stats
             }
         }
 
-        private int ProcessLog(Player player, List<IProcessPlayerData> listeners, int activeListenersCount, Protobuf.Logging.ProtoMiniLog log, bool ended, bool[] LogListenersDone)
+        private int ProcessLog(Player player, List<IProcessPlayerData> listeners, int activeListenersCount, Protobuf.Logging.ProtoMiniLog log, bool ended, bool[] listenersDone)
         {
             for (int i = 0; i < listeners.Count; ++i)
             {
-                if (!LogListenersDone[i])
+                if (!listenersDone[i])
                 {
                     bool resultContinue;
                     if (ended)
@@ -148,7 +148,7 @@ namespace QuateVia.player.stats
                     }
                     if (!resultContinue)
                     {
-                        LogListenersDone[i] = true;
+                        listenersDone[i] = true;
                         --activeListenersCount;
                     }
                 }
