@@ -57,8 +57,7 @@ public class GInput
     /// </summary>
     public static bool UpdateEscapeHandlers()
     {
-        int count = escapeHandlers.Count;
-        if (count > 0 && Input.GetKeyDown(KeyCode.Escape))
+        if (escapeHandlers.Count > 0 && Input.GetKeyDown(KeyCode.Escape))
         {
             bool processed = false;
             copyEscapeHandlers.AddRange(escapeHandlers);
@@ -131,10 +130,10 @@ public class GInput
         }
     }
 
-    public static bool GetMouseButton(int key)
+    public static bool GetMouseButton(int button)
     {
         if (inputEnabled == false) return false;
-        return Input.GetMouseButton(key);
+        return Input.GetMouseButton(button);
     }
 
     public static float GetAxis(string axisName)

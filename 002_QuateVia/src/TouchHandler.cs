@@ -145,10 +145,10 @@ public class TouchHandler : Singleton<TouchHandler>
 
 		Vector3 actualMousePosition = new Vector3(mousePosition.x, mousePosition.y);
 	    
-		int countMe = m_instances.Count;
+		int cacheCount = m_instances.Count;
 		
 		// Check all GUILayers first
-		for(int i = 0; i < countMe; i++)
+		for(int i = 0; i < cacheCount; i++)
 		{
 			EventCache ev = m_instances[i];
 		    if (ev.dispatcher.gameObject.activeSelf == false) continue;
@@ -162,9 +162,7 @@ public class TouchHandler : Singleton<TouchHandler>
 					{
 						if(foremost != null)
 						{
-							Vector3 a = foremost.transform.position;
-						
-							if(a.z <= ev.dispatcher.transform.position.z)
+							if(foremost.transform.position.z <= ev.dispatcher.transform.position.z)
 							{
 								continue;
 							}
@@ -182,7 +180,7 @@ public class TouchHandler : Singleton<TouchHandler>
             UpdateCameras();
             
             // Exclude GUI layer from 2D raycasts if paused
-		    int LAYER_GUI = 1 << LayerMask.NameToLayer("GUI");
+		    int guiLayerMask = 1 << LayerMask.NameToLayer("GUI");
 		    
 			float usedDistance = float.PositiveInfinity;
 
@@ -202,7 +200,7 @@ public class TouchHandler : Singleton<TouchHandler>
 		        if(cam.targetTexture != null) continue;
                 
                 // when the game is paused, we shouldn't ray cast for the paused menu (the user can't even see it, just red indicator bars). This fixes noticing red bars while dragging paused menu with a box swipe.
-		        if (Game.Paused && (cam.cullingMask & LAYER_GUI) != 0) continue;
+		        if (Game.Paused && (cam.cullingMask & guiLayerMask) != 0) continue;
 
                 Ray ray = cam.ScreenPointToRay(actualMousePosition);
 		        RaycastHit2D raycastHit2D = Physics2D.GetRayIntersection(ray, Mathf.Infinity, cam.cullingMask);
@@ -211,7 +209,7 @@ public class TouchHandler : Singleton<TouchHandler>
                 // get the camera frustum for this camera, so later we can check if object is viewable or not
                 CameraFrustumPlanes.CalculateFrustumPlanes(cam, ref cameraFrustumPlanes, false);
 
-		        for (int i = 0; i < countMe; i++)
+		        for (int i = 0; i < cacheCount; i++)
 		        {
                     EventCache ev = m_instances[i];
 		            if (ev.dispatcher.gameObject.activeSelf == false) continue;
@@ -251,7 +249,7 @@ public class TouchHandler : Singleton<TouchHandler>
                             if (foremost == null || usedDistance > distance2D ||
                                 cam.depth > usedCam.depth)
                             {
-                                Vector3 point = new Vector2(raycastHit2D.point.x, raycastHit2D.point.y);
+                                Vector3 point = raycastHit2D.point;
                                 point.z = ev.dispatcher.transform.position.z;
 
                                 if (CameraFrustumPlanes.IsInsideFrustum(point, cameraFrustumPlanes))
@@ -307,8 +305,7 @@ public class TouchHandler : Singleton<TouchHandler>
 	public void			Register(EventDispatcher target)
 	{
 		LoadCameras();
-		EventCache cache = new EventCache(target);
-		m_instances.Add(cache);
+		m_instances.Add(new EventCache(target));
 	}
 
     bool UnregisterInternal(EventDispatcher target)
@@ -358,8 +355,8 @@ public class TouchHandler : Singleton<TouchHandler>
 	                EventDispatcher foremost = GetForemost(touch.position, out usedCamera);
 	                bool startedInsideForemost = false;
 
-	                int countMe = m_instances.Count;
-	                for (int j = 0; j < countMe; j++)
+	                int cacheCount = m_instances.Count;
+	                for (int j = 0; j < cacheCount; j++)
 	                {
 	                    EventCache ev = m_instances[j];
 	                    bool startedInside = ev.touchIdsWhichStartedInsideGameObject.Contains(touch.fingerId);
@@ -525,8 +522,8 @@ public class TouchHandler : Singleton<TouchHandler>
 	// Instance equals would be also ok, target is ED after all.
 	public bool IsPressed(EventDispatcher target)
 	{
-        int countMe = m_instances.Count;
-		for(int i = 0; i < countMe; i++)
+        int cacheCount = m_instances.Count;
+		for(int i = 0; i < cacheCount; i++)
 		{
 		    EventCache ev = m_instances[i];
 			if (ev.dispatcher == target)

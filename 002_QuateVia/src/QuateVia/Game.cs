@@ -193,13 +193,11 @@ namespace QuateVia
                 string sceneName = null;
                 for (int i = 0; i < SceneManager.sceneCount; i++)
                 {
-                    Scene s = SceneManager.GetSceneAt(i);
-                    sceneName = s.name;
+                    sceneName = SceneManager.GetSceneAt(i).name;
                     try
                     {
                         // If the scene name is in the enum, store it
-                        var sn = (SceneName)Enum.Parse(typeof(SceneName), sceneName);
-                        _currentSceneName = sn;
+                        _currentSceneName = (SceneName)Enum.Parse(typeof(SceneName), sceneName);
                         return _currentSceneName;
                     }
                     catch
@@ -211,8 +209,7 @@ namespace QuateVia
                 // None of the currently active scenes are good
                 if (SceneManager.sceneCount == 1)
                 {
-                    var info = SceneManager.GetActiveScene();
-                    Debug.LogError(info.name + " does not have a SceneName value");
+                    Debug.LogError(SceneManager.GetActiveScene().name + " does not have a SceneName value");
 
                 }
                 else
